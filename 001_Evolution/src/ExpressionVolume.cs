@@ -1,0 +1,43 @@
+using System;
+
+namespace Evolution
+{
+	/// <summary>
+	/// The leaf for daily volume in millions.
+	/// </summary>
+	public class ExpressionVolume : TerminalExpression, IExpression
+	{
+		#region IExpression Members
+		public double Evaluate(PricingData pricingData)
+		{
+			return pricingData.VolumeMillions;
+		}
+		/// <summary>
+		/// Uses up one timer step and has nothing to change.
+		/// </summary>
+		public void MutateExpression(ref int timer, bool allowReferences)
+		{
+			if (--timer < 0)
+				throw new Exception("timer can't go below zero");
+		}
+		static public IExpression FromTokens(System.Collections.Queue tokens)
+		{
+			return new ExpressionVolume();
+		}
+		public ExpressionClass ExpressionClass
+		{
+			get
+			{
+				return Evolution.ExpressionClass.Variable;
+			}
+		}
+		#endregion
+		override public string ShortName
+		{
+			get
+			{
+				return "volume";
+			}
+		}
+	}
+}

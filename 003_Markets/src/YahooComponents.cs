@@ -1,0 +1,3206 @@
+using System;
+
+using System.IO;
+using System.Net;
+using System.Collections;
+using Utilities;
+
+namespace Markets
+{
+  /// <summary>
+  /// Retrieves the most current version of the components of an index from Yahoo
+  /// </summary>
+  public class YahooComponents
+  {
+    /// <summary>
+    /// Returns the member symbols of the given index as strings in an ArrayList. The Russell 3000
+    /// comes from a built-in list; every other index is fetched and parsed from the quote service.
+    /// Network and HTTP errors from the request are not caught here and reach the caller.
+    /// </summary>
+    public static ArrayList GetComponents(Indices index)
+    {
+      // The Russell 3000 has no entry in GetIndexSymbol and is never requested over the network.
+      // It must be caught before GetRequest, which would otherwise build a query with an empty
+      // symbol.
+      if (index == Indices.Russell3000)
+        return GetRussell3000Components();
+
+      string sRequest = GetRequest(index);
+      // WebRequest.Create returns an HttpWebRequest for an http URL, which is why the cast holds
+      // for the URL built by GetRequest.
+      HttpWebRequest request = (HttpWebRequest)WebRequest.Create(sRequest);
+      // GetResponse throws a WebException on connection failures and on error status codes, so
+      // parsing only runs on a successful response.
+      HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+      Stream stream = response.GetResponseStream();
+      ArrayList arrComponents = ParseYahooStream(stream, index);
+      // Parsing has consumed the whole response stream by this point, since ParseYahooStream
+      // builds the full list before returning. The response can therefore be closed here without
+      // losing data. Closing it earlier would cut off the rows not yet read.
+      response.Close();
+      return arrComponents;
+    }
+
+    /// <summary>
+    /// Maps an index to the quote-service ticker used to request its members. Index tickers on this
+    /// service carry a leading caret, which separates them from ordinary stock symbols.
+    /// </summary>
+    public static string GetIndexSymbol(Indices index)
+    {
+      switch (index)
+      {
+
+        // Dow Jones
+        case Indices.DowJonesIndustrials:
+          return "^DJI";
+        case Indices.DowJonesTransportation:
+          return "^DJT";
+        case Indices.DowJonesUtilities:
+          return "^DJU";
+        case Indices.DowJonesComposite:
+          return "^DJA";
+
+        // Nasdaq
+        case Indices.Nasdaq100:
+          return "^NDX";
+        case Indices.NasdaqBanks:
+          return "^IXBK";
+        case Indices.NasdaqFinancials:
+          return "^IXFN";
+        case Indices.NasdaqFinancials100:
+          return "^IXF";
+        case Indices.NasdaqInsurance:
+          return "^IXIS";
+        case Indices.NasdaqComputers:
+          return "^IXK";
+        case Indices.NasdaqTransportation:
+          return "^IXTR";
+        case Indices.NasdaqTelecommunication:
+          return "^IXUT";
+        case Indices.NasdaqBiotech:
+          return "^NBI";
+
+        // S & P
+        case Indices.StandardAndPoors500:
+          return "^GSPC";
+        case Indices.StandardAndPoors100:
+          return "^OEX";
+        case Indices.StandardAndPoorsMidCap:
+          return "^MID";
+        case Indices.StandardAndPoorsSmallCap:
+          return "^SML";
+
+        // Other
+        case Indices.AmexInternet:
+          return "^IIX";
+        case Indices.MajorMarket:
+          return "^XMI";
+        case Indices.PhiladelphiaSemiconductor:
+          return "^SOXX";
+        case Indices.TSCInternet:
+          return "^DOT";
+        case Indices.PhiladelphiaGoldAndSilver:
+          return "^XAU";
+
+        // Any index without a case here, the Russell 3000 included, gets string.Empty.
+        // GetComponents must not send such an index to GetRequest.
+        default:
+          return string.Empty;
+      }
+    }
+
+    /// <summary>
+    /// Builds the quote query for one index. The index ticker goes after the "@" in the s
+    /// parameter, and the f parameter selects the quote columns.
+    /// </summary>
+    private static string GetRequest(Indices index)
+    {
+      // Returns CSV with the symbol, last price, date, time, change
+      string sFormat = "http://finance.yahoo.com/d/quotes.csv?s=@{0}&f=sl1d1t1c1ohgv&e=.csv";
+      // For example, DowJonesIndustrials gives "...quotes.csv?s=@^DJI&f=sl1d1t1c1ohgv&e=.csv". The
+      // caret is placed in the query string as it stands.
+      return string.Format(sFormat, GetIndexSymbol(index));
+    }
+
+    /// <summary>
+    /// Parses a format: "symbol",last_price,... where " only appears for symbol
+    /// </summary>
+    private static ArrayList ParseYahooStream(Stream inStream, Indices index)
+    {
+      ArrayList arrSymbols = new ArrayList();
+      string sLine, sCleanLine;
+      string[] sWords;
+      // Each string yielded by Conversion.ConvertToStrings is treated as one CSV row.
+      foreach (string sLine_loopVariable in Conversion.ConvertToStrings(inStream))
+      {
+        sLine = sLine_loopVariable;
+        // Every double quote on the line is removed, not only those around the symbol. This relies
+        // on quotes appearing only around the symbol.
+        sCleanLine = sLine.Replace("\"", string.Empty);
+        // The split is a plain comma split with no handling of quoted fields. It stays correct
+        // only while no field contains a comma of its own.
+        sWords = sCleanLine.Split(',');
+        // A line whose first field is empty is skipped, so it never becomes a symbol and is not
+        // counted toward the header row removed below.
+        if ((sWords.Length > 0) && (sWords[0] != string.Empty))
+        {
+          // Only the first column, the ticker, is kept. The remaining quote fields requested in
+          // the query are read and discarded.
+          arrSymbols.Add(sWords[0]);
+        }
+      }
+
+      // RemoveAt(0) on an empty list throws ArgumentOutOfRangeException, so a response with no
+      // usable rows returns the empty list before the header symbol is dropped.
+      if (arrSymbols.Count < 1)
+        return arrSymbols;
+
+      // first symbol is the index symbol
+      arrSymbols.RemoveAt(0);
+      // The result holds one fewer entry than the rows that had a non-empty first field. For
+      // example, rows "^DJI", "AA" and "AXP" give a list of "AA" and "AXP".
+      return arrSymbols;
+    }
+
+    /// <summary>
+    /// Returns the first word of every row in the built-in company list, one string per row. A new
+    /// ArrayList is built on each call, so callers may change it freely. Unlike the downloaded
+    /// lists, no leading row is removed, because the first row here is already a member company.
+    /// </summary>
+    public static ArrayList GetRussell3000Components()
+    {
+      // Each row is "SYMBOL COMPANY NAME". The first row has no leading separator, and every later
+      // row begins with "\r\n". New rows must keep this shape, with the symbol as the first
+      // space-separated word, for the parsing below to pick them up.
+      string requestString =
+
+"AAON AAON INC" +
+"\r\nAIR AAR CORP" +
+"\r\nABCB ABC BANCORP" +
+"\r\nACMR A C MOORE ARTS & CRAFTS" +
+"\r\nADCT A D C TELECOMMUNICATIONS" +
+"\r\nABM ABM INDUSTRIES INC" +
+"\r\nAFCEE AFC ENTERPRISES INC" +
+"\r\nAFL AFLAC INC" +
+"\r\nAG AGCO CORP" +
+"\r\nATG AGL RESOURCES INC" +
+"\r\nAES AES CORP" +
+"\r\nAKS AK STEEL HOLDING CORP" +
+"\r\nAMB AMB PROPERTY CORP" +
+"\r\nAEN AMC ENTERTAINMENT INC" +
+"\r\nAML AMLI RESIDENTIAL PPTYS" +
+"\r\nAHS AMN HEALTHCARE SERVICES" +
+"\r\nAMR AMR CORP" +
+"\r\nAOL AOL TIME WARNER INC" +
+"\r\nAPAC APAC CUSTOMER SERVICES" +
+"\r\nT AT&T CORP" +
+"\r\nASVI A S V INC" +
+"\r\nATMI ATMI INC" +
+"\r\nAWE AT&T WIRELESS SERVICES" +
+"\r\nAVII AVI BIOPHARMA INC" +
+"\r\nAVX AVX CORP" +
+"\r\nAAII AAIPHARMA INC" +
+"\r\nRNT AARON RENTS INC" +
+"\r\nABT ABBOTT LABORATORIES" +
+"\r\nANF ABERCROMBIE & FITCH" +
+"\r\nABGX ABGENIX INC" +
+"\r\nABRX ABLE LABORATORIES INC" +
+"\r\nAKR ACADIA REALTY TRUST" +
+"\r\nLEND ACCREDITED HOME LENDERS" +
+"\r\nACDO ACCREDO HEALTH INC" +
+"\r\nACET ACETO CORP" +
+"\r\nACLA ACLARA BIOSCIENCES INC" +
+"\r\nACME ACME COMMUNICATION INC" +
+"\r\nATVI ACTIVISION INC" +
+"\r\nATN ACTION PERFORMANCE COS" +
+"\r\nACTL ACTEL CORP" +
+"\r\nACTI ACTIVCARD CORP" +
+"\r\nATU ACTUANT CORP" +
+"\r\nAYI ACUITY BRANDS INC" +
+"\r\nACXM ACXIOM CORP" +
+"\r\nADPT ADAPTEC INC" +
+"\r\nASF ADMINISTAFF INC" +
+"\r\nADBE ADOBE SYSTEMS INC" +
+"\r\nADLR ADOLOR CORP" +
+"\r\nADTN ADTRAN INC" +
+"\r\nAAP ADVANCE AUTO PARTS INC" +
+"\r\nADIC ADVANCED DIGITAL INFO" +
+"\r\nMKT ADVANCED MARKETING SVCS" +
+"\r\nAFCI ADVANCED FIBRE COMM INC" +
+"\r\nANSI ADVANCED NEUROMODULATION" +
+"\r\nAD ADVO INC" +
+"\r\nABCO ADVISORY BOARD CO" +
+"\r\nAVO ADVANCED MEDICAL OPTICS" +
+"\r\nARXX AEROFLEX INC" +
+"\r\nARO AEROPOSTALE INC" +
+"\r\nAMD ADVANCED MICRO DEVICES" +
+"\r\nADVP ADVANCEPCS" +
+"\r\nADVNB ADVANTA CORP" +
+"\r\nAEIS ADVANCED ENERGY INDS INC" +
+"\r\nADVS ADVENT SOFTWARE INC" +
+"\r\nAETH AETHER SYSTEMS INC" +
+"\r\nAET AETNA INC" +
+"\r\nACS AFFILIATED COMPUTER SVCS" +
+"\r\nAMG AFFILIATED MANAGERS GRP" +
+"\r\nAFFX AFFYMETRIX INC" +
+"\r\nATAC AFTERMARKET TECHNOLOGY" +
+"\r\nAGR.B AGERE SYSTEMS INC" +
+"\r\nA AGILENT TECHNOLOGIES INC" +
+"\r\nAGIL AGILE SOFTWARE CORP" +
+"\r\nAPD AIR PRODS & CHEMS INC" +
+"\r\nABF AIRBORNE INC" +
+"\r\nARG AIRGAS INC" +
+"\r\nAAI AIRTRAN HOLDINGS INC" +
+"\r\nAKAM AKAMAI TECHNOLOGIES" +
+"\r\nAKSY AKSYS LTD" +
+"\r\nALAB ALABAMA NATIONAL BANCORP" +
+"\r\nALG ALAMO GROUP INC" +
+"\r\nAMI ALARIS MEDICAL INC" +
+"\r\nALK ALASKA AIR GROUP INC" +
+"\r\nAIN ALBANY INTERNATIONAL" +
+"\r\nAMRI ALBANY MOLECULAR RESRCH" +
+"\r\nALB ALBEMARLE CORP" +
+"\r\nACV ALBERTO CULVER CO" +
+"\r\nABS ALBERTSONS INC" +
+"\r\nAA ALCOA INC" +
+"\r\nAWGI ALDERWOODS GROUP INC" +
+"\r\nALEX ALEXANDER & BALDWIN INC" +
+"\r\nALX ALEXANDERS INC" +
+"\r\nARE ALEXANDRIA REAL ESTATE" +
+"\r\nALXN ALEXION PHARMACEUTICALS" +
+"\r\nALFA ALFA CORP" +
+"\r\nALCO ALICO INC" +
+"\r\nALGN ALIGN TECHNOLOGY INC" +
+"\r\nALKS ALKERMES INC" +
+"\r\nY ALLEGHANY CORP" +
+"\r\nAYE ALLEGHENY ENERGY INC" +
+"\r\nATI ALLEGHENY TECHNOLOGIES" +
+"\r\nALLE ALLEGIANT BANCORP INC" +
+"\r\nALN ALLEN TELECOM INC" +
+"\r\nAGN ALLERGAN INC" +
+"\r\nALE ALLETE INC" +
+"\r\nADS ALLIANCE DATA SYSTEMS" +
+"\r\nAGI ALLIANCE GAMING CORP" +
+"\r\nAIQ ALLIANCE IMAGING INC" +
+"\r\nALSC ALLIANCE SEMICONDUCTOR" +
+"\r\nLNT ALLIANT ENERGY CORP" +
+"\r\nATK ALLIANT TECHSYSTEMS" +
+"\r\nALD ALLIED CAPITAL CORP" +
+"\r\nAW ALLIED WASTE INDUSTRIES" +
+"\r\nAFC ALLMERICA FINANCIAL CORP" +
+"\r\nALOY ALLOY INC" +
+"\r\nMDRX ALLSCRIPTS HEALTHCARE" +
+"\r\nALL ALLSTATE CORP" +
+"\r\nAT ALLTEL CORP" +
+"\r\nALO ALPHARMA INC" +
+"\r\nALTR ALTERA CORP" +
+"\r\nALT ALTEON INC" +
+"\r\nATRS ALTIRIS INC" +
+"\r\nMO ALTRIA GROUP INC" +
+"\r\nAMZN AMAZON COM INC" +
+"\r\nABK AMBAC FINANCIAL GRP INC" +
+"\r\nEPAX AMBASSADORS GROUP INC" +
+"\r\nAMIE AMBASSADORS INTL INC" +
+"\r\nACO AMCOL INTERNATIONAL CORP" +
+"\r\nAHC AMERADA HESS CORP" +
+"\r\nAEE AMEREN CORP" +
+"\r\nAWA AMERICA WEST HLDG CORP" +
+"\r\nAMFI AMCORE FINANCIAL INC" +
+"\r\nAXL AMERICAN AXLE & MFG" +
+"\r\nACAS AMERICAN CAP STRATEGIES" +
+"\r\nAEP AMERICAN ELECTRIC POWER" +
+"\r\nAEOS AMERICAN EAGLE OUTFITTER" +
+"\r\nAXP AMERICAN EXPRESS CO" +
+"\r\nAFG AMERICAN FINANCIAL GROUP" +
+"\r\nAM AMERICAN GREETINGS" +
+"\r\nAMHC AMERICAN HEALTHWAYS INC" +
+"\r\nAHMH AMERICAN HOME MTG HLDGS" +
+"\r\nAIG AMERICAN INTL GROUP" +
+"\r\nPLB AMERICAN ITALIAN PASTA" +
+"\r\nANL AMERICAN LAND LEASE INC" +
+"\r\nAMSY AMERICAN MGMT SYSTEMS" +
+"\r\nAMMD AMERICAN MEDICAL SYSTEMS" +
+"\r\nAMZ AMERICAN MED SEC GROUP" +
+"\r\nAMC AMERICAN MORTGAGE ACCEPT" +
+"\r\nAMNB AMERICAN NATL BANKSHARES" +
+"\r\nANAT AMERICAN NATIONAL INS CO" +
+"\r\nAPPX AMERICAN PHARMA PARTNERS" +
+"\r\nACAP AMERICAN PHYSICIANS CAP" +
+"\r\nAPCC AMERICAN PWR CONVERSION" +
+"\r\nARL AMERICAN REALTY INVS INC" +
+"\r\nASD AMERICAN STD COS INC" +
+"\r\nAWR AMERICAN STATES WATER CO" +
+"\r\nAMT AMERICAN TOWER CORP" +
+"\r\nAMWD AMERICAN WOODMARK CORP" +
+"\r\nAWBC AMERICANWEST BANCORP" +
+"\r\nACF AMERICREDIT CORP" +
+"\r\nCRMT AMERICAS CAR-MART INC" +
+"\r\nASCA AMERISTAR CASINOS INC" +
+"\r\nAMN AMERON INTERNATIONAL INC" +
+"\r\nAMH AMERUS GROUP CO" +
+"\r\nABC AMERISOURCEBERGEN CORP" +
+"\r\nAGP AMERIGROUP CORP" +
+"\r\nAMTD AMERITRADE HOLDING CORP" +
+"\r\nAME AMETEK INC" +
+"\r\nAMGN AMGEN INC" +
+"\r\nAMKR AMKOR TECHNOLOGY INC" +
+"\r\nAP AMPCO-PITTSBURGH CORP" +
+"\r\nAPH AMPHENOL CORP" +
+"\r\nASO AMSOUTH BANCORP" +
+"\r\nAMSG AMSURG CORP" +
+"\r\nAMLN AMYLIN PHARMACEUTICALS" +
+"\r\nAPC ANADARKO PETROLEUM CORP" +
+"\r\nADI ANALOG DEVICES INC" +
+"\r\nALOG ANALOGIC CORP" +
+"\r\nANEN ANAREN INC" +
+"\r\nABCW ANCHOR BANCORP INC" +
+"\r\nANDW ANDREW CORP" +
+"\r\nADRX ANDRX GROUP" +
+"\r\nAGL ANGELICA CORP" +
+"\r\nBUD ANHEUSER BUSCH COS INC" +
+"\r\nAXE ANIXTER INTERNATIONAL" +
+"\r\nNLY ANNALY MORTAGE MGMT INC" +
+"\r\nANN ANNTAYLOR STORES CORP" +
+"\r\nANST ANSOFT CORP" +
+"\r\nANSS ANSYS INC" +
+"\r\nATH ANTHEM INC" +
+"\r\nANT ANTEON INTERNATIONAL" +
+"\r\nAHR ANTHRACITE CAPITAL INC" +
+"\r\nAGEN ANTIGENICS INC" +
+"\r\nANH ANWORTH MORTGAGE ASSET" +
+"\r\nAOC AON CORP" +
+"\r\nAPA APACHE CORP" +
+"\r\nAIV APARTMENT INVT & MGMT" +
+"\r\nAXM APEX MORTGAGE CAPITAL" +
+"\r\nAPOG APOGEE ENTERPRISES INC" +
+"\r\nAPHT APHTON CORP" +
+"\r\nAPOL APOLLO GROUP INC" +
+"\r\nUOPX APOLLO GRP UNIV PHOENIX" +
+"\r\nAOT APOGENT TECHNOLOGIES" +
+"\r\nAAPL APPLE COMPUTER INC" +
+"\r\nAPPB APPLEBEES INTERNATIONAL" +
+"\r\nAHG APRIA HEALTHCARE GROUP" +
+"\r\nABI APPLERA CORP APPLIED" +
+"\r\nCRA APPLERA CORP CELERA" +
+"\r\nAPN APPLICA INC" +
+"\r\nAFCO APPLIED FILMS CORP" +
+"\r\nAIT APPLIED INDUSTRIAL TECH" +
+"\r\nAMAT APPLIED MATLS INC" +
+"\r\nAMCC APPLIED MICRO CIRCUITS" +
+"\r\nAPSG APPLIED SIGNAL TECH" +
+"\r\nATR APTARGROUP INC" +
+"\r\nAQNT AQUANTIVE INC" +
+"\r\nILA AQUILA INC" +
+"\r\nRMK ARAMARK CORP" +
+"\r\nARB ARBITRON INC" +
+"\r\nARJ ARCH CHEMICALS INC" +
+"\r\nACI ARCH COAL INC" +
+"\r\nADM ARCHER DANIELS MIDLAND" +
+"\r\nASN ARCHSTONE SMITH TRUST" +
+"\r\nACAT ARCTIC CAT INC" +
+"\r\nARDNA ARDEN GROUP INC" +
+"\r\nARI ARDEN REALTY INC" +
+"\r\nARNA ARENA PHARMACEUTICALS" +
+"\r\nAGII ARGONAUT GROUP INC" +
+"\r\nAGY ARGOSY GAMING CO" +
+"\r\nARIA ARIAD PHARMACEUTICALS" +
+"\r\nARBA ARIBA INC" +
+"\r\nABFS ARKANSAS BEST CORP" +
+"\r\nAH ARMOR HOLDINGS INC" +
+"\r\nARRS ARRIS GROUP INC" +
+"\r\nARW ARROW ELECTRONICS INC" +
+"\r\nAROW ARROW FINANCIAL CORP" +
+"\r\nARRO ARROW INTERNATIONAL INC" +
+"\r\nARTI ARTISAN COMPONENTS INC" +
+"\r\nATSN ARTESYN TECHNOLOGIES INC" +
+"\r\nARTC ARTHROCARE CORP" +
+"\r\nARM ARVINMERITOR INC" +
+"\r\nABG ASBURY AUTOMOTIVE GROUP" +
+"\r\nASCLD ASCENTIAL SOFTWARE CORP" +
+"\r\nASH ASHLAND INC" +
+"\r\nASKJ ASK JEEVES INC" +
+"\r\nASIA ASIAINFO HOLDINGS INC" +
+"\r\nASPM ASPECT MEDICAL SYSTEMS" +
+"\r\nASPT ASPECT COMMUNICATIONS" +
+"\r\nAZPN ASPEN TECHNOLOGY INC" +
+"\r\nASBC ASSOCIATED BANC CORP" +
+"\r\nAEC ASSOCIATED ESTATES RLTY" +
+"\r\nASTE ASTEC INDUSTRIES INC" +
+"\r\nAF ASTORIA FINANCIAL CORP" +
+"\r\nARDI AT ROAD INC" +
+"\r\nASYT ASYST TECHNOLOGIES INC" +
+"\r\nATAR ATARI INC" +
+"\r\nAGIX ATHEROGENICS INC" +
+"\r\nACAI ATLANTIC COAST AIRLINES" +
+"\r\nATML ATMEL CORP" +
+"\r\nATO ATMOS ENERGY CORP" +
+"\r\nATRX ATRIX LABS INC" +
+"\r\nATW ATWOOD OCEANICS INC" +
+"\r\nVOXX AUDIOVOX CORP" +
+"\r\nABTL AUTOBYTEL INC" +
+"\r\nADSK AUTODESK INC" +
+"\r\nALV AUTOLIV INC" +
+"\r\nADP AUTOMATIC DATA PROCESS" +
+"\r\nAN AUTONATION INC" +
+"\r\nAZO AUTOZONE INC" +
+"\r\nAVB AVALONBAY CMNTYS INC" +
+"\r\nAVNX AVANEX CORP" +
+"\r\nAVAN AVANT IMMUNOTHERAPEUTICS" +
+"\r\nAVTR AVATAR HOLDINGS INC" +
+"\r\nAV AVAYA INC" +
+"\r\nAVY AVERY DENNISON CORP" +
+"\r\nAVL AVIALL INC" +
+"\r\nAVID AVID TECHNOLOGY INC" +
+"\r\nAVA AVISTA CORP" +
+"\r\nAVT AVNET INC" +
+"\r\nAVCT AVOCENT CORP" +
+"\r\nAVP AVON PRODUCTS INC" +
+"\r\nACLS AXCELIS TECHNOLOGIES INC" +
+"\r\nAZR AZTAR CORP" +
+"\r\nBBT BB&T CORP" +
+"\r\nBEIQ BEI TECHNOLOGIES INC" +
+"\r\nBHAG BHA GROUP HOLDINGS INC" +
+"\r\nBSG BISYS GROUP INC" +
+"\r\nBJS BJ SERVICES CO" +
+"\r\nBJ BJS WHOLESALE CLUB INC" +
+"\r\nBOKF BOK FINANCIAL CORP" +
+"\r\nBRT BRT REALTY TRUST" +
+"\r\nBRE BRE PROPERTIES INC" +
+"\r\nBSBN BSB BANCORP" +
+"\r\nBMC BMC SOFTWARE INC" +
+"\r\nBHI BAKER HUGHES INC" +
+"\r\nBEZ BALDOR ELECTRIC CO" +
+"\r\nBWINB BALDWIN & LYONS INC" +
+"\r\nBLL BALL CORP" +
+"\r\nBFT BALLY TOTAL FITNESS" +
+"\r\nBANF BANCFIRST CORP" +
+"\r\nBXS BANCORPSOUTH INC" +
+"\r\nBTFG BANCTRUST FINANCIAL GRP" +
+"\r\nBDG BANDAG INC" +
+"\r\nBAC BANK OF AMERICA CORP" +
+"\r\nGRAN BANK OF GRANITE CORP" +
+"\r\nBOH BANK OF HAWAII CORP" +
+"\r\nBKMU BANK MUTUAL CORP" +
+"\r\nOZRK BANK OF THE OZARKS INC" +
+"\r\nBK BANK OF NEW YORK CO INC" +
+"\r\nONE BANK ONE CORP" +
+"\r\nBBX BANKATLANTIC BANCORP" +
+"\r\nBNK BANKNORTH GROUP INC" +
+"\r\nRATE BANKRATE INC" +
+"\r\nBKUNA BANKUNITED FINANCIAL" +
+"\r\nBANR BANNER CORP" +
+"\r\nBN BANTA CORP" +
+"\r\nBCR BARD C R INC" +
+"\r\nBKS BARNES & NOBLE INC" +
+"\r\nB BARNES GROUP INC" +
+"\r\nBRL BARR LABORATORIES INC" +
+"\r\nBARZ BARRA INC" +
+"\r\nBSET BASSETT FURNITURE IND" +
+"\r\nBOL BAUSCH & LOMB INC" +
+"\r\nBAX BAXTER INTERNATIONAL INC" +
+"\r\nBVC BAY VIEW CAPITAL CORP" +
+"\r\nBEAS BEA SYSTEMS INC" +
+"\r\nBSC BEAR STEARNS COS INC" +
+"\r\nBE BEARINGPOINT INC" +
+"\r\nBBGI BEASLEY BROADCAST GROUP" +
+"\r\nBZH BEAZER HOMES USA INC" +
+"\r\nBEBE BEBE STORES INC" +
+"\r\nBEC BECKMAN COULTER INC" +
+"\r\nBDX BECTON DICKINSON & CO" +
+"\r\nBBBY BED BATH & BEYOND INC" +
+"\r\nBED BEDFORD PROPERTY INVS" +
+"\r\nBELFB BEL FUSE INC" +
+"\r\nBWC BELDEN INC" +
+"\r\nBLS BELLSOUTH CORP" +
+"\r\nBLC BELO CORP" +
+"\r\nBMS BEMIS INC" +
+"\r\nBHE BENCHMARK ELECTRONICS" +
+"\r\nBNT BENTLEY PHARMACEUTICALS" +
+"\r\nBER BERKLEY W R CORP" +
+"\r\nBHL BERKSHIRE HILLS BANCORP" +
+"\r\nBRY BERRY PETROLEUM CO" +
+"\r\nBBY BEST BUY INC" +
+"\r\nBEV BEVERLY ENTERPRISES" +
+"\r\nBGFV BIG 5 SPORTING GOODS" +
+"\r\nBLI BIG LOTS INC" +
+"\r\nBIO BIO-RAD LABORATORIES INC" +
+"\r\nBGEN BIOGEN INC" +
+"\r\nBMET BIOMET INC" +
+"\r\nBMRN BIOMARIN PHARMACEUTICAL" +
+"\r\nBPUR BIOPURE CORP" +
+"\r\nBLTI BIOLASE TECHNOLOGY INC" +
+"\r\nBSTE BIOSITE INC" +
+"\r\nBREL BIORELIANCE CORP" +
+"\r\nBDK BLACK & DECKER CORP" +
+"\r\nBBOX BLACK BOX CORP" +
+"\r\nBKH BLACK HILLS CORP" +
+"\r\nBLK BLACKROCK INC" +
+"\r\nBL BLAIR CORP" +
+"\r\nHRB BLOCK H & R INC" +
+"\r\nBBI BLOCKBUSTER INC" +
+"\r\nBLT BLOUNT INTERNATIONAL INC" +
+"\r\nRINO BLUE RHINO CORP" +
+"\r\nBTH BLYTH INC" +
+"\r\nBOBE BOB EVANS FARMS INC" +
+"\r\nRST BOCA RESORTS INC" +
+"\r\nBA BOEING CO" +
+"\r\nBCC BOISE CASCADE CORP" +
+"\r\nBBA BOMBAY CO INC" +
+"\r\nBCII BONE CARE INTERNATIONAL" +
+"\r\nBGP BORDERS GROUP INC" +
+"\r\nBWA BORG WARNER INC" +
+"\r\nBORL BORLAND SOFTWARE CORP" +
+"\r\nSAM BOSTON BEER INC" +
+"\r\nBCGI BOSTON COMMUNICATIONS" +
+"\r\nBPFH BOSTON PRIVATE FINANCIAL" +
+"\r\nBXP BOSTON PROPERTIES INC" +
+"\r\nBSX BOSTON SCIENTIFIC CO" +
+"\r\nBOW BOWATER INC" +
+"\r\nBNE BOWNE & CO INC" +
+"\r\nBYD BOYD GAMING CORP" +
+"\r\nFOB BOYDS COLLECTION LTD" +
+"\r\nBOY BOYKIN LODGING CO" +
+"\r\nBDY BRADLEY PHARMACEUTICALS" +
+"\r\nBRC BRADY CORP" +
+"\r\nBDN BRANDYWINE REALTY TRUST" +
+"\r\nBGG BRIGGS & STRATTON CO" +
+"\r\nBFAM BRIGHT HORIZON FAMILY" +
+"\r\nEAT BRINKER INTERNATIONAL" +
+"\r\nBCO BRINKS CO" +
+"\r\nBMY BRISTOL MYERS SQUIBB" +
+"\r\nBRCM BROADCOM CORP" +
+"\r\nBVSN BROADVISION INC" +
+"\r\nBRCD BROCADE COMMUNICATIONS" +
+"\r\nBHS BROOKFIELD HOMES CORP" +
+"\r\nBRKL BROOKLINE BANCORP INC" +
+"\r\nBRKS BROOKS AUTOMATION INC" +
+"\r\nBKST BROOKSTONE INC" +
+"\r\nBRO BROWN & BROWN INC" +
+"\r\nBF.B BROWN FORMAN CORP" +
+"\r\nTBI BROWN TOM INC" +
+"\r\nBWS BROWN SHOE INC" +
+"\r\nBDAL BRUKER DALTONICS INC" +
+"\r\nBAXS BRUKER AXS INC" +
+"\r\nBC BRUNSWICK CORP" +
+"\r\nBW BRUSH ENGINEERED MAT" +
+"\r\nBMTC BRYN MAWR BANK CORP" +
+"\r\nBKI BUCKEYE TECHNOLOGIES INC" +
+"\r\nBKE BUCKLE INC" +
+"\r\nBMHC BUILDING MATLS HLDG" +
+"\r\nBCF BURLINGTON COAT FACTORY" +
+"\r\nBNI BURLINGTON NORTHERN" +
+"\r\nBR BURLINGTON RESOURCES INC" +
+"\r\nCHP C&D TECHNOLOGIES INC" +
+"\r\nCFFI C&F FINANCIAL CORP" +
+"\r\nCBBI CB BANCSHARES INC" +
+"\r\nCBL CBL & ASSOC PPTYS INC" +
+"\r\nCCCG CCC INFORMATION SVCS" +
+"\r\nCBRL CBRL GROUP INC" +
+"\r\nCCBT CCBT FINANCIAL COS INC" +
+"\r\nCCBL C COR NET CORP" +
+"\r\nCDI CDI CORP" +
+"\r\nCDWC CDW CORP" +
+"\r\nCEC CEC ENTMT INC" +
+"\r\nCITZ CFS BANCORP INC" +
+"\r\nCHG CH ENERGY GROUP INC" +
+"\r\nCHRW C H ROBINSON WORLDWIDE" +
+"\r\nCI CIGNA CORP" +
+"\r\nCIT CIT GROUP INC" +
+"\r\nCKR CKE RESTAURANTS INC" +
+"\r\nCNL CLECO CORP" +
+"\r\nCMGI CMGI INC" +
+"\r\nCMS CMS ENERGY CORP" +
+"\r\nCPY CPI CORP" +
+"\r\nCSS CSS INDUSTRIES INC" +
+"\r\nCAO CSK AUTO CORP" +
+"\r\nCNA CNA FINANCIAL CORP" +
+"\r\nCCNE CNB FINANCIAL CORP" +
+"\r\nSUR CNA SURETY CORP" +
+"\r\nCNF CNF INC" +
+"\r\nCNET CNET NETWORKS INC" +
+"\r\nCSGS CSG SYSTEMS INTL INC" +
+"\r\nCSX CSX CORP" +
+"\r\nCTCI CT COMMUNICATIONS INC" +
+"\r\nCTS CTS CORP" +
+"\r\nCUNO CUNO INC" +
+"\r\nCVBF CVB FINANCIAL CORP" +
+"\r\nCVS CVS CORP" +
+"\r\nCVTX CV THERAPEUTICS INC" +
+"\r\nCVC CABLEVISION SYSTEMS CORP" +
+"\r\nCDT CABLE DESIGN TECHNOLOGY" +
+"\r\nCBT CABOT CORP" +
+"\r\nCOG CABOT OIL & GAS CORP" +
+"\r\nCCMP CABOT MICROELECTRONICS" +
+"\r\nCAI CACI INTERNATIONAL INC" +
+"\r\nCDN CADENCE DESIGN SYSTEMS" +
+"\r\nCDIS CAL DIVE INTERNATIONAL" +
+"\r\nCCC CALGON CARBON CORP" +
+"\r\nCPKI CALIFORNIA PIZZA KITCHEN" +
+"\r\nCWT CALIFORNIA WTR SVC GRP" +
+"\r\nELY CALLAWAY GOLF CO" +
+"\r\nCPN CALPINE CORP" +
+"\r\nCBM CAMBREX CORP" +
+"\r\nCAFI CAMCO FINANCIAL CORP" +
+"\r\nCAC CAMDEN NATIONAL CORP" +
+"\r\nCPT CAMDEN PROPERTY TRUST" +
+"\r\nCPB CAMPBELL SOUP CO" +
+"\r\nCLZR CANDELA CORP" +
+"\r\nCMN CANTEL MEDICAL CORP" +
+"\r\nCCBG CAPITAL CITY BANK GROUP" +
+"\r\nCARS CAPITAL AUTOMOTIVE REIT" +
+"\r\nCCOW CAPITAL CORP OF THE WEST" +
+"\r\nCOF CAPITAL ONE FINANCIAL" +
+"\r\nCBC CAPITOL BANCORP LTD" +
+"\r\nCFFN CAPITOL FEDERAL FINL" +
+"\r\nCMO CAPSTEAD MORTGAGE CORP" +
+"\r\nCRR CARBO CERAMICS INC" +
+"\r\nCSAR CARAUSTAR INDUSTRIES INC" +
+"\r\nDFIB CARDIAC SCIENCE INC" +
+"\r\nCAH CARDINAL HEALTH INC" +
+"\r\nCDIC CARDIODYNAMICS INTL CORP" +
+"\r\nCECO CAREER EDUCATION CORP" +
+"\r\nCMX CAREMARK RX INC" +
+"\r\nCSL CARLISLE COS INC" +
+"\r\nKMX CARMAX INC" +
+"\r\nCKEC CARMIKE CINEMAS INC" +
+"\r\nCRS CARPENTER TECHNOLOGY" +
+"\r\nCRE CARRAMERICA REALTY CORP" +
+"\r\nCACB CASCADE BANCORP" +
+"\r\nCAE CASCADE CORP" +
+"\r\nCGC CASCADE NATURAL GAS CORP" +
+"\r\nCWST CASELLA WASTE SYSTEMS" +
+"\r\nCASY CASEYS GENERAL STORES" +
+"\r\nPWN CASH AMERICA INTL INC" +
+"\r\nCMRG CASUAL MALE RETAIL GROUP" +
+"\r\nPOS CATALINA MARKETING CORP" +
+"\r\nCATT CATAPULT COMMUNICATIONS" +
+"\r\nCDX CATELLUS DEV CORP" +
+"\r\nCAT CATERPILLAR INC" +
+"\r\nCATY CATHAY BANCORP INC" +
+"\r\nCTR CATO CORP" +
+"\r\nCAVB CAVALRY BANCORP INC" +
+"\r\nCEGE CELL GENESYS INC" +
+"\r\nCTIC CELL THERAPEUTICS INC" +
+"\r\nCELG CELGENE CORP" +
+"\r\nCD CENDANT CORP" +
+"\r\nCYCL CENTENNIAL COMM CORP" +
+"\r\nCNTE CENTENE CORP" +
+"\r\nCNBC CENTER BANCORP INC" +
+"\r\nCLFC CENTER FINANCIAL CORP" +
+"\r\nCNT CENTERPOINT PPTYS TRUST" +
+"\r\nCNP CENTERPOINT ENERGY INC" +
+"\r\nCTX CENTEX CORP" +
+"\r\nCTLM CENTILLIUM COMM INC" +
+"\r\nCXP CENTEX CONSTRUCTION PROD" +
+"\r\nCCBN CENTRAL COAST BANCORP" +
+"\r\nCEDC CENTRAL EUROPEAN DISTRIB" +
+"\r\nCENT CENTRAL GARDEN & PET CO" +
+"\r\nCPF CENTRAL PACIFIC FINL" +
+"\r\nCPC CENTRAL PARKING CORP" +
+"\r\nCV CENTRAL VERMONT PUB SVC" +
+"\r\nCENX CENTURY ALUMINUM CO" +
+"\r\nCNBKA CENTURY BANCORP INC" +
+"\r\nCBIZ CENTURY BUSINESS SVC" +
+"\r\nCTL CENTURYTEL INC" +
+"\r\nCEPH CEPHALON INC" +
+"\r\nCPHD CEPHEID INC" +
+"\r\nCRDN CERADYNE INC" +
+"\r\nCEN CERIDIAN CORP" +
+"\r\nCERN CERNER CORP" +
+"\r\nCEY CERTEGY INC" +
+"\r\nCERS CERUS CORP" +
+"\r\nCHB CHAMPION ENTERPRISES INC" +
+"\r\nCRAI CHARLES RIVER ASSOCIATES" +
+"\r\nCRL CHARLES RIVER LABS INTL" +
+"\r\nCF CHARTER ONE FINANCIAL" +
+"\r\nCHC CHARTER MUN MTG ACCEPT" +
+"\r\nCHIC CHARLOTTE RUSSE HLDG" +
+"\r\nCHRS CHARMING SHOPPES INC" +
+"\r\nCHTR CHARTER COMMUNICATIONS" +
+"\r\nCHFN CHARTER FINANCIAL CORP" +
+"\r\nCPJ CHATEAU COMMUNITIES INC" +
+"\r\nCHTT CHATTEM INC" +
+"\r\nCKFR CHECKFREE CORP" +
+"\r\nCKP CHECKPOINT SYSTEMS INC" +
+"\r\nCAKE CHEESECAKE FACTORY INC" +
+"\r\nCPG CHELSEA PROPERTY GROUP" +
+"\r\nCHFC CHEMICAL FINANCIAL CORP" +
+"\r\nCHKE CHEROKEE INC" +
+"\r\nCSK CHESAPEAKE CORP" +
+"\r\nCHK CHESAPEAKE ENERGY CORP" +
+"\r\nCPK CHESAPEAKE UTILS CORP" +
+"\r\nCVX CHEVRONTEXACO CORP" +
+"\r\nCME CHICAGO MERCANTILE HLDGS" +
+"\r\nCHGO CHICAGO PIZZA & BREWERY" +
+"\r\nCHS CHICOS FAS INC" +
+"\r\nPLCE CHILDRENS PLACE RETAIL" +
+"\r\nCHPC CHIPPAC INC" +
+"\r\nCHH CHOICE HOTELS INTL INC" +
+"\r\nCQB CHIQUITA BRANDS INTL INC" +
+"\r\nCHIR CHIRON CORP" +
+"\r\nCHZ CHITTENDEN CORP" +
+"\r\nCPS CHOICEPOINT INC" +
+"\r\nCTEC CHOLESTECH CORP" +
+"\r\nCBK CHRISTOPHER & BANKS CORP" +
+"\r\nCHMD CHRONIMED INC" +
+"\r\nCB CHUBB CORP" +
+"\r\nCHD CHURCH & DWIGHT INC" +
+"\r\nCHDN CHURCHILL DOWNS INC" +
+"\r\nCBR CIBER INC" +
+"\r\nCIEN CIENA CORP" +
+"\r\nCIMA CIMA LABS INC" +
+"\r\nXEC CIMAREX ENERGY CO" +
+"\r\nCBB CINCINNATI BELL INC" +
+"\r\nCINF CINCINNATI FINANCIAL" +
+"\r\nCIN CINERGY CORP" +
+"\r\nCIPH CIPHERGEN BIOSYSTEMS INC" +
+"\r\nCC CIRCUIT CITY STORES INC" +
+"\r\nCIR CIRCOR INTERNATIONAL INC" +
+"\r\nCRUS CIRRUS LOGIC INC" +
+"\r\nCSCO CISCO SYSTEMS INC" +
+"\r\nCTAS CINTAS CORP" +
+"\r\nC CITIGROUP INC" +
+"\r\nCBCF CITIZENS BANKING CORP" +
+"\r\nCZN CITIZENS COMMUNICATIONS" +
+"\r\nCTZN CITIZENS FIRST BANCORP" +
+"\r\nCIA CITIZENS INC" +
+"\r\nCSBC CITIZENS SOUTH BANKING" +
+"\r\nCTXS CITRIX SYSTEMS INC" +
+"\r\nCTBK CITY BANK" +
+"\r\nCHCO CITY HOLDING CO" +
+"\r\nCYN CITY NATIONAL CORP" +
+"\r\nCLE CLAIRES STORES INC" +
+"\r\nCLC CLARCOR INC" +
+"\r\nCLK CLARK INC" +
+"\r\nCMH CLAYTON HOMES INC" +
+"\r\nCLHB CLEAN HARBORS INC" +
+"\r\nCCU CLEAR CHANNEL COMM INC" +
+"\r\nCLF CLEVELAND CLIFFS INC" +
+"\r\nCLX CLOROX CO" +
+"\r\nCLSR CLOSURE MEDICAL CORP" +
+"\r\nCOH COACH INC" +
+"\r\nCOA COACHMEN INDUSTRIES INC" +
+"\r\nCBSA COASTAL BANCORP INC" +
+"\r\nCFCP COASTAL FINANCIAL CORP" +
+"\r\nCBZ COBALT CORP" +
+"\r\nCOBZ COBIZ INC" +
+"\r\nCOKE COCA COLA BOTTLING" +
+"\r\nKO COCA COLA CO" +
+"\r\nCCE COCA COLA ENTERPRISE" +
+"\r\nCDE COEUR D ALENE MINES CORP" +
+"\r\nCGNX COGNEX CORP" +
+"\r\nCTSH COGNIZANT TECH SOLUTIONS" +
+"\r\nCOHR COHERENT INC" +
+"\r\nCOHU COHU INC" +
+"\r\nCSTR COINSTAR INC" +
+"\r\nCWTR COLDWATER CREEK INC" +
+"\r\nCNJ COLE NATIONAL CORP" +
+"\r\nKCP COLE KENNETH PRODTNS" +
+"\r\nCL COLGATE PALMOLIVE CO" +
+"\r\nCGPI COLLAGENEX PHARMACEUTCLS" +
+"\r\nCKC COLLINS & AIKMAN CORP" +
+"\r\nCNB COLONIAL BANCGROUP INC" +
+"\r\nCLP COLONIAL PROPERTIES TR" +
+"\r\nCBMD COLUMBIA BANCORP" +
+"\r\nCBBO COLUMBIA BANCORP" +
+"\r\nCOLB COLUMBIA BKG SYSTEM INC" +
+"\r\nCOB COLUMBIA LABS INC" +
+"\r\nCOLM COLUMBIA SPORTSWEAR CO" +
+"\r\nCMCSA COMCAST CORP" +
+"\r\nCMA COMERICA INC" +
+"\r\nCBH COMMERCE BANCORP INC" +
+"\r\nCBSH COMMERCE BANCSHARES INC" +
+"\r\nCGI COMMERCE GROUP INC" +
+"\r\nCLBK COMMERCIAL BANKSHARES" +
+"\r\nCCBI COMMERCIAL CAP BANCORP" +
+"\r\nCFB COMMERCIAL FEDERAL CORP" +
+"\r\nCMC COMMERCIAL METALS CO" +
+"\r\nNNN COMMERCIAL NET LEASE" +
+"\r\nCTCO COMMONWEALTH TEL ENT" +
+"\r\nCTV COMMSCOPE INC" +
+"\r\nCBNV COMMUNITY BK NORTHN VA" +
+"\r\nCBU COMMUNITY BANK SYSTEMS" +
+"\r\nCMTY COMMUNITY BANKS INC" +
+"\r\nCYH COMMUNITY HEALTH SYSTEMS" +
+"\r\nCFBX COMMUNITY FIRST BANK" +
+"\r\nCTBI COMMUNITY TRUST BANCORP" +
+"\r\nCBSS COMPASS BANCSHARES INC" +
+"\r\nCMPC COMPUCOM SYSTEMS INC" +
+"\r\nCCRT COMPUCREDIT CORP" +
+"\r\nCA COMPUTER ASSOCIATES INTL" +
+"\r\nCMNT COMPUTER NETWORK TECH" +
+"\r\nCPSI COMPUTER PROGRAMS & SYS" +
+"\r\nCSC COMPUTER SCIENCES CORP" +
+"\r\nCPWR COMPUWARE CORP" +
+"\r\nCRK COMSTOCK RESOURCES INC" +
+"\r\nCMTL COMTECH TELECOMM" +
+"\r\nCMVT COMVERSE TECHNOLOGY" +
+"\r\nCAG CONAGRA FOODS INC" +
+"\r\nCHRZ COMPUTER HORIZONS CORP" +
+"\r\nCPTS CONCEPTUS INC" +
+"\r\nLENS CONCORD CAMERA CORP" +
+"\r\nCCRD CONCORD COMMUNICATIONS" +
+"\r\nCE CONCORD EFS INC" +
+"\r\nCNQR CONCUR TECHNOLOGIES INC" +
+"\r\nCCUR CONCURRENT COMPUTER" +
+"\r\nCNXT CONEXANT SYSTEMS INC" +
+"\r\nCNMD CONMED CORP" +
+"\r\nSBMC CONNECTICUT BANCSHARES" +
+"\r\nCTWS CONNECTICUT WATER SVC" +
+"\r\nCNCT CONNETICS CORP" +
+"\r\nCOP CONOCOPHILLIPS" +
+"\r\nCNX CONSOL ENERGY INC" +
+"\r\nED CONSOLIDATED EDISON INC" +
+"\r\nCGX CONSOLIDATED GRAPHIC" +
+"\r\nCTO CONSOLIDATED TOMOKA LAND" +
+"\r\nSTZ CONSTELLATION BRANDS" +
+"\r\nCEG CONSTELLATION ENERGY GRP" +
+"\r\nCAL CONTINENTAL AIRLINES INC" +
+"\r\nCNVR CONVERA CORP" +
+"\r\nCVG CONVERGYS CORP" +
+"\r\nCAM COOPER CAMERON CORP" +
+"\r\nCOO COOPER COMPANIES INC" +
+"\r\nCTB COOPER TIRE & RUBBER CO" +
+"\r\nRKY COORS ADOLPH CO" +
+"\r\nCPRT COPART INC" +
+"\r\nCOCO CORINTHIAN COLLEGES INC" +
+"\r\nCRXA CORIXA CORP" +
+"\r\nCPO CORN PRODS INTERNATIONAL" +
+"\r\nCRN CORNELL COMPANIES INC" +
+"\r\nTCR CORNERSTONE RLTY INC TR" +
+"\r\nGLW CORNING INC" +
+"\r\nEXBD CORPORATE EXECUTIVE" +
+"\r\nOFC CORPORATE OFFICE PPTYS" +
+"\r\nCPV CORRECTIONAL PPTYS TRUST" +
+"\r\nCXW CORRECTIONS CORP OF AMER" +
+"\r\nCORS CORUS BANKSHARES INC" +
+"\r\nCRVL CORVEL CORP" +
+"\r\nCORV CORVIS CORP" +
+"\r\nCPWM COST PLUS INC" +
+"\r\nCOST COSTCO WHOLESALE CORP" +
+"\r\nCSGP COSTAR GROUP INC" +
+"\r\nCFC COUNTRYWIDE FINANCIAL" +
+"\r\nCRRC COURIER CORP" +
+"\r\nCUZ COUSINS PROPERTIES INC" +
+"\r\nCVD COVANCE INC" +
+"\r\nCVTI COVENANT TRANS INC" +
+"\r\nCVH COVENTRY HEALTH CARE" +
+"\r\nCOX COX COMMUNICATIONS INC" +
+"\r\nCXR COX RADIO INC" +
+"\r\nCR CRANE CO" +
+"\r\nCRD.B CRAWFORD & CO" +
+"\r\nCRAY CRAY INC" +
+"\r\nCMOS CREDENCE SYSTEMS CORP" +
+"\r\nCACC CREDIT ACCEPTANCE CORP" +
+"\r\nCREE CREE INC" +
+"\r\nCEI CRESCENT REAL ESTATE" +
+"\r\nCMM CRIIMI MAE INC" +
+"\r\nCK CROMPTON CORP" +
+"\r\nCCRN CROSS COUNTRY HEALTHCARE" +
+"\r\nCWN CROWN AMERN RLTY TR" +
+"\r\nCCI CROWN CASTLE INTL CORP" +
+"\r\nCCK CROWN HOLDINGS INC" +
+"\r\nCRWN CROWN MEDIA HOLDINGS INC" +
+"\r\nCRY CRYOLIFE INC" +
+"\r\nCTMI CTI MOLECULAR IMAGING" +
+"\r\nCUB CUBIC CORP" +
+"\r\nCBST CUBIST PHARMACEUTICALS" +
+"\r\nCFR CULLEN FROST BANKERS" +
+"\r\nCUM CUMMINS INC" +
+"\r\nCMLS CUMULUS MEDIA INC" +
+"\r\nCURE CURATIVE HEALTH SVCS INC" +
+"\r\nCRGN CURAGEN CORP" +
+"\r\nCW CURTISS WRIGHT CORP" +
+"\r\nCFW CYBERGUARD CORP" +
+"\r\nCYBX CYBERONICS INC" +
+"\r\nCYMI CYMER INC" +
+"\r\nCY CYPRESS SEMICONDUCTOR" +
+"\r\nCYT CYTEC INDUSTRIES INC" +
+"\r\nDECC D & E COMMUNICATIONS INC" +
+"\r\nDKWD D & K HEALTHCARE RES INC" +
+"\r\nCYTC CYTYC CORP" +
+"\r\nDHB DHB INDUSTRIES INC" +
+"\r\nDJO DJ ORTHOPEDICS INC" +
+"\r\nDPL DPL INC" +
+"\r\nDQE DQE INC" +
+"\r\nDRS DRS TECHNOLOGIES INC" +
+"\r\nDHI D R HORTON INC" +
+"\r\nDST DST SYSTEMS INC" +
+"\r\nDSPG DSP GROUP INC" +
+"\r\nDTE DTE ENERGY CO" +
+"\r\nDVI DVI INC" +
+"\r\nDADE DADE BEHRING HLDGS INC" +
+"\r\nDAKT DAKTRONICS INC" +
+"\r\nDCN DANA CORP" +
+"\r\nDHR DANAHER CORP" +
+"\r\nDRI DARDEN RESTAURANTS INC" +
+"\r\nDAR DARLING INTERNATIONAL" +
+"\r\nDSCP DATASCOPE CORP" +
+"\r\nDSTM DATASTREAM SYSTEMS INC" +
+"\r\nDAB DAVE & BUSTERS INC" +
+"\r\nDVA DAVITA INC" +
+"\r\nDF DEAN FOODS COMPANY" +
+"\r\nDEBS DEB SHOPS INC" +
+"\r\nDCGN DECODE GENETICS INC" +
+"\r\nDE DEERE & CO" +
+"\r\nDLI DEL LABORATORIES INC" +
+"\r\nDLM DEL MONTE FOODS CO" +
+"\r\nDELL DELL COMPUTER CORP" +
+"\r\nDPH DELPHI CORP" +
+"\r\nDFG DELPHI FINANCIAL GRP INC" +
+"\r\nDLP DELTA & PINE LAND CO" +
+"\r\nDAL DELTA AIR LINES INC" +
+"\r\nDEL DELTIC TIMBER CORP" +
+"\r\nDNR DENBURY RESOURCES INC" +
+"\r\nDLX DELUXE CORP" +
+"\r\nDRTE DENDRITE INTERNATIONAL" +
+"\r\nDNDN DENDREON CORP" +
+"\r\nXRAY DENTSPLY INTERNATIONAL" +
+"\r\nDFS DEPARTMENT 56 INC" +
+"\r\nDDR DEVELOPERS DIVERSIFIED" +
+"\r\nDVN DEVON ENERGY CORP" +
+"\r\nDV DEVRY INC" +
+"\r\nDP DIAGNOSTIC PRODUCTS CORP" +
+"\r\nDL DIAL CORP" +
+"\r\nDO DIAMOND OFFSHR DRILLING" +
+"\r\nDKS DICKS SPORTING GOODS INC" +
+"\r\nDBD DIEBOLD INC" +
+"\r\nDIGE DIGENE CORP" +
+"\r\nDMRC DIGIMARC CORP" +
+"\r\nDGIN DIGITAL INSIGHT CORP" +
+"\r\nDRIV DIGITAL RIVER INC" +
+"\r\nDTAS DIGITAS INC" +
+"\r\nDTHK DIGITALTHINK INC" +
+"\r\nDGIT DIGITAL GENERATION SYS" +
+"\r\nDCOM DIME CMNTY BANCSHARES" +
+"\r\nDDS DILLARDS INC" +
+"\r\nDMN DIMON INC" +
+"\r\nDIOD DIODES INC" +
+"\r\nDNEX DIONEX CORP" +
+"\r\nDSCO DISCOVERY LABORATORIES" +
+"\r\nDIS DISNEY WALT CO" +
+"\r\nDITC DITECH COMMUNICATIONS" +
+"\r\nDVSA DIVERSA CORP" +
+"\r\nDCEL DOBSON COMMUNICATIONS CO" +
+"\r\nDCTM DOCUMENTUM INC" +
+"\r\nDG DOLLAR GENERAL CORP" +
+"\r\nDTG DOLLAR THRIFTY AUTO" +
+"\r\nDLTR DOLLAR TREE STORES INC" +
+"\r\nDHOM DOMINION HOMES INC" +
+"\r\nD DOMINION RESOURCES INC" +
+"\r\nDCI DONALDSON INC" +
+"\r\nDGICA DONEGAL GROUP INC" +
+"\r\nDNY DONNELLEY R R & SONS CO" +
+"\r\nDRL DORAL FINANCIAL CORP" +
+"\r\nHIL DOT HILL SYSTEMS CORP" +
+"\r\nDCLK DOUBLECLICK INC" +
+"\r\nDOVP DOV PHARMACEUTICAL INC" +
+"\r\nDOV DOVER CORP" +
+"\r\nDDE DOVER DOWNS GAMING & ENT" +
+"\r\nDVD DOVER MOTORSPORTS INC" +
+"\r\nDOW DOW CHEMICAL CO" +
+"\r\nDJ DOW JONES & CO INC" +
+"\r\nDSL DOWNEY FINANCIAL CORP" +
+"\r\nDBRN DRESS BARN INC" +
+"\r\nDW DREW INDUSTRIES INC" +
+"\r\nDRXR DREXLER TECHNOLOGY CORP" +
+"\r\nDRQ DRIL-QUIP INC" +
+"\r\nDSCM DRUGSTORE COM INC" +
+"\r\nDD DU PONT E I DE NEMOURS" +
+"\r\nDRD DUANE READE INC" +
+"\r\nDCO DUCOMMUN INC" +
+"\r\nDUK DUKE ENERGY CORP" +
+"\r\nDRE DUKE REALTY CORP" +
+"\r\nDNB DUN & BRADSTREET CORP" +
+"\r\nDRRA DURA AUTOMOTIVE SYSTEM" +
+"\r\nDPMI DUPONT PHOTOMASKS INC" +
+"\r\nDRTK DURATEK INC" +
+"\r\nDRRX DURECT CORP" +
+"\r\nDY DYCOM INDUSTRIES INC" +
+"\r\nDYII DYNACQ INTERNATIONAL INC" +
+"\r\nDYN DYNEGY INC" +
+"\r\nEAGL EGL INC" +
+"\r\nEELN E-LOAN INC" +
+"\r\nEMC E M C CORP" +
+"\r\nEMCI EMC INS GROUP INC" +
+"\r\nELMG EMS TECHNOLOGIES INC" +
+"\r\nESV ENSCO INTERNATIONAL INC" +
+"\r\nEOG EOG RESOURCES INC" +
+"\r\nEPIX EPIX MEDICAL INC" +
+"\r\nEPNY E PIPHANY INC" +
+"\r\nEPIQ EPIQ SYSTEMS INC" +
+"\r\nESBF ESB FINANCIAL CORP" +
+"\r\nESST ESS TECHNOLOGY INC" +
+"\r\nET E TRADE GROUP INC" +
+"\r\nEXCO EXCO RESOURCES INC" +
+"\r\nELNK EARTHLINK INC" +
+"\r\nEWBC EAST WEST BANCORP INC" +
+"\r\nEVBS EASTERN VIRGINIA BNKSHRS" +
+"\r\nEGP EASTGROUP PROPERTIES INC" +
+"\r\nEMN EASTMAN CHEMICAL CO" +
+"\r\nEK EASTMAN KODAK CO" +
+"\r\nETN EATON CORP" +
+"\r\nEV EATON VANCE CORP" +
+"\r\nEBAY EBAY INC" +
+"\r\nELON ECHELON CORP" +
+"\r\nDISH ECHOSTAR COMMUNICATIONS" +
+"\r\nECLP ECLIPSYS CORP" +
+"\r\nECL ECOLAB INC" +
+"\r\nECLG ECOLLEGE COM" +
+"\r\nEIX EDISON INTERNATIONAL" +
+"\r\nEDO EDO CORP" +
+"\r\nEDMC EDUCATION MGMT CORP" +
+"\r\nJDEC J D EDWARDS & CO" +
+"\r\nAGE EDWARDS AG INC" +
+"\r\nEW EDWARDS LIFESCIENCES" +
+"\r\nEFDS EFUNDS CORP" +
+"\r\nEP EL PASO CORP" +
+"\r\nEE EL PASO ELECTRIC CO" +
+"\r\nELRC ELECTRO RENT CORP" +
+"\r\nESIOE ELECTRO SCIENTIFIC INDS" +
+"\r\nERTS ELECTRONIC ARTS INC" +
+"\r\nEDS ELECTRONIC DATA SYSTEMS" +
+"\r\nELBO ELECTRONICS BOUTIQUE" +
+"\r\nEFII ELECTRONICS FOR IMAGING" +
+"\r\nRDEN ELIZABETH ARDEN INC" +
+"\r\nELK ELKCORP" +
+"\r\nPERY ELLIS PERRY INTL INC" +
+"\r\nEMBT EMBARCADERO TECHNOLOGY" +
+"\r\nEME EMCOR GROUP INC" +
+"\r\nEMR EMERSON ELECTRIC CO" +
+"\r\nMSN EMERSON RADIO CORP" +
+"\r\nEMMS EMMIS COMMUNICATIONS" +
+"\r\nEDE EMPIRE DISTRICT ELECTRIC" +
+"\r\nELX EMULEX CORP" +
+"\r\nEAC ENCORE ACQUISITION CO" +
+"\r\nWIRE ENCORE WIRE CORP" +
+"\r\nENCY ENCYSIVE PHARMACEUTICALS" +
+"\r\nENDP ENDO PHARMACEUTICALS" +
+"\r\nENER ENERGY CONVERSION DEVICE" +
+"\r\nEGN ENERGEN CORP" +
+"\r\nEAS ENERGY EAST CORP" +
+"\r\nENR ENERGIZER HOLDINGS INC" +
+"\r\nEPL ENERGY PARTNERS LTD" +
+"\r\nEC ENGELHARD CORP" +
+"\r\nEASI ENGINEERED SUPPORT SYS" +
+"\r\nENSI ENERGYSOUTH INC" +
+"\r\nEBF ENNIS BUSINESS FORMS INC" +
+"\r\nNPO ENPRO INDUSTRIES INC" +
+"\r\nESGR ENSTAR GROUP INC" +
+"\r\nENTG ENTEGRIS INC" +
+"\r\nETS ENTERASYS NETWORKS INC" +
+"\r\nETM ENTERCOM COMMUNICATIONS" +
+"\r\nETR ENTERGY CORP" +
+"\r\nEPR ENTERTAINMENT PPTYS TR" +
+"\r\nEVC ENTRAVISION COMM CORP" +
+"\r\nENTU ENTRUST INC" +
+"\r\nENZN ENZON PHARMACEUTICALS" +
+"\r\nENZ ENZO BIOCHEM INC" +
+"\r\nELAB EON LABS INC" +
+"\r\nEPIC EPICOR SOFTWARE CORP" +
+"\r\nEFX EQUIFAX INC" +
+"\r\nEQT EQUITABLE RESOURCES INC" +
+"\r\nENN EQUITY INNS INC" +
+"\r\nEOP EQUITY OFFICE PPTYS TR" +
+"\r\nEQY EQUITY ONE INC" +
+"\r\nEQR EQUITY RESIDENTIAL" +
+"\r\nERES ERESEARCHTECHNOLOGY INC" +
+"\r\nERIE ERIE INDEMNITY CO" +
+"\r\nESE ESCO TECHNOLOGIES INC" +
+"\r\nESPD ESPEED INC" +
+"\r\nESPR ESPERION THERAPEUTICS" +
+"\r\nESS ESSEX PROPERTY TRUST INC" +
+"\r\nESL ESTERLINE TECHNOLOGIES" +
+"\r\nETH ETHAN ALLEN INTERIORS" +
+"\r\nEY ETHYL CORP" +
+"\r\nEEFT EURONET WORLDWIDE INC" +
+"\r\nEVG EVERGREEN RESOURCES INC" +
+"\r\nEVRT EVERTRUST FINANCIAL GRP" +
+"\r\nEXAS EXACT SCIENCES CORP" +
+"\r\nEXAR EXAR CORP" +
+"\r\nEXAC EXACTECH INC" +
+"\r\nXLTC EXCEL TECHNOLOGY INC" +
+"\r\nEXJF EXCHANGE NATL BANCSHARES" +
+"\r\nEXC EXELON CORP" +
+"\r\nEXEL EXELIXIS INC" +
+"\r\nEXPE EXPEDIA INC" +
+"\r\nEXPD EXPEDITORS INTL OF WASH" +
+"\r\nESRX EXPRESS SCRIPTS INC" +
+"\r\nXJT EXPRESSJET HOLDINGS INC" +
+"\r\nESA EXTENDED STAY AMERICA" +
+"\r\nEXTR EXTREME NETWORKS INC" +
+"\r\nEXLT EXULT INC" +
+"\r\nXOM EXXON MOBIL CORP" +
+"\r\nFMBN F&M BANCORP" +
+"\r\nFFG FBL FINANCIAL GROUP INC" +
+"\r\nFEIC FEI CO" +
+"\r\nFFLC FFLC BANCORP INC" +
+"\r\nFLIR FLIR SYSTEMS INC" +
+"\r\nFMC FMC CORP" +
+"\r\nFTI FMC TECHNOLOGIES INC" +
+"\r\nFMCO FMS FINANCIAL CORP" +
+"\r\nFNBN FNB CORP" +
+"\r\nFBAN FNB CORP" +
+"\r\nFPL FPL GROUP INC" +
+"\r\nFTDI FTD INC" +
+"\r\nFNBP F N B CORP" +
+"\r\nFCN FTI CONSULTING INC" +
+"\r\nFDS FACTSET RESEARCH SYSTEMS" +
+"\r\nFIC FAIR ISAAC CORP" +
+"\r\nFA FAIRCHILD CORP" +
+"\r\nFCS FAIRCHILD SEMICONDUCTOR" +
+"\r\nFALC FALCONSTOR SOFTWARE" +
+"\r\nFDO FAMILY DOLLAR STORES" +
+"\r\nFRGO FARGO ELECTRONICS INC" +
+"\r\nFARM FARMER BROS CO" +
+"\r\nFFKT FARMERS CAPITAL BK CORP" +
+"\r\nFAST FASTENAL CO" +
+"\r\nAGM FEDERAL AGRIC MTG CO" +
+"\r\nFRE FEDERAL HOME LN MTG" +
+"\r\nFNM FEDERAL NATL MTG ASSOC" +
+"\r\nFRT FEDERAL REALTY INVT" +
+"\r\nFSS FEDERAL SIGNAL CORP" +
+"\r\nFD FEDERATED DEPT STORE" +
+"\r\nFII FEDERATED INVESTORS INC" +
+"\r\nFDX FEDEX CORP" +
+"\r\nFCH FELCOR LODGING TRUST INC" +
+"\r\nFOE FERRO CORP" +
+"\r\nFFIV F5 NETWORKS INC" +
+"\r\nFFFL FIDELITY BANKSHARES INC" +
+"\r\nFNIS FIDELITY NATIONAL SOLTNS" +
+"\r\nFNF FIDELITY NATIONAL FINL" +
+"\r\nFITB FIFTH THIRD BANCORP" +
+"\r\nFILE FILENET CORP" +
+"\r\nFIF FINANCIAL FED CORP" +
+"\r\nFNIN FINANCIAL INDUSTRIES" +
+"\r\nFISI FINANCIAL INSTNS INC" +
+"\r\nFWHT FINDWHAT COM" +
+"\r\nFNSR FINISAR CORP" +
+"\r\nFNLY FINLAY ENTERPRISES INC" +
+"\r\nFINL FINISH LINE INC" +
+"\r\nFACT FIRST ALBANY COS INC" +
+"\r\nFAF FIRST AMERICAN CORP" +
+"\r\nFBP FIRST BANCORP PR" +
+"\r\nFBNC FIRST BANCORP NC" +
+"\r\nFBBC FIRST BELL BANCORP INC" +
+"\r\nBUSE FIRST BUSEY CORP" +
+"\r\nFCTR FIRST CHARTER CORP" +
+"\r\nFCZA FIRST CITIZENS BANC CORP" +
+"\r\nFCNCA FIRST CITIZENS BANCSHRS" +
+"\r\nFCF FIRST COMMONWLTH FINL" +
+"\r\nFCBC FIRST CMNTY BANCSHAR" +
+"\r\nFCBP FIRST COMMUNITY BANCORP" +
+"\r\nFCGI FIRST CONSULTING GROUP" +
+"\r\nFTFC FIRST FEDERAL CAPITAL" +
+"\r\nFFKY FIRST FED FINL CORP KY" +
+"\r\nFDC FIRST DATA CORP" +
+"\r\nFDEF FIRST DEFIANCE FINANCIAL" +
+"\r\nFESX FIRST ESSEX BANCORP" +
+"\r\nFFBC FIRST FINANCIAL BANCORP" +
+"\r\nFFIN FIRST FINL BANKSHARES" +
+"\r\nTHFF FIRST FINANCIAL CORP" +
+"\r\nFFCH FIRST FINANCIAL HOLDINGS" +
+"\r\nFHRX FIRST HORIZON PHARMA" +
+"\r\nFR FIRST INDUSTRIAL RLTY TR" +
+"\r\nFINB FIRST INDIANA CORP" +
+"\r\nFLIC FIRST LONG ISLAND CORP" +
+"\r\nFMFC FIRST M & F CORP" +
+"\r\nFRME FIRST MERCHANTS CORP" +
+"\r\nFMBI FIRST MIDWEST BANCORP" +
+"\r\nFNC FIRST NATIONAL CORP" +
+"\r\nFHCC FIRST HEALTH GROUP CORP" +
+"\r\nFNFG FIRST NIAGARA FINL GRP" +
+"\r\nFOBB FIRST OAK BROOK BANCSHRS" +
+"\r\nFPFC FIRST PLACE FINANCIAL" +
+"\r\nFRC FIRST REPUBLIC BANK" +
+"\r\nFSLA FIRST SENTINEL BANCORP" +
+"\r\nFSNM FIRST STATE BANCORP" +
+"\r\nFSBK FIRST SOUTH BANCORP INC" +
+"\r\nSRCE 1ST SOURCE CORP" +
+"\r\nFTN FIRST TENNESSEE NATIONAL" +
+"\r\nFUNC FIRST UTD CORP" +
+"\r\nFVB FIRST VA BANKS INC" +
+"\r\nFBMI FIRSTBANK CORP" +
+"\r\nFISV FISERV INC" +
+"\r\nFSCI FISHER COMMUNICATIONS" +
+"\r\nFED FIRSTFED FINANCIAL CORP" +
+"\r\nFMER FIRSTMERIT CORP" +
+"\r\nFAB FIRSTFED AMER BANCORP" +
+"\r\nFBC FLAGSTAR BANCORP INC" +
+"\r\nFE FIRSTENERGY CORP" +
+"\r\nFSH FISHER SCIENTIFIC INTL" +
+"\r\nFLAG FLAG FINANCIAL CORP" +
+"\r\nFBF FLEETBOSTON FINANCIAL" +
+"\r\nFLE FLEETWOOD ENTERPRISES" +
+"\r\nFLA FLORIDA EAST COAST INDS" +
+"\r\nFRK FLORIDA ROCK INDUSTRIES" +
+"\r\nFFBK FLORIDAFIRST BANCORP INC" +
+"\r\nFLR FLUOR CORP" +
+"\r\nFLO FLOWERS FOODS INC" +
+"\r\nFLS FLOWSERVE CORP" +
+"\r\nFFIC FLUSHING FINANCIAL CORP" +
+"\r\nFL FOOT LOCKER INC" +
+"\r\nFOOT FOOTHILL INDPT BANCORP" +
+"\r\nFTS FOOTSTAR INC" +
+"\r\nF FORD MOTOR CO" +
+"\r\nFCE.A FOREST CITY ENTRPRS" +
+"\r\nFRX FOREST LABS INC" +
+"\r\nFST FOREST OIL CORP" +
+"\r\nFORR FORRESTER RESEARCH INC" +
+"\r\nFO FORTUNE BRANDS INC" +
+"\r\nFWRD FORWARD AIR CORP" +
+"\r\nFOSL FOSSIL INC" +
+"\r\nFDRY FOUNDRY NETWORKS INC" +
+"\r\nKDE 4 KIDS ENTERTAINMENT INC" +
+"\r\nFOX FOX ENTMT GROUP INC" +
+"\r\nFELE FRANKLIN ELECTRIC CO" +
+"\r\nFNFN FRANKLIN FINANCIAL CORP" +
+"\r\nBEN FRANKLIN RESOURCES INC" +
+"\r\nFRED FREDS INC" +
+"\r\nFMKT FREEMARKETS INC" +
+"\r\nFCX FREEPORT-MCMORAN C&G" +
+"\r\nFMT FREMONT GENERAL CORP" +
+"\r\nFBR FRIEDMAN BILLINGS RAMSEY" +
+"\r\nFRM FRIEDMANS INC" +
+"\r\nFRNT FRONTIER AIRLINES INC" +
+"\r\nFTBK FRONTIER FINANCIAL CORP" +
+"\r\nFTO FRONTIER OIL CORP" +
+"\r\nFCEL FUELCELL ENERGY INC" +
+"\r\nFUL FULLER H B CO" +
+"\r\nFULT FULTON FINANCIAL CORP" +
+"\r\nFBN FURNITURE BRANDS INTL" +
+"\r\nGKSRA G&K SERVICES INC" +
+"\r\nGAF GA FINANCIAL INC" +
+"\r\nGMT GATX CORP" +
+"\r\nGBTB G B & T BANCSHARES INC" +
+"\r\nGBCB GBC BANCORP" +
+"\r\nGSIC GSI COMMERCE INC" +
+"\r\nGTCB GTC BIOTHERAPEUTICS INC" +
+"\r\nGBL GABELLI ASSET MGMT INC" +
+"\r\nGBP GABLES RESIDENTIAL TRUST" +
+"\r\nAJG GALLAGHER ARTHUR J & CO" +
+"\r\nGLYN GALYANS TRADING CO INC" +
+"\r\nGME GAMESTOP CORP" +
+"\r\nGCI GANNETT INC" +
+"\r\nGPS GAP INC" +
+"\r\nGDI GARDNER DENVER INC" +
+"\r\nGRTS GART SPORTS CO" +
+"\r\nIT GARTNER INC" +
+"\r\nGTW GATEWAY INC" +
+"\r\nGET GAYLORD ENTMT CO" +
+"\r\nGPRO GEN-PROBE INC" +
+"\r\nGMST GEMSTAR-TV GUIDE INTL" +
+"\r\nGY GENCORP INC" +
+"\r\nGLGC GENE LOGIC INC" +
+"\r\nGCOR GENENCOR INTERNATIONAL" +
+"\r\nDNA GENENTECH INC" +
+"\r\nGBND GENERAL BINDING CORP" +
+"\r\nBGC GENERAL CABLE CORP" +
+"\r\nGNCMA GENERAL COMMUNICATION" +
+"\r\nGD GENERAL DYNAMICS CORP" +
+"\r\nGE GENERAL ELECTRIC CO" +
+"\r\nGGP GENERAL GROWTH PPTYS INC" +
+"\r\nGIS GENERAL MILLS INC" +
+"\r\nGM GENERAL MOTORS CORP" +
+"\r\nGMH GENERAL MOTORS CL H" +
+"\r\nGCO GENESCO INC" +
+"\r\nGWR GENESEE & WYOMING INC" +
+"\r\nGHVI GENESIS HEALTH VENTURES" +
+"\r\nGNSS GENESIS MICROCHIP INC" +
+"\r\nGNTX GENTEX CORP" +
+"\r\nGLYT GENLYTE GROUP INC" +
+"\r\nGNTA GENTA INC" +
+"\r\nGPC GENUINE PARTS CO" +
+"\r\nGTIV GENTIVA HEALTH SERVICES" +
+"\r\nGENZ GENZYME CORP" +
+"\r\nGGC GEORGIA GULF CORP" +
+"\r\nGP GEORGIA PACIFIC CORP" +
+"\r\nGRB GERBER SCIENTIFIC INC" +
+"\r\nGABC GERMAN AMERICAN BANCORP" +
+"\r\nGERN GERON CORP" +
+"\r\nGYI GETTY IMAGES INC" +
+"\r\nGTY GETTY REALTY CORP" +
+"\r\nGVHR GEVITY HR INC" +
+"\r\nROCK GIBRALTAR STEEL CORP" +
+"\r\nGILD GILEAD SCIENCES INC" +
+"\r\nG GILLETTE CO" +
+"\r\nGBCI GLACIER BANCORP INC" +
+"\r\nGLAD GLADSTONE CAPITAL CORP" +
+"\r\nGLT GLATFELTER" +
+"\r\nGLB GLENBOROUGH REALTY TRUST" +
+"\r\nGRT GLIMCHER REALTY TRUST" +
+"\r\nGLBL GLOBAL INDUSTRIES LTD" +
+"\r\nGISX GLOBAL IMAGING SYSTEMS" +
+"\r\nGPN GLOBAL PAYMENTS INC" +
+"\r\nGEG GLOBAL POWER EQUIPMENT" +
+"\r\nGSPN GLOBESPANVIRATA INC" +
+"\r\nGLDB GOLD BANC CORP INC" +
+"\r\nGLDN GOLDEN TELECOM INC" +
+"\r\nGDW GOLDEN WEST FINANCIAL" +
+"\r\nGS GOLDMAN SACHS GROUP INC" +
+"\r\nGR GOODRICH CORP" +
+"\r\nGT GOODYEAR TIRE & RUBBER" +
+"\r\nGDYS GOODYS FAMILY CLOTHING" +
+"\r\nGRC GORMAN RUPP CO" +
+"\r\nGRA GRACE W R & CO" +
+"\r\nGGG GRACO INC" +
+"\r\nGTI GRAFTECH INTL LTD" +
+"\r\nGWW GRAINGER W W INC" +
+"\r\nGVA GRANITE CONSTR INC" +
+"\r\nGRP GRANT PRIDECO INC" +
+"\r\nGPK GRAPHIC PACKAGING INTL" +
+"\r\nGTN GRAY TELEVISION INC" +
+"\r\nGFR GREAT AMERICAN FINL RES" +
+"\r\nGAP GREAT ATLANTIC & PAC TEA" +
+"\r\nGLK GREAT LAKES CHEM CORP" +
+"\r\nGL GREAT LAKES REIT INC" +
+"\r\nGSBC GREAT SOUTHERN BANCORP" +
+"\r\nGXP GREAT PLAINS ENERGY INC" +
+"\r\nGBBK GREATER BAY BANCORP" +
+"\r\nGFLS GREATER COMMNTY BANCORP" +
+"\r\nGMCR GREEN MTN COFFEE ROASTER" +
+"\r\nGBX GREENBRIER COMPANIES INC" +
+"\r\nGCBS GREENE COUNTY BANCSHARES" +
+"\r\nGPT GREENPOINT FINANCIAL" +
+"\r\nGEF GREIF INC" +
+"\r\nGREY GREY GLOBAL GROUP INC" +
+"\r\nGW GREY WOLF INC" +
+"\r\nGFF GRIFFON CORP" +
+"\r\nGPI GROUP 1 AUTOMOTIVE INC" +
+"\r\nGSOF GROUP 1 SOFTWARE INC" +
+"\r\nGTK GTECH HOLDINGS CORP" +
+"\r\nGES GUESS INC" +
+"\r\nGDT GUIDANT CORP" +
+"\r\nGLFD GUILFORD PHARMACEUTICAL" +
+"\r\nGTRC GUITAR CENTER INC" +
+"\r\nGIFI GULF ISLAND FABRICATION" +
+"\r\nGMRK GULFMARK OFFSHORE INC" +
+"\r\nGSE GUNDLE/SLT ENVIRONMENTAL" +
+"\r\nGYMB GYMBOREE CORP" +
+"\r\nHCA HCA INC" +
+"\r\nHCC HCC INSURANCE HLDGS INC" +
+"\r\nHRP HRPT PROPERTIES TRUST" +
+"\r\nHAE HAEMONETICS CORP" +
+"\r\nHAIN HAIN CELESTIAL GROUP" +
+"\r\nHAL HALLIBURTON CO" +
+"\r\nHAMP HAMPSHIRE GROUP LTD" +
+"\r\nHKF HANCOCK FABRICS INC" +
+"\r\nHBHC HANCOCK HOLDING CO" +
+"\r\nJHF HANCOCK JOHN FINL SVCS" +
+"\r\nHDL HANDLEMAN CO" +
+"\r\nHAND HANDSPRING INC" +
+"\r\nHGR HANGER ORTHOPEDIC GROUP" +
+"\r\nHAFC HANMI FINANCIAL CORP" +
+"\r\nHC HANOVER COMPRESSOR CO" +
+"\r\nHARB HARBOR FLORIDA BANCSHRS" +
+"\r\nJH HARLAND JOHN H CO" +
+"\r\nHDI HARLEY DAVIDSON INC" +
+"\r\nHGIC HARLEYSVILLE GROUP INC" +
+"\r\nHNBC HARLEYSVILLE NATIONAL" +
+"\r\nHAR HARMAN INTERNATIONAL IND" +
+"\r\nHLIT HARMONIC INC" +
+"\r\nHET HARRAHS ENTMT INC" +
+"\r\nHRS HARRIS CORP" +
+"\r\nHPOL HARRIS INTERACTIVE INC" +
+"\r\nHSC HARSCO CORP" +
+"\r\nHHS HARTE HANKS INC" +
+"\r\nHIG HARTFORD FINL SVCS GRP" +
+"\r\nHNR HARVEST NATURAL RES" +
+"\r\nHAS HASBRO INC" +
+"\r\nHVT HAVERTY FURNITURE INC" +
+"\r\nHE HAWAIIAN ELECTRIC INDS" +
+"\r\nHTHR HAWTHORNE FINANCIAL CORP" +
+"\r\nHCSG HEALTHCARE SVCS GRP INC" +
+"\r\nHCP HEALTH CARE PROPERTY INV" +
+"\r\nHMA HEALTH MGMT ASSOC INC" +
+"\r\nHR HEALTHCARE REALTY TRUST" +
+"\r\nHDWR HEADWATERS INC" +
+"\r\nHCN HEALTH CARE REIT INC" +
+"\r\nHLEX HEALTHEXTRAS INC" +
+"\r\nHNT HEALTH NET INC" +
+"\r\nHTV HEARST-ARGYLE TELEVISION" +
+"\r\nHTLD HEARTLAND EXPRESS INC" +
+"\r\nHTLF HEARTLAND FINANCIAL USA" +
+"\r\nHL HECLA MINING CO" +
+"\r\nHEI HEICO CORP" +
+"\r\nHSII HEIDRICK & STRUGGLES" +
+"\r\nHNZ HEINZ H J CO" +
+"\r\nHELX HELIX TECHNOLOGY CORP" +
+"\r\nHP HELMERICH & PAYNE INC" +
+"\r\nJKHY HENRY JACK & ASSOCIATES" +
+"\r\nHTBK HERITAGE COMMERCE CORP" +
+"\r\nHPC HERCULES INC" +
+"\r\nHFWA HERITAGE FINANCIAL CORP" +
+"\r\nHTG HERITAGE PROPERTY INV TR" +
+"\r\nHRLY HERLEY INDUSTRIES INC" +
+"\r\nHSY HERSHEY FOODS CORP" +
+"\r\nHEW HEWITT ASSOCIATES INC" +
+"\r\nHPQ HEWLETT PACKARD CO" +
+"\r\nHXL HEXCEL CORP" +
+"\r\nHITK HI-TECH PHARMACAL INC" +
+"\r\nHIBB HIBBETT SPORTING GOODS" +
+"\r\nHIB HIBERNIA CORP" +
+"\r\nHTCO HICKORY TECH CORP" +
+"\r\nHIW HIGHWOODS PROPERTIES INC" +
+"\r\nHRH HILB ROGAL & HAMILTON CO" +
+"\r\nHB HILLENBRAND INDUSTRIES" +
+"\r\nHLT HILTON HOTELS CORP" +
+"\r\nHSP HISPANIC BROADCASTING" +
+"\r\nHLR HOLLINGER INTERNATIONAL" +
+"\r\nHOC HOLLY CORP" +
+"\r\nHEPH HOLLIS-EDEN PHARMACEUTCL" +
+"\r\nHLYW HOLLYWOOD ENTMT CORP" +
+"\r\nHOLX HOLOGIC INC" +
+"\r\nHD HOME DEPOT INC" +
+"\r\nHME HOME PPTYS OF NEW YORK" +
+"\r\nHOMS HOMESTORE INC" +
+"\r\nHNI HON INDUSTRIES INC" +
+"\r\nHON HONEYWELL INTERNATIONAL" +
+"\r\nHOFT HOOKER FURNITURE CORP" +
+"\r\nHH HOOPER HOLMES INC" +
+"\r\nHMN HORACE MANN EDUCATORS" +
+"\r\nHRZB HORIZON FINANCIAL CORP" +
+"\r\nHOFF HORIZON OFFSHORE INC" +
+"\r\nHCOW HORIZON ORGANIC HOLDING" +
+"\r\nHRL HORMEL FOODS CORP" +
+"\r\nHPT HOSPITALITY PPTYS TRUST" +
+"\r\nHMT HOST MARRIOTT CORP" +
+"\r\nHOTT HOT TOPIC INC" +
+"\r\nTHX HOUSTON EXPLORATION CO" +
+"\r\nHOV HOVNANIAN ENTERPRISES" +
+"\r\nHUB.B HUBBELL INC" +
+"\r\nHCBK HUDSON CITY BANCORP" +
+"\r\nHHGP HUDSON HIGHLAND GROUP" +
+"\r\nHRBT HUDSON RIVER BANCORP INC" +
+"\r\nHU HUDSON UNITED BANCORP" +
+"\r\nHUG HUGHES SUPPLY INC" +
+"\r\nHUM HUMANA INC" +
+"\r\nHGSI HUMAN GENOME SCIENCES" +
+"\r\nHBEK HUMBOLDT BANCORP" +
+"\r\nHTC HUNGARIAN TEL & CABLE" +
+"\r\nJBHT HUNT J B TRANS SVCS" +
+"\r\nHBAN HUNTINGTON BANCSHARES" +
+"\r\nHTCH HUTCHINSON TECHNOLOGY" +
+"\r\nHYDL HYDRIL CO" +
+"\r\nICN ICN PHARMACEUTICALS" +
+"\r\nIDT.C IDT CORP" +
+"\r\nHYC HYPERCOM CORP" +
+"\r\nHYSL HYPERION SOLUTIONS CORP" +
+"\r\nIRW IBT BANCORP INC" +
+"\r\nICOS ICOS CORP" +
+"\r\nICTG ICT GROUP INC" +
+"\r\nICUI ICU MEDICAL INC" +
+"\r\nIDPH IDEC PHARMACEUTICALS" +
+"\r\nIDXC IDX SYSTEMS CORP" +
+"\r\nIGEN IGEN INC" +
+"\r\nIHP IHOP CORP" +
+"\r\nIGL IMC GLOBAL INC" +
+"\r\nRX IMS HEALTH INC" +
+"\r\nSTAT I-STAT CORP" +
+"\r\nSFI ISTAR FINANCIAL INC" +
+"\r\nITLA ITLA CAPITAL CORP" +
+"\r\nESI ITT EDUCATIONAL SVCS INC" +
+"\r\nXXIA IXIA" +
+"\r\nIBKC IBERIABANK CORP" +
+"\r\nITT ITT INDUSTRIES INC" +
+"\r\nIDA IDACORP INC" +
+"\r\nIEX IDEX CORP" +
+"\r\nIRN IDINE REWARDS NETWORK" +
+"\r\nIDXX IDEXX LABS INC" +
+"\r\nIGTE IGATE CORP" +
+"\r\nIKN IKON OFFICE SOLUTIONS" +
+"\r\nIDNX IDENTIX INC" +
+"\r\nILXO ILEX ONCOLOGY INC" +
+"\r\nITW ILLINOIS TOOL WORKS INC" +
+"\r\nIMN IMATION CORP" +
+"\r\nIMCLE IMCLONE SYSTEMS INC" +
+"\r\nIGI IMAGISTICS INTERNATIONAL" +
+"\r\nBLUD IMMUCOR INC" +
+"\r\nIMGN IMMUNOGEN INC" +
+"\r\nIMH IMPAC MORTGAGE HOLDINGS" +
+"\r\nIMPC IMPAC MEDICAL SYSTEMS" +
+"\r\nIMPH IMPATH INC" +
+"\r\nIPXL IMPAX LABORATORIES INC" +
+"\r\nIMMU IMMUNOMEDICS INC" +
+"\r\nIMDC INAMED CORP" +
+"\r\nINCY INCYTE CORP" +
+"\r\nICBC INDEPENDENCE CMNTY BANK" +
+"\r\nINHO INDEPENDENCE HOLDING CO" +
+"\r\nINDB INDEPENDENT BANK MA" +
+"\r\nIBCP INDEPENDENT BANK MI" +
+"\r\nIDEV INDEVUS PHARMACEUTICALS" +
+"\r\nNDE INDYMAC BANCORP INC" +
+"\r\nINTI INET TECHNOLOGIES INC" +
+"\r\nINFS INFOCUS CORP" +
+"\r\nIPCC INFINITY PPTY & CAS CORP" +
+"\r\nINFA INFORMATICA CORP" +
+"\r\nIN INFONET SVCS CORP" +
+"\r\nIHI INFORMATION HOLDINGS INC" +
+"\r\nINSP INFOSPACE INC" +
+"\r\nIUSA INFOUSA INC" +
+"\r\nIMKTA INGLES MARKETS INC" +
+"\r\nIM INGRAM MICRO INC" +
+"\r\nINVX INNOVEX INC" +
+"\r\nIO INPUT/OUTPUT INC" +
+"\r\nNSIT INSIGHT ENTERPRISES INC" +
+"\r\nINSU INSITUFORM TECHNOLOGIES" +
+"\r\nIFS INSIGNIA FINANCIAL GROUP" +
+"\r\nICCI INSIGHT COMMUNICATIONS" +
+"\r\nKPA INNKEEPERS USA TRUST" +
+"\r\nISPH INSPIRE PHARMACEUTICALS" +
+"\r\nINET INSTINET GROUP INC" +
+"\r\nIAAI INSURANCE AUTO AUCTIONS" +
+"\r\nIART INTEGRA LIFESCIENCES" +
+"\r\nISYS INTEGRAL SYSTEMS INC" +
+"\r\nIDTI INTEGRATED DEVICE TECH" +
+"\r\nIES INTEGRATED ELECTRICAL" +
+"\r\nICST INTEGRATED CIRCUIT SYS" +
+"\r\nISSI INTEGRATED SILICON S" +
+"\r\nINTC INTEL CORP" +
+"\r\nIBNK INTEGRA BANK CORP" +
+"\r\nINTD INTELIDATA TECHNOLOGIES" +
+"\r\nIDE INTEGRATED DEFENSE TECH" +
+"\r\nIPAR INTER PARFUMS INC" +
+"\r\nINTL INTER TEL INC" +
+"\r\nIDC INTERACTIVE DATA CORP" +
+"\r\nIACI INTERACTIVECORP" +
+"\r\nIFCJ INTERCHANGE FINL SVCS" +
+"\r\nICPT INTERCEPT INC" +
+"\r\nIFSIA INTERFACE INC" +
+"\r\nIDCC INTERDIGITAL COMM CORP" +
+"\r\nINGR INTERGRAPH CORP" +
+"\r\nINLD INTERLAND INC" +
+"\r\nIMGC INTERMAGNETICS GENERAL" +
+"\r\nITMN INTERMUNE INC" +
+"\r\nIBOC INTERNATIONAL BANCSHARES" +
+"\r\nIBM INTL BUSINESS MACHINES" +
+"\r\nIFF INTL FLAVORS & FRAGRANCE" +
+"\r\nIGT INTL GAME TECHNOLOGY" +
+"\r\nIMC INTERNATIONAL MULTIFOODS" +
+"\r\nIP INTERNATIONAL PAPER CO" +
+"\r\nIRF INTERNATIONAL RECTIFIER" +
+"\r\nISCA INTERNATIONAL SPEEDWAY" +
+"\r\nISSX INTERNET SECURITY SYS" +
+"\r\nIPX INTERPOOL INC" +
+"\r\nBONZ INTERPORE INTERNATIONAL" +
+"\r\nIPG INTERPUBLIC GROUP OF COS" +
+"\r\nISIL INTERSIL CORP" +
+"\r\nIBC INTERSTATE BAKERIES" +
+"\r\nITN INTERTAN INC" +
+"\r\nINTV INTERVOICE INC" +
+"\r\nIWOV INTERWOVEN INC" +
+"\r\nTRDO INTRADO INC" +
+"\r\nINTU INTUIT" +
+"\r\nIVC INVACARE CORP" +
+"\r\nISRG INTUITIVE SURGICAL INC" +
+"\r\nIRGI INVERESK RESEARCH GROUP" +
+"\r\nIMA INVERNESS MED INNOVATION" +
+"\r\nITG INVESTMENT TECHNOLOGY" +
+"\r\nIRETS INVESTORS REAL ESTATE TR" +
+"\r\nINVN INVISION TECHNOLOGIES" +
+"\r\nIVGN INVITROGEN CORP" +
+"\r\nIFIN INVESTORS FINANCIAL SVCS" +
+"\r\nIOM IOMEGA CORP" +
+"\r\nION IONICS INC" +
+"\r\nIPMT IPAYMENT INC" +
+"\r\nIRM IRON MOUNTAIN INC" +
+"\r\nIFC IRWIN FINANCIAL CORP" +
+"\r\nISIS ISIS PHARMACEUTICALS" +
+"\r\nISLE ISLE OF CAPRI CASINOS" +
+"\r\nITRI ITRON INC" +
+"\r\nIVX IVAX CORP" +
+"\r\nSYXI IXYS CORP" +
+"\r\nJJSF J & J SNACK FOODS CO" +
+"\r\nJDSU JDS UNIPHASE CORP" +
+"\r\nJDAS JDA SOFTWARE GROUP INC" +
+"\r\nJILL J JILL GROUP INC" +
+"\r\nJLG JLG INDUSTRIES INC" +
+"\r\nJNIC JNI CORP" +
+"\r\nJPM J P MORGAN CHASE & CO" +
+"\r\nJCOM J2 GLOBAL COMMUNICATIONS" +
+"\r\nJBL JABIL CIRCUIT INC" +
+"\r\nJBX JACK IN THE BOX INC" +
+"\r\nJEC JACOBS ENGINEERING GRP" +
+"\r\nJJZ JACUZZI BRANDS INC" +
+"\r\nJAKK JAKKS PACIFIC INC" +
+"\r\nJNS JANUS CAPITAL GROUP INC" +
+"\r\nJAH JARDEN CORP" +
+"\r\nJEF JEFFERIES GROUP INC" +
+"\r\nJP JEFFERSON PILOT CORP" +
+"\r\nJBLU JETBLUE AIRWAYS CORP" +
+"\r\nJAS.A JO-ANN STORES INC" +
+"\r\nJNJ JOHNSON & JOHNSON" +
+"\r\nJCI JOHNSON CONTROLS INC" +
+"\r\nJNY JONES APPAREL GROUP INC" +
+"\r\nJLL JONES LANG LASALLE INC" +
+"\r\nJOSB JOS A BANK CLOTHIERS INC" +
+"\r\nJRC JOURNAL REGISTER CO" +
+"\r\nJOYG JOY GLOBAL INC" +
+"\r\nJNPR JUNIPER NETWORKS INC" +
+"\r\nKCS KCS ENERGY INC" +
+"\r\nKFX KFX INC" +
+"\r\nKLAC KLA-TENCOR CORP" +
+"\r\nKSWS K-SWISS INC" +
+"\r\nKTO K2 INC" +
+"\r\nKVHI KVH INDUSTRIES INC" +
+"\r\nKV.A K V PHARMACEUTICAL CO" +
+"\r\nKAI KADANT INC" +
+"\r\nKAMNA KAMAN CORP" +
+"\r\nKANA KANA SOFTWARE INC" +
+"\r\nKCLI KANSAS CITY LIFE INS CO" +
+"\r\nKSU KANSAS CITY SOUTHERN" +
+"\r\nKDN KAYDON CORP" +
+"\r\nKEA KEANE INC" +
+"\r\nKBH KB HOME" +
+"\r\nKEI KEITHLEY INSTRS INC" +
+"\r\nK KELLOGG CO" +
+"\r\nKWD KELLWOOD CO" +
+"\r\nKELYA KELLY SERVICES INC" +
+"\r\nKEM KEMET CORP" +
+"\r\nKMT KENNAMETAL INC" +
+"\r\nKNSY KENSEY NASH CORP" +
+"\r\nKMG KERR MCGEE CORP" +
+"\r\nKEG KEY ENERGY SERVICES INC" +
+"\r\nKEY KEYCORP" +
+"\r\nKEYN KEYNOTE SYSTEMS INC" +
+"\r\nKSE KEYSPAN CORP" +
+"\r\nKEYS KEYSTONE AUTOMOTIVE INDS" +
+"\r\nKTR KEYSTONE PROPERTY TRUST" +
+"\r\nKBALB KIMBALL INTERNATIONAL" +
+"\r\nKRC KILROY REALTY CORP" +
+"\r\nKMB KIMBERLY CLARK CORP" +
+"\r\nKIM KIMCO REALTY CORP" +
+"\r\nKMI KINDER MORGAN INC" +
+"\r\nKIND KINDRED HEALTHCARE INC" +
+"\r\nKG KING PHARMACEUTICALS INC" +
+"\r\nKEX KIRBY CORP" +
+"\r\nKIRK KIRKLANDS INC" +
+"\r\nKFBI KLAMATH FIRST BANCORP" +
+"\r\nKRI KNIGHT RIDDER INC" +
+"\r\nNITE KNIGHT TRADING GROUP INC" +
+"\r\nKNGT KNIGHT TRANSN INC" +
+"\r\nKE KOGER EQUITY INC" +
+"\r\nKSS KOHLS CORP" +
+"\r\nKOMG KOMAG INC" +
+"\r\nKOPN KOPIN CORP" +
+"\r\nKFY KORN FERRY INTERNATIONAL" +
+"\r\nKOSP KOS PHARMACEUTICALS INC" +
+"\r\nKOSN KOSAN BIOSCIENCES INC" +
+"\r\nKFT KRAFT FOODS INC" +
+"\r\nKRT KRAMONT REALTY TRUST" +
+"\r\nKKD KRISPY KREME DOUGHNUTS" +
+"\r\nKR KROGER CO" +
+"\r\nKROL KROLL INC" +
+"\r\nKRON KRONOS INC" +
+"\r\nKLIC KULICKE & SOFFA INDS" +
+"\r\nKYPH KYPHON INC" +
+"\r\nLNR LNR PROPERTY CORP" +
+"\r\nLNBB LNB BANCORP INC" +
+"\r\nLXBK LSB BANCSHARES INC" +
+"\r\nLSI LSI LOGIC CORP" +
+"\r\nLYTS LSI INDUSTRIES INC" +
+"\r\nLTC LTC PROPERTIES INC" +
+"\r\nLTXX LTX CORP" +
+"\r\nLLL L-3 COMMUNICATIONS HLDGS" +
+"\r\nLJPC LA JOLLA PHARMACEUTI" +
+"\r\nLQI LA QUINTA CORPORATION" +
+"\r\nLZB LA Z BOY INC" +
+"\r\nLRW LABOR READY INC" +
+"\r\nLABS LABONE INC" +
+"\r\nLH LABORATORY CORP OF AMER" +
+"\r\nLAB LABRANCHE & CO INC" +
+"\r\nLG LACLEDE GROUP INC" +
+"\r\nLAF LAFARGE NORTH AMERICA" +
+"\r\nLBAI LAKELAND BANCORP INC" +
+"\r\nLKFN LAKELAND FINANCIAL CORP" +
+"\r\nLRCX LAM RESEARCH CORP" +
+"\r\nLAMR LAMAR ADVERTISING CO" +
+"\r\nLANC LANCASTER COLONY CORP" +
+"\r\nLNCE LANCE INC" +
+"\r\nLDR LANDAUER INC" +
+"\r\nLFG LANDAMERICA FINL GROUP" +
+"\r\nLNY LANDRYS RESTAURANTS INC" +
+"\r\nLSTR LANDSTAR SYSTEMS INC" +
+"\r\nLCI LANNETT CO INC" +
+"\r\nLHO LASALLE HOTEL PROPERTIES" +
+"\r\nLSCP LASERSCOPE" +
+"\r\nLSCC LATTICE SEMICONDUCTOR" +
+"\r\nEL ESTEE LAUDER COMPANIES" +
+"\r\nLAWS LAWSON PRODUCTS INC" +
+"\r\nLWSN LAWSON SOFTWARE INC" +
+"\r\nLEA LEAR CORP" +
+"\r\nLF LEAPFROG ENTERPRISES INC" +
+"\r\nLTRE LEARNING TREE INTL INC" +
+"\r\nLEE LEE ENTERPRISES INC" +
+"\r\nLGTO LEGATO SYSTEMS INC" +
+"\r\nLEG LEGGETT & PLATT INC" +
+"\r\nLM LEGG MASON INC" +
+"\r\nLEH LEHMAN BROTHERS HOLDINGS" +
+"\r\nTREE LENDINGTREE INC" +
+"\r\nLEN LENNAR CORP" +
+"\r\nLII LENNOX INTERNATIONAL INC" +
+"\r\nLUK LEUCADIA NATIONAL CORP" +
+"\r\nLVLT LEVEL 3 COMMUNICATIONS" +
+"\r\nLEXR LEXAR MEDIA INC" +
+"\r\nLEXG LEXICON GENETICS INC" +
+"\r\nLXP LEXINGTON CORP PPTYS" +
+"\r\nLXK LEXMARK INTERNATIONAL" +
+"\r\nLBY LIBBEY INC" +
+"\r\nLC LIBERTY CORP" +
+"\r\nL LIBERTY MEDIA CORP" +
+"\r\nLRY LIBERTY PROPERTY TRUST" +
+"\r\nLIFE LIFELINE SYSTEMS INC" +
+"\r\nLPNT LIFEPOINT HOSPITALS" +
+"\r\nLGND LIGAND PHARMACEUTICAL" +
+"\r\nLTBG LIGHTBRIDGE INC" +
+"\r\nLLY LILLY ELI & CO" +
+"\r\nLTD LIMITED BRANDS INC" +
+"\r\nTVL LIN TV CORP" +
+"\r\nLNCR LINCARE HOLDINGS INC" +
+"\r\nLECO LINCOLN ELECTRIC HLDGS" +
+"\r\nLNC LINCOLN NATIONAL CORP" +
+"\r\nLNN LINDSAY MANUFACTURING CO" +
+"\r\nLLTC LINEAR TECHNOLOGY CO" +
+"\r\nLIN LINENS N THINGS INC" +
+"\r\nLIOX LIONBRIDGE TECHNOLOGIES" +
+"\r\nLQMT LIQUIDMETAL TECHNOLOGIES" +
+"\r\nLAD LITHIA MOTORS INC" +
+"\r\nLFUS LITTELFUSE INC" +
+"\r\nLIZ LIZ CLAIBORNE INC" +
+"\r\nLFIN LOCAL FINANCIAL CORP" +
+"\r\nLMT LOCKHEED MARTIN CORP" +
+"\r\nLNET LODGENET ENTMT CORP" +
+"\r\nLTR LOEWS CORP" +
+"\r\nCG LOEWS CORP - CAROLINA GR" +
+"\r\nSTAR LONE STAR STEAKHOUSE" +
+"\r\nLSS LONE STAR TECHNOLOGIES" +
+"\r\nLDG LONGS DRUG STORES CO" +
+"\r\nLFB LONGVIEW FIBRE CO" +
+"\r\nLOOK LOOKSMART LTD" +
+"\r\nLPX LOUISIANA PACIFIC CORP" +
+"\r\nLOW LOWES COS INC" +
+"\r\nLZ LUBRIZOL CORP" +
+"\r\nLU LUCENT TECHNOLOGIES" +
+"\r\nLUFK LUFKIN INDUSTRIES INC" +
+"\r\nLMNX LUMINEX CORP" +
+"\r\nLDL LYDALL INC" +
+"\r\nWLS LYON WILLIAM HOMES" +
+"\r\nLYO LYONDELL CHEMICAL CO" +
+"\r\nMFW M & F WORLDWIDE CORP" +
+"\r\nMTB M & T BANK CORP" +
+"\r\nMAFB MAF BANCORP INC" +
+"\r\nMBI MBIA INC" +
+"\r\nKRB MBNA CORP" +
+"\r\nMBFI MB FINANCIAL INC" +
+"\r\nMDC MDC HOLDINGS INC" +
+"\r\nMDU MDU RESOURCES GROUP INC" +
+"\r\nWFR MEMC ELECTRIC MATERIALS" +
+"\r\nMFA MFA MORTGAGE INVESTMENTS" +
+"\r\nMGEE MGE ENERGY INC" +
+"\r\nMTG MGIC INVESTMENT CORP" +
+"\r\nMOGN MGI PHARMA INC" +
+"\r\nMGG MGM MIRAGE" +
+"\r\nMIMS MIM CORP" +
+"\r\nMHO M/I SCHOTTENSTEIN HOMES" +
+"\r\nMKSI MKS INSTRUMENTS INC" +
+"\r\nMPS MPS GROUP INC" +
+"\r\nMRVC MRV COMMUNICATIONS INC" +
+"\r\nMROI MRO SOFTWARE INC" +
+"\r\nMSM MSC INDL DIRECT INC" +
+"\r\nMNS MSC SOFTWARE CORP" +
+"\r\nMNTG MTR GAMING GROUP INC" +
+"\r\nMTSC MTS SYSTEMS CORP" +
+"\r\nMTCT MTC TECHNOLOGIES INC" +
+"\r\nMCBC MACATAWA BANK CORP" +
+"\r\nMRD MACDERMID INC" +
+"\r\nMAC MACERICH CO" +
+"\r\nCLI MACK CALI REALTY CORP" +
+"\r\nMVSN MACROVISION CORP" +
+"\r\nMACR MACROMEDIA INC" +
+"\r\nSHOO MADDEN STEVEN LTD" +
+"\r\nLAVA MAGMA DESIGN AUTOMATION" +
+"\r\nMECA MAGNA ENTERTAINMENT CORP" +
+"\r\nMHR MAGNUM HUNTER RESOURCES" +
+"\r\nMWL MAIL-WELL INC" +
+"\r\nMSBK MAIN STREET BANKS INC" +
+"\r\nMSFG MAINSOURCE FINANCIAL GRP" +
+"\r\nMBG MANDALAY RESORT GROUP" +
+"\r\nMANH MANHATTAN ASSOCS INC" +
+"\r\nMTW MANITOWOC CO INC" +
+"\r\nHCR MANOR CARE INC" +
+"\r\nMAN MANPOWER INC" +
+"\r\nMANT MANTECH INTERNATIONAL" +
+"\r\nMHC MANUFACTURED HOME CMNTYS" +
+"\r\nMAPX MAPICS INC" +
+"\r\nMSV MANUFACTURERS SVCS LTD" +
+"\r\nMANU MANUGISTICS GROUP INC" +
+"\r\nMRO MARATHON OIL CORP" +
+"\r\nMCS MARCUS CORP" +
+"\r\nHZO MARINEMAX INC" +
+"\r\nMPX MARINE PRODUCTS CORP" +
+"\r\nTUG MARITRANS INC" +
+"\r\nMKL MARKEL CORP" +
+"\r\nMKTW MARKETWATCH COM INC" +
+"\r\nMMC MARSH & MCLENNAN COS" +
+"\r\nMI MARSHALL & ILSLEY CORP" +
+"\r\nMAR MARRIOTT INTL INC" +
+"\r\nMATK MARTEK BIOSCIENCES CORP" +
+"\r\nMSO MARTHA STEWART LIVING" +
+"\r\nMLM MARTIN MARIETTA MTLS" +
+"\r\nMVL MARVEL ENTERPRISES INC" +
+"\r\nMAS MASCO CORP" +
+"\r\nMASB MASSBANK CORP" +
+"\r\nMEE MASSEY ENERGY CORP" +
+"\r\nMTZ MASTEC INC" +
+"\r\nMSC MATERIAL SCIENCES CORP" +
+"\r\nMATR MATRIA HEALTHCARE INC" +
+"\r\nMTRX MATRIX SERVICE CO" +
+"\r\nMONE MATRIXONE INC" +
+"\r\nMAT MATTEL INC" +
+"\r\nMATW MATTHEWS INTERNATIONAL" +
+"\r\nMTSN MATTSON TECHNOLOGY INC" +
+"\r\nMLP MAUI LAND & PINEAPPLE CO" +
+"\r\nMXO MAXTOR CORP" +
+"\r\nMXIM MAXIM INTEGRATED PRODS" +
+"\r\nMAXS MAXWELL SHOE INC" +
+"\r\nMAXY MAXYGEN INC" +
+"\r\nMAY MAY DEPARTMENT STORES CO" +
+"\r\nMVK MAVERICK TUBE CORP" +
+"\r\nMMS MAXIMUS INC" +
+"\r\nMYG MAYTAG CORP" +
+"\r\nMBTF MBT FINANCIAL CORP" +
+"\r\nMNI MCCLATCHY CO" +
+"\r\nMKC MCCORMICK & CO INC" +
+"\r\nMCDTA MCDATA CORP" +
+"\r\nMCD MCDONALDS CORP" +
+"\r\nMCGC MCG CAPITAL CORP" +
+"\r\nMGRC MCGRATH RENTCORP" +
+"\r\nMHP MCGRAW HILL COS INC" +
+"\r\nMCK MCKESSON CORP" +
+"\r\nMCLD MCLEODUSA INC" +
+"\r\nMMR MCMORAN EXPLORATION CO" +
+"\r\nMWV MEADWESTVACO CORP" +
+"\r\nMEDX MEDAREX INC" +
+"\r\nTAXI MEDALLION FINL CORP" +
+"\r\nMEG MEDIA GENERAL INC" +
+"\r\nMCCC MEDIACOM COMM CORP" +
+"\r\nMDCI MEDICAL ACTION INDS INC" +
+"\r\nMRN MEDICAL STAFFING NETWK" +
+"\r\nMDCO MEDICINES CO" +
+"\r\nMRX MEDICIS PHARMACEUTICAL" +
+"\r\nMEDI MEDIMMUNE INC" +
+"\r\nMEDQ MEDQUIST INC" +
+"\r\nMDTL MEDIS TECHNOLOGIES LTD" +
+"\r\nMDT MEDTRONIC INC" +
+"\r\nMEL MELLON FINANCIAL CORP" +
+"\r\nMBRS MEMBERWORKS INC" +
+"\r\nMW MENS WEARHOUSE INC" +
+"\r\nMNTR MENTOR CORP" +
+"\r\nMENT MENTOR GRAPHICS CORP" +
+"\r\nMBWM MERCANTILE BANK CORP" +
+"\r\nMRBK MERCANTILE BANKSHARES" +
+"\r\nMBVT MERCHANTS BANCSHARES" +
+"\r\nMRK MERCK & CO INC" +
+"\r\nMRCY MERCURY COMPUTER SYSTEMS" +
+"\r\nMCY MERCURY GENERAL CORP" +
+"\r\nMERQ MERCURY INTERACTIVE CORP" +
+"\r\nMDP MEREDITH CORP" +
+"\r\nVIVO MERIDIAN BIOSCIENCE INC" +
+"\r\nTMR MERIDIAN RESOURCE CORP" +
+"\r\nMHX MERISTAR HOSPITALITY" +
+"\r\nMMSI MERIT MED SYSTEMS INC" +
+"\r\nMTH MERITAGE CORP" +
+"\r\nMER MERRILL LYNCH & CO INC" +
+"\r\nMESA MESA AIR GROUP INC" +
+"\r\nMAIR MESABA HOLDINGS INC" +
+"\r\nMCC MESTEK INC" +
+"\r\nMETHA METHODE ELECTRS INC" +
+"\r\nMET METLIFE INC" +
+"\r\nMXT METRIS COMPANIES INC" +
+"\r\nMGM METRO GOLDWYN MAYER INC" +
+"\r\nMTON METRO ONE TELECOMM INC" +
+"\r\nMTLG METROLOGIC INSTRS INC" +
+"\r\nMTD METTLER TOLEDO INTL INC" +
+"\r\nMIK MICHAELS STORES INC" +
+"\r\nMCRL MICREL INC" +
+"\r\nMCRS MICROS SYSTEMS INC" +
+"\r\nMSFT MICROSOFT CORP" +
+"\r\nMSTR MICROSTRATEGY INC" +
+"\r\nMTIX MICRO THERAPEUTICS INC" +
+"\r\nMCHP MICROCHIP TECHNOLOGY" +
+"\r\nMUSE MICROMUSE INC" +
+"\r\nMU MICRON TECHNOLOGY INC" +
+"\r\nMSCC MICROSEMI CORP" +
+"\r\nTUNEE MICROTUNE INC DEL" +
+"\r\nMAA MID-AMER APT CMNTYS" +
+"\r\nMRR MID-ATLANTIC REALTY TR" +
+"\r\nMME MID ATLANTIC MED SVCS" +
+"\r\nMDST MID-STATE BANCSHARES" +
+"\r\nMDS MIDAS GROUP INC" +
+"\r\nMSEX MIDDLESEX WATER CO" +
+"\r\nMLAN MIDLAND CO" +
+"\r\nMWY MIDWAY GAMES INC" +
+"\r\nMBHI MIDWEST BANC HOLDING" +
+"\r\nMZ MILACRON INC" +
+"\r\nMLNM MILLENNIUM PHARM INC" +
+"\r\nMCH MILLENNIUM CHEMICALS" +
+"\r\nMLHR MILLER HERMAN INC" +
+"\r\nMIL MILLIPORE CORP" +
+"\r\nMLS MILLS CORP" +
+"\r\nMND MINDSPEED TECHNOLOGIES" +
+"\r\nMSA MINE SAFETY APPLIANCES" +
+"\r\nMTX MINERALS TECHNOLOGIES" +
+"\r\nMIR MIRANT CORP" +
+"\r\nMSW MISSION WEST PROPERTIES" +
+"\r\nMOBI MOBIUS MGMT SYSTEMS INC" +
+"\r\nMINI MOBILE MINI INC" +
+"\r\nMODI MODINE MANUFACTURING CO" +
+"\r\nMODT MODTECH HOLDINGS INC" +
+"\r\nMHK MOHAWK INDUSTRIES INC" +
+"\r\nMDCC MOLECULAR DEVICES CORP" +
+"\r\nMOLX MOLEX INC" +
+"\r\nMNC MONACO COACH CORP" +
+"\r\nMOND MONDAVI ROBERT CORP" +
+"\r\nMOSY MONOLITHIC SYSTEMS TECH" +
+"\r\nMNRO MONRO MUFFLER BRAKE INC" +
+"\r\nMON MONSANTO CO" +
+"\r\nMNST MONSTER WORLDWIDE INC" +
+"\r\nMNY MONY GROUP INC" +
+"\r\nMCO MOODYS CORP" +
+"\r\nMOG.A MOOG INC" +
+"\r\nMWD MORGAN STANLEY" +
+"\r\nMWRK MOTHERS WORK INC" +
+"\r\nMOT MOTOROLA INC" +
+"\r\nMOV MOVADO GROUP INC" +
+"\r\nMOVI MOVIE GALLERY INC" +
+"\r\nMLI MUELLER INDUSTRIES INC" +
+"\r\nMGAM MULTIMEDIA GAMES INC" +
+"\r\nMUR MURPHY OIL CORP" +
+"\r\nMFSF MUTUALFIRST FINANCIAL" +
+"\r\nMYE MYERS INDUSTRIES INC" +
+"\r\nMYK MYKROLIS CORP" +
+"\r\nMYL MYLAN LABORATORIES INC" +
+"\r\nMYGN MYRIAD GENETICS INC" +
+"\r\nNBY NBC CAPITAL CORP" +
+"\r\nNBTB NBT BANCORP INC" +
+"\r\nNBTY NBTY INC" +
+"\r\nNCS NCI BUILDING SYSTEMS INC" +
+"\r\nNCOG NCO GROUP INC" +
+"\r\nNCR NCR CORP" +
+"\r\nNSS NS GROUP INC" +
+"\r\nNASB NASB FINANCIAL INC" +
+"\r\nNIHD NII HOLDINGS INC" +
+"\r\nEGOV NIC INC" +
+"\r\nNL NL INDUSTRIES INC" +
+"\r\nNNBR NN INC" +
+"\r\nNPSP NPS PHARMACEUTICALS INC" +
+"\r\nNTLI NTL INC" +
+"\r\nNUI NUI CORP" +
+"\r\nNVR NVR INC" +
+"\r\nNYM NYMAGIC INC" +
+"\r\nNABI NABI BIOPHARMACEUTICALS" +
+"\r\nNC NACCO INDUSTRIES INC" +
+"\r\nNARA NARA BANCORP INC" +
+"\r\nNAFC NASH FINCH CO" +
+"\r\nNSDA NASSDA CORP" +
+"\r\nNKSH NATIONAL BANKSHARES INC" +
+"\r\nFIZ NATIONAL BEVERAGE CORP" +
+"\r\nNCC NATIONAL CITY CORP" +
+"\r\nNCF NATIONAL COMMERCE FINL" +
+"\r\nNHR NATIONAL HEALTH REALTY" +
+"\r\nNHC NATIONAL HEALTHCARE CORP" +
+"\r\nNFG NATIONAL FUEL GAS CO" +
+"\r\nNHI NATIONAL HEALTH INVS INC" +
+"\r\nNATI NATIONAL INSTRS CORP" +
+"\r\nNOI NATIONAL-OILWELL INC" +
+"\r\nNPBC NATIONAL PENN BANCSHARES" +
+"\r\nNPK NATIONAL PRESTO INDS INC" +
+"\r\nNAP NATIONAL PROCESSING" +
+"\r\nNSM NATIONAL SEMICONDUCTOR" +
+"\r\nNWLIA NATIONAL WESTRN LIFE INS" +
+"\r\nNFS NATIONWIDE FINL SVCS" +
+"\r\nNHP NATIONWIDE HEALTH PPTYS" +
+"\r\nNAVG NAVIGATORS GROUP INC" +
+"\r\nNATR NATURES SUNSHINE PRODS" +
+"\r\nNAUT NAUTICA ENTERPRISES INC" +
+"\r\nNLS NAUTILUS GROUP INC" +
+"\r\nNAV NAVISTAR INTERNATIONAL" +
+"\r\nNCI NAVIGANT CONSULTING INC" +
+"\r\nFLYR NAVIGANT INTERNATIONAL" +
+"\r\nNDC NDCHEALTH CORP" +
+"\r\nNMG.A NEIMAN MARCUS GROUP INC" +
+"\r\nNKTR NEKTAR THERAPEUTICS" +
+"\r\nTNM NELSON THOMAS INC" +
+"\r\nNEOF NEOFORMA INC" +
+"\r\nNTEC NEOSE TECHNOLOGIES INC" +
+"\r\nNWRE NEOWARE SYSTEMS INC" +
+"\r\nNEOL NEOPHARM INC" +
+"\r\nNTBK NETBANK INC" +
+"\r\nNET NETWORKS ASSOCIATES INC" +
+"\r\nNTOP NET2PHONE INC" +
+"\r\nNFLX NETFLIX INC" +
+"\r\nNETE NETEGRITY INC" +
+"\r\nNTIQ NETIQ CORP" +
+"\r\nNTCT NETSCOUT SYSTEMS INC" +
+"\r\nNTRT NETRATINGS INC" +
+"\r\nNSCN NETSCREEN TECHNOLOGIES" +
+"\r\nNWK NETWORK EQUIPMENT TECH" +
+"\r\nNTAP NETWORK APPLIANCE INC" +
+"\r\nNEU NEUBERGER BERMAN INC" +
+"\r\nNBIX NEUROCRINE BIOSCIENCES" +
+"\r\nNCEN NEW CENTURY FINANCIAL" +
+"\r\nNEB NEW ENGLAND BUSINESS" +
+"\r\nNUFO NEW FOCUS INC" +
+"\r\nNJR NEW JERSEY RESOURCES" +
+"\r\nNXL NEW PLAN EXCEL REALTY TR" +
+"\r\nNYB NEW YORK CMNTY BANCORP" +
+"\r\nNYT NEW YORK TIMES CO" +
+"\r\nNCT NEWCASTLE INVESTMENT" +
+"\r\nNWL NEWELL RUBBERMAID INC" +
+"\r\nNFX NEWFIELD EXPLORATION CO" +
+"\r\nNEM NEWMONT MINING CORP" +
+"\r\nNR NEWPARK RESOURCES INC" +
+"\r\nNEWP NEWPORT CORP" +
+"\r\nNKC NEWTEK BUSINESS SVCS INC" +
+"\r\nNXTL NEXTEL COMMUNICATIONS" +
+"\r\nNXTP NEXTEL PARTNERS INC" +
+"\r\nGAS NICOR INC" +
+"\r\nNKE NIKE INC" +
+"\r\nNDN 99 CENTS ONLY STORES" +
+"\r\nNI NISOURCE INC" +
+"\r\nNBL NOBLE ENERGY INC" +
+"\r\nNOLD NOLAND CO" +
+"\r\nNDSN NORDSON CORP" +
+"\r\nJWN NORDSTROM INC" +
+"\r\nNSC NORFOLK SOUTHERN CORP" +
+"\r\nNCEB NORTH COAST ENERGY INC" +
+"\r\nNFB NORTH FORK BANCORP" +
+"\r\nNPSI NORTH PITTSBURGH SYSTEMS" +
+"\r\nNU NORTHEAST UTILITIES" +
+"\r\nNSFC NORTHERN STATES FINL" +
+"\r\nNTRS NORTHERN TRUST CORP" +
+"\r\nNOC NORTHROP GRUMMAN CORP" +
+"\r\nNWAC NORTHWEST AIRLINES CORP" +
+"\r\nNWSB NORTHWEST BANCORP INC" +
+"\r\nNWN NORTHWEST NATURAL GAS CO" +
+"\r\nNFI NOVASTAR FINANCIAL INC" +
+"\r\nNUAN NUANCE COMMUNICATION INC" +
+"\r\nNOVL NOVELL INC" +
+"\r\nNVLS NOVELLUS SYSTEMS INC" +
+"\r\nNOVN NOVEN PHARMACEUTICALS" +
+"\r\nNOVT NOVOSTE CORP" +
+"\r\nNUS NU SKIN ENTERPRISES" +
+"\r\nNST NSTAR" +
+"\r\nNUE NUCOR CORP" +
+"\r\nNEV NUEVO ENERGY CO" +
+"\r\nNVDA NVIDIA CORP" +
+"\r\nNYFX NYFIX INC" +
+"\r\nNUVO NUVELO INC" +
+"\r\nCHUX O CHARLEYS INC" +
+"\r\nOGE OGE ENERGY CORP" +
+"\r\nOMG OM GROUP INC" +
+"\r\nJNC NUVEEN INVESTMENTS INC" +
+"\r\nOSIP OSI PHARMACEUTICALS" +
+"\r\nOSIS OSI SYSTEMS INC" +
+"\r\nOAKF OAK HILL FINANCIAL INC" +
+"\r\nOAKT OAK TECHNOLOGY INC" +
+"\r\nOO OAKLEY INC" +
+"\r\nOXY OCCIDENTAL PETE CORP" +
+"\r\nOII OCEANEERING INTL INC" +
+"\r\nOCFC OCEANFIRST FINANCIAL" +
+"\r\nOTL OCTEL CORP" +
+"\r\nOCLR OCULAR SCIENCES INC" +
+"\r\nOCN OCWEN FINANCIAL CORP" +
+"\r\nODSY ODYSSEY HEALTHCARE INC" +
+"\r\nORH ODYSSEY RE HOLDINGS CORP" +
+"\r\nODP OFFICE DEPOT INC" +
+"\r\nOMX OFFICEMAX INC" +
+"\r\nOLG OFFSHORE LOGISTICS INC" +
+"\r\nOCAS OHIO CASUALTY CORP" +
+"\r\nOIS OIL STATES INTERNATIONAL" +
+"\r\nODFL OLD DOMINION FREIGHT" +
+"\r\nONB OLD NATIONAL BANCORP" +
+"\r\nOPOF OLD POINT FINANCIAL CORP" +
+"\r\nORI OLD REPUBLIC INTL CORP" +
+"\r\nOSBC OLD SECOND BANCORP INC" +
+"\r\nOLN OLIN CORP" +
+"\r\nOCR OMNICARE INC" +
+"\r\nOMC OMNICOM GROUP INC" +
+"\r\nOHI OMEGA HEALTHCARE INVS" +
+"\r\nCTAC 1-800 CONTACTS INC" +
+"\r\nOMEF OMEGA FINANCIAL CORP" +
+"\r\nOME OMEGA PROTEIN CORP" +
+"\r\nOVTI OMNIVISION TECHNOLOGIES" +
+"\r\nOMN OMNOVA SOLUTIONS INC" +
+"\r\nOMCL OMNICELL INC" +
+"\r\nONNN ON SEMICONDUCTOR CORP" +
+"\r\nFLWS 1-800 FLOWERS COM" +
+"\r\nONFC ONEIDA FINANCIAL CORP" +
+"\r\nOCQ ONEIDA LTD" +
+"\r\nOKE ONEOK INC" +
+"\r\nONXX ONYX PHARMACEUTICALS INC" +
+"\r\nOPWV OPENWAVE SYSTEMS INC" +
+"\r\nOPNT OPNET TECHNOLOGIES INC" +
+"\r\nOPLK OPLINK COMMUNICATIONS" +
+"\r\nOCPI OPTICAL COMMUNICATION" +
+"\r\nOPSW OPSWARE INC" +
+"\r\nORCL ORACLE CORP" +
+"\r\nOPTN OPTION CARE INC" +
+"\r\nOSUR ORASURE TECHNOLOGIES INC" +
+"\r\nORB ORBITAL SCIENCES CORP" +
+"\r\nORLY O REILLY AUTOMOTIVE INC" +
+"\r\nOFG ORIENTAL FINANCIAL GROUP" +
+"\r\nOHB ORLEANS HOMEBUILDERS INC" +
+"\r\nOLGC ORTHOLOGIC CORP" +
+"\r\nOCA ORTHODONTIC CTRS OF AMER" +
+"\r\nGOSHA OSHKOSH B GOSH INC" +
+"\r\nOSK OSHKOSH TRUCK CORP" +
+"\r\nOSTE OSTEOTECH INC" +
+"\r\nOTTR OTTER TAIL CORP" +
+"\r\nOSI OUTBACK STEAKHOUSE INC" +
+"\r\nOVRL OVERLAND STORAGE INC" +
+"\r\nOSG OVERSEAS SHIPHOLDNG GRP" +
+"\r\nOSTK OVERSTOCK COM INC" +
+"\r\nOVER OVERTURE SERVICES INC" +
+"\r\nOMI OWENS & MINOR INC" +
+"\r\nOI OWENS ILLINOIS INC" +
+"\r\nOHP OXFORD HEALTH PLANS INC" +
+"\r\nOXM OXFORD INDUSTRIES INC" +
+"\r\nPAB PAB BANKSHARES INC" +
+"\r\nPTSI P A M TRANSN SVCS INC" +
+"\r\nPCCC P C CONNECTION" +
+"\r\nPCTI PC-TEL INC" +
+"\r\nPDFS PDF SOLUTIONS INC" +
+"\r\nPDII PDI INC" +
+"\r\nPCG PG&E CORP" +
+"\r\nPFB PFF BANCORP INC" +
+"\r\nPFCB P F CHANGS CHINA BISTRO" +
+"\r\nPICO PICO HOLDINGS INC" +
+"\r\nPMACA PMA CAPITAL CORP" +
+"\r\nPMCS PMC-SIERRA INC" +
+"\r\nPMI PMI GROUP INC" +
+"\r\nPNC PNC FINANCIAL SVCS GROUP" +
+"\r\nPNM PNM RESOURCES INC" +
+"\r\nPPG PPG INDUSTRIES INC" +
+"\r\nPPL PPL CORP" +
+"\r\nPRGX PRG-SCHULTZ INTL INC" +
+"\r\nPSB PS BUSINESS PARKS INC" +
+"\r\nPSSI PSS WORLD MEDICAL INC" +
+"\r\nPTEK PTEK HOLDINGS INC" +
+"\r\nPCAR PACCAR INC" +
+"\r\nPACR PACER INTERNATIONAL INC" +
+"\r\nPCBC PACIFIC CAPITAL BANCORP" +
+"\r\nPNWB PACIFIC NORTHWEST BANCOR" +
+"\r\nPSUN PACIFIC SUNWEAR OF CALIF" +
+"\r\nPUBB PACIFIC UNION BANK" +
+"\r\nPHS PACIFICARE HEALTH SYS" +
+"\r\nPKG PACKAGING CORP OF AMER" +
+"\r\nPKTR PACKETEER INC" +
+"\r\nPTV PACTIV CORP" +
+"\r\nPTIE PAIN THERAPEUTICS IN" +
+"\r\nPTN PALATIN TECHNOLOGIES INC" +
+"\r\nPLL PALL CORP" +
+"\r\nPHHM PALM HARBOR HOMES" +
+"\r\nPALM PALM INC" +
+"\r\nSPOT PANAMSAT CORP" +
+"\r\nPNP PAN PACIFIC RETAIL PPTYS" +
+"\r\nPNRA PANERA BREAD CO" +
+"\r\nPTRY PANTRY INC" +
+"\r\nPZZA PAPA JOHNS INTERNATIONAL" +
+"\r\nPMTC PARAMETRIC TECHNOLOGY" +
+"\r\nPRXL PAREXEL INTERNATIONAL" +
+"\r\nPKE PARK ELECTROCHEMICAL" +
+"\r\nPRK PARK NATIONAL CORP" +
+"\r\nPPE PARK PLACE ENTMT CORP" +
+"\r\nPKD PARKER DRILLING CO" +
+"\r\nPH PARKER HANNIFIN CORP" +
+"\r\nPVSA PARKVALE FINANCIAL CORP" +
+"\r\nPKY PARKWAY PROPERTIES INC" +
+"\r\nPCVA PARTHUSCEVA INC" +
+"\r\nPRTR PARTNERS TRUST FINL GRP" +
+"\r\nPCTY PARTY CITY CORP" +
+"\r\nPOG PATINA OIL & GAS CORP" +
+"\r\nPTMK PATHMARK STORES INC" +
+"\r\nPBIX PATRIOT BANK CORP" +
+"\r\nPDCO PATTERSON DENTAL CO" +
+"\r\nPTEN PATTERSON UTI ENERGY" +
+"\r\nPXR PAXAR CORP" +
+"\r\nPAX PAXSON COMMUNICATION" +
+"\r\nPAYX PAYCHEX INC" +
+"\r\nPSS PAYLESS SHOESOURCE INC" +
+"\r\nBTU PEABODY ENERGY CORP" +
+"\r\nPGC PEAPACK-GLADSTONE FINL" +
+"\r\nPECS PEC SOLUTIONS INC" +
+"\r\nPDX PEDIATRIX MEDICAL GROUP" +
+"\r\nPEET PEETS COFFEE & TEA INC" +
+"\r\nPEGA PEGASYSTEMS INC" +
+"\r\nPGTV PEGASUS COMMUNICATIONS" +
+"\r\nPEGS PEGASUS SOLUTIONS INC" +
+"\r\nPMTR PEMSTAR INC" +
+"\r\nPNG PENN-AMERICA GROUP INC" +
+"\r\nPNN PENN ENGINEERING & MFG" +
+"\r\nPENN PENN NATIONAL GAMING INC" +
+"\r\nPVA PENN VIRGINIA CORP" +
+"\r\nJCP PENNEY J C INC" +
+"\r\nPFSB PENNFED FINANCIAL SVCS" +
+"\r\nPRFS PENNROCK FINANCIAL SVCS" +
+"\r\nPWOD PENNS WOODS BANCORP INC" +
+"\r\nPEI PENNSYLVANIA REAL ESTATE" +
+"\r\nPNR PENTAIR INC" +
+"\r\nPPCO PENWEST PHARMACEUTICALS" +
+"\r\nPEBO PEOPLES BANCORP INC" +
+"\r\nPBCT PEOPLES BANK" +
+"\r\nPGL PEOPLES ENERGY CORP" +
+"\r\nPHC PEOPLES HOLDING CO" +
+"\r\nPSFT PEOPLESOFT INC" +
+"\r\nPBY PEP BOYS MANNY MOE&J" +
+"\r\nPOM PEPCO HOLDINGS INC" +
+"\r\nPBG PEPSI BOTTLING GROUP" +
+"\r\nPAS PEPSIAMERICAS INC" +
+"\r\nPEP PEPSICO INC" +
+"\r\nPSTI PER-SE TECHNOLOGIES INC" +
+"\r\nPPHM PEREGRINE PHARMACEUTICAL" +
+"\r\nPFGC PERFORMANCE FOOD GROUP" +
+"\r\nPSEM PERICOM SEMICONDUCTOR" +
+"\r\nPCR PERINI CORP" +
+"\r\nPKI PERKINELMER INC" +
+"\r\nPER PEROT SYSTEMS CORP" +
+"\r\nPRGO PERRIGO CO" +
+"\r\nPETC PETCO ANIMAL SUPPLIES" +
+"\r\nPEX PETROCORP INC" +
+"\r\nPETD PETROLEUM DEV CORP" +
+"\r\nPHEL PETROLEUM HELICOPTERS" +
+"\r\nPETM PETSMART INC" +
+"\r\nPFE PFIZER INC" +
+"\r\nPPDI PHARMACEUTICAL PROD" +
+"\r\nPRX PHARMACEUTICAL RESOURCES" +
+"\r\nPCOP PHARMACOPEIA INC" +
+"\r\nPD PHELPS DODGE CORP" +
+"\r\nPHLY PHILADELPHIA CONS HLDG" +
+"\r\nPSC PHILADELPHIA SUBN CO" +
+"\r\nPVH PHILLIPS VAN HEUSEN" +
+"\r\nPNX PHOENIX COMPANIES INC" +
+"\r\nPHTN PHOTON DYNAMICS INC" +
+"\r\nPLAB PHOTRONICS INC" +
+"\r\nPNY PIEDMONT NAT GAS INC" +
+"\r\nPIR PIER 1 IMPORTS INC" +
+"\r\nCHX PILGRIMS PRIDE CORP" +
+"\r\nPNK PINNACLE ENTMT INC" +
+"\r\nPCLE PINNACLE SYSTEMS INC" +
+"\r\nPNW PINNACLE WEST CAPITAL CO" +
+"\r\nPXD PIONEER NAT RESOURCES CO" +
+"\r\nPIOS PIONEER STANDARD ELECTRS" +
+"\r\nPBI PITNEY BOWES INC" +
+"\r\nPIXR PIXAR" +
+"\r\nPXLW PIXELWORKS INC" +
+"\r\nPXP PLAINS EXPLORATION & PRO" +
+"\r\nPLX PLAINS RESOURCES INC" +
+"\r\nPLNR PLANAR SYSTEMS INC" +
+"\r\nPLT PLANTRONICS INC" +
+"\r\nPLA PLAYBOY ENTERPRISES" +
+"\r\nPYX PLAYTEX PRODUCTS INC" +
+"\r\nPLXS PLEXUS CORP" +
+"\r\nPLUG PLUG POWER INC" +
+"\r\nPCL PLUM CREEK TIMBER CO INC" +
+"\r\nPPP POGO PRODUCING CO" +
+"\r\nPII POLARIS INDUSTRIES INC" +
+"\r\nRL POLO RALPH LAUREN CO" +
+"\r\nPLCM POLYCOM INC" +
+"\r\nPLMD POLYMEDICA CORP" +
+"\r\nPOL POLYONE CORP" +
+"\r\nPMRY POMEROY COMPUTER RES" +
+"\r\nPOP POPE & TALBOT INC" +
+"\r\nBPOP POPULAR INC" +
+"\r\nPORT PORT FINANCIAL CORP" +
+"\r\nPRSF PORTAL SOFTWARE INC" +
+"\r\nPRAA PORTFOLIO RECOVERY ASSOC" +
+"\r\nPOSS POSSIS MEDICAL INC" +
+"\r\nPPS POST PROPERTIES INC" +
+"\r\nPCH POTLATCH CORP" +
+"\r\nPOWL POWELL INDUSTRIES INC" +
+"\r\nPOWI POWER INTEGRATIONS INC" +
+"\r\nPWER POWER-ONE INC" +
+"\r\nPWAV POWERWAVE TECHNOLOGIES" +
+"\r\nPRWK PRACTICEWORKS INC" +
+"\r\nPOZN POZEN INC" +
+"\r\nPRCS PRAECIS PHARMACEUTICALS" +
+"\r\nPX PRAXAIR INC" +
+"\r\nPPD PRE PAID LEGAL SERVICES" +
+"\r\nPCP PRECISION CASTPARTS" +
+"\r\nPCO PREMCOR INC" +
+"\r\nPP PRENTISS PROPERTIES TR" +
+"\r\nPLFE PRESIDENTIAL LIFE CORP" +
+"\r\nPRST PRESSTEK INC" +
+"\r\nPR PRICE COMMUNICATIONS" +
+"\r\nXLG PRICE LEGACY CORP" +
+"\r\nTROW PRICE T ROWE GROUP INC" +
+"\r\nPCLND PRICELINE COM INC" +
+"\r\nPDE PRIDE INTERNATIONAL INC" +
+"\r\nPRM PRIMEDIA INC" +
+"\r\nPENG PRIMA ENERGY CORP" +
+"\r\nPDQ PRIME HOSPITALITY CORP" +
+"\r\nPRTL PRIMUS TELECOMMUNICATION" +
+"\r\nREVU PRINCETON REVIEW INC" +
+"\r\nPFG PRINCIPAL FINANCIAL GRP" +
+"\r\nPHCC PRIORITY HEALTHCARE" +
+"\r\nPRA PROASSURANCE CORP" +
+"\r\nPG PROCTER & GAMBLE CO" +
+"\r\nPVTB PRIVATEBANCORP INC" +
+"\r\nPGNX PROGENICS PHARMACEUTICAL" +
+"\r\nPGN PROGRESS ENERGY INC" +
+"\r\nPRGS PROGRESS SOFTWARE CORP" +
+"\r\nPGR PROGRESSIVE CORP" +
+"\r\nPLD PROLOGIS" +
+"\r\nPQE PROQUEST COMPANY" +
+"\r\nPRSP PROSPERITY BANCSHARES" +
+"\r\nPL PROTECTIVE LIFE CORP" +
+"\r\nPDLI PROTEIN DESIGN LABS INC" +
+"\r\nPBCP PROVIDENT BANCORP INC" +
+"\r\nPBKS PROVIDENT BANKSHARES" +
+"\r\nPFGI PROVIDENT FINANCIAL GRP" +
+"\r\nPROV PROVIDENT FINL HLDGS INC" +
+"\r\nPFS PROVIDENT FINANCIAL SVCS" +
+"\r\nPRV PROVINCE HEALTHCARE" +
+"\r\nPVN PROVIDIAN FINANCIAL CORP" +
+"\r\nPROX PROXIM CORP" +
+"\r\nPRU PRUDENTIAL FINANCIAL INC" +
+"\r\nPEG PUBLIC SVC ENTERPRISE" +
+"\r\nPSA PUBLIC STORAGE INC" +
+"\r\nPSD PUGET ENERGY INC" +
+"\r\nPTZ PULITZER INC" +
+"\r\nPHM PULTE HOMES INC" +
+"\r\nPUMA PUMATECH INC" +
+"\r\nQLGC QLOGIC CORP" +
+"\r\nQADI QAD INC" +
+"\r\nKWR QUAKER CHEMICAL CORP" +
+"\r\nQCBC QUAKER CITY BANCORP INC" +
+"\r\nQCOM QUALCOMM INC" +
+"\r\nQSII QUALITY SYSTEMS INC" +
+"\r\nNX QUANEX CORP" +
+"\r\nPWR QUANTA SERVICES INC" +
+"\r\nDSS QUANTUM CORP" +
+"\r\nDGX QUEST DIAGNOSTICS INC" +
+"\r\nQSFT QUEST SOFTWARE INC" +
+"\r\nSTR QUESTAR CORP" +
+"\r\nKWK QUICKSILVER RESOURCES" +
+"\r\nZQK QUIKSILVER INC" +
+"\r\nQDEL QUIDEL CORP" +
+"\r\nQTRN QUINTILES TRANSNATIONAL" +
+"\r\nQUIX QUIXOTE CORP" +
+"\r\nQ QWEST COMMUNICATIONS" +
+"\r\nRGF R & G FINANCIAL CORP" +
+"\r\nRAS RAIT INVESTMENT TRUST" +
+"\r\nRCNC RCN CORP" +
+"\r\nRCRC RC2 CORP" +
+"\r\nRFS RFS HOTEL INVESTORS INC" +
+"\r\nRHD R H DONNELLEY CORP" +
+"\r\nRLI RLI CORP" +
+"\r\nRES RPC INC" +
+"\r\nRPM RPM INTERNATIONAL INC" +
+"\r\nRSAS RSA SECURITY INC" +
+"\r\nRTI RTI INTERNATIONAL METALS" +
+"\r\nRFMD RF MICRODEVICES INC" +
+"\r\nRDN RADIAN GROUP INC" +
+"\r\nRADS RADIANT SYSTEMS INC" +
+"\r\nROIAK RADIO ONE INC" +
+"\r\nRSH RADIOSHACK CORP" +
+"\r\nRSYS RADISYS CORP" +
+"\r\nRRA RAILAMERICA INC" +
+"\r\nRNBO RAINBOW TECHNOLOGIES INC" +
+"\r\nRNDC RAINDANCE COMM" +
+"\r\nRMBS RAMBUS INC" +
+"\r\nRAH RALCORP HOLDINGS INC" +
+"\r\nRPT RAMCO-GERSHENSON PPTYS" +
+"\r\nRRC RANGE RESOURCES CORP" +
+"\r\nRARE RARE HOSPITALITY INTL" +
+"\r\nRAVN RAVEN INDUSTRIES INC" +
+"\r\nRJF RAYMOND JAMES FINANCIAL" +
+"\r\nRYN RAYONIER INC" +
+"\r\nROV RAYOVAC CORP" +
+"\r\nRAY RAYTECH CORP" +
+"\r\nRTN RAYTHEON CO" +
+"\r\nRDA READERS DIGEST ASSN" +
+"\r\nRDI.A READING INTERNATIONAL IN" +
+"\r\nRNWK REALNETWORKS INC" +
+"\r\nO REALTY INCOME CORP" +
+"\r\nRA RECKSON ASSOCS RLTY" +
+"\r\nRHAT RED HAT INC" +
+"\r\nRRGB RED ROBIN GOURMET BURGER" +
+"\r\nRBAK REDBACK NETWORKS INC" +
+"\r\nRWT REDWOOD TRUST INC" +
+"\r\nRBK REEBOK INTERNATIONAL LTD" +
+"\r\nRBC REGAL BELOIT CORP" +
+"\r\nRGC REGAL ENTMT GROUP" +
+"\r\nREG REGENCY CENTERS CORP" +
+"\r\nRGCI REGENT COMMUNICATIONS" +
+"\r\nREGN REGENERON PHARMACEUTICAL" +
+"\r\nRTIX REGENERATION TECH INC" +
+"\r\nRGS REGIS CORP" +
+"\r\nRF REGIONS FINANCIAL CORP" +
+"\r\nRHB REHABCARE GROUP INC" +
+"\r\nRCOM REGISTER COM INC" +
+"\r\nRGA REINSURANCE GRP OF AMER" +
+"\r\nRS RELIANCE STEEL & ALUM" +
+"\r\nRRI RELIANT RESOURCES INC" +
+"\r\nREMC REMEC INC" +
+"\r\nREM REMINGTON OIL & GAS" +
+"\r\nRLRN RENAISSANCE LEARNING INC" +
+"\r\nRGEN REPLIGEN CORP" +
+"\r\nREPB REPUBLIC BANCSHARES" +
+"\r\nRCI RENAL CARE GROUP INC" +
+"\r\nRCII RENT A CENTER INC" +
+"\r\nRWY RENT WAY INC" +
+"\r\nRBCAA REPUBLIC BANCORP INC KY" +
+"\r\nRBNC REPUBLIC BANCORP INC MI" +
+"\r\nRSG REPUBLIC SERVICES INC" +
+"\r\nREFR RESEARCH FRONTIERS I" +
+"\r\nRSTO RESTORATION HARDWARE INC" +
+"\r\nRMD RESMED INC" +
+"\r\nREXI RESOURCE AMERICA INC" +
+"\r\nRBKV RESOURCES BANKSHARES" +
+"\r\nRECN RESOURCES CONNECTION" +
+"\r\nRESP RESPIRONICS INC" +
+"\r\nRETK RETEK INC" +
+"\r\nRVP RETRACTABLE TECHNOLOGIES" +
+"\r\nREV REVLON INC" +
+"\r\nRSC REX STORES CORP" +
+"\r\nREY REYNOLDS & REYNOLDS" +
+"\r\nRJR REYNOLDS R J TOB HLDGS" +
+"\r\nRNA RIBAPHARM INC" +
+"\r\nRELL RICHARDSON ELECTRS L" +
+"\r\nRIGS RIGGS NATIONAL CORP" +
+"\r\nRHT RIGHT MGMT CONSULTANTS" +
+"\r\nRAD RITE AID CORP" +
+"\r\nRSTNE RIVERSTONE NETWORKS INC" +
+"\r\nRVFD RIVIANA FOODS INC" +
+"\r\nROAD ROADWAY CORP" +
+"\r\nRBN ROBBINS & MYERS INC" +
+"\r\nRHI ROBERT HALF INTL INC" +
+"\r\nRKT ROCK-TENN CO" +
+"\r\nROK ROCKWELL AUTOMATION INC" +
+"\r\nCOL ROCKWELL COLLINS INC" +
+"\r\nRSTI ROFIN SINAR TECHNOLOGIES" +
+"\r\nROG ROGERS CORP" +
+"\r\nROH ROHM & HAAS CO" +
+"\r\nROL ROLLINS INC" +
+"\r\nROP ROPER INDUSTRIES INC" +
+"\r\nRSLN ROSLYN BANCORP INC" +
+"\r\nROST ROSS STORES INC" +
+"\r\nRRR ROTO ROOTER INC" +
+"\r\nRSE ROUSE CO" +
+"\r\nRDC ROWAN COMPANIES INC" +
+"\r\nROXI ROXIO INC" +
+"\r\nRBPAA ROYAL BANCSHARES OF PENN" +
+"\r\nRGLD ROYAL GOLD INC" +
+"\r\nRI RUBY TUESDAY INC" +
+"\r\nRDK RUDDICK CORP" +
+"\r\nRTEC RUDOLPH TECHNOLOGIES INC" +
+"\r\nRUS RUSS BERRIE & CO INC" +
+"\r\nRML RUSSELL CORP" +
+"\r\nRYAN RYANS FAMILY STEAK HOUSE" +
+"\r\nR RYDER SYSTEM INC" +
+"\r\nRT RYERSON TULL INC" +
+"\r\nRYL RYLAND GROUP INC" +
+"\r\nSTBA S & T BANCORP INC" +
+"\r\nSBC SBC COMMUNICATIONS INC" +
+"\r\nSBSE SBS TECHNOLOGIES INC" +
+"\r\nSBAC SBA COMMUNICATIONS CORP" +
+"\r\nPOOL SCP POOL CORP" +
+"\r\nSEIC SEI INVESTMENTS CO" +
+"\r\nSFCC SFBC INTERNATIONAL INC" +
+"\r\nSEN SEMCO ENERGY INC" +
+"\r\nSJW SJW CORP" +
+"\r\nSLG SL GREEN REALTY CORP" +
+"\r\nSLM SLM CORP" +
+"\r\nST SPS TECHNOLOGIES INC" +
+"\r\nSPSS SPSS INC" +
+"\r\nSPW SPX CORP" +
+"\r\nSONE S1 CORPORATION" +
+"\r\nSRX SRA INTERNATIONAL INC" +
+"\r\nWINS SM&A CORP" +
+"\r\nSWS SWS GROUP INC" +
+"\r\nSYI S Y BANCORP INC" +
+"\r\nTSG SABRE HOLDINGS CORP" +
+"\r\nSAFC SAFECO CORP" +
+"\r\nSFE SAFEGUARD SCIENTIFICS" +
+"\r\nSFNT SAFENET INC" +
+"\r\nSAFT SAFETY INSURANCE GRP INC" +
+"\r\nSWY SAFEWAY INC" +
+"\r\nSFLK SAFLINK CORP" +
+"\r\nSGA SAGA COMMUNICATIONS" +
+"\r\nSTFR ST FRANCIS CAPITAL CORP" +
+"\r\nJOE ST JOE CO" +
+"\r\nSTJ ST JUDE MEDICAL INC" +
+"\r\nSM ST MARY LAND & EXPL CO" +
+"\r\nSPC ST PAUL COS INC" +
+"\r\nSKS SAKS INC" +
+"\r\nSALM SALEM COMMUNICATIONS" +
+"\r\nSLXP SALIX PHARMACEUTICALS" +
+"\r\nSCAI SANCHEZ COMPUTER ASSOC" +
+"\r\nSMHG SANDERS MORRIS HARRIS" +
+"\r\nSAFM SANDERSON FARMS INC" +
+"\r\nSNDK SANDISK CORP" +
+"\r\nSASR SANDY SPRING BANCORP" +
+"\r\nJBSS SANFILIPPO JOHN B & SON" +
+"\r\nSANM SANMINA-SCI CORP" +
+"\r\nSANG SANGSTAT MEDICAL CORP" +
+"\r\nSBP SANTANDER BANCORP" +
+"\r\nSAPE SAPIENT CORP" +
+"\r\nSLE SARA LEE CORP" +
+"\r\nSHS SAUER-DANFOSS INC" +
+"\r\nBFS SAUL CENTERS INC" +
+"\r\nSVNT SAVIENT PHARMACEUTICALS" +
+"\r\nSAXN SAXON CAPITAL INC" +
+"\r\nSCG SCANA CORP" +
+"\r\nSCSC SCANSOURCE INC" +
+"\r\nSSFT SCANSOFT INC" +
+"\r\nSGK SCHAWK INC" +
+"\r\nHSIC SCHEIN HENRY INC" +
+"\r\nSGP SCHERING PLOUGH CORP" +
+"\r\nSCHN SCHNITZER STEEL INDS" +
+"\r\nSCHL SCHOLASTIC CORP" +
+"\r\nSCHS SCHOOL SPECIALTY INC" +
+"\r\nSHLM SCHULMAN A INC" +
+"\r\nSCH SCHWAB CHARLES CORP" +
+"\r\nSWM SCHWEITZER-MAUDUIT INTL" +
+"\r\nSCLN SCICLONE PHARMACEUTICALS" +
+"\r\nSFA SCIENTIFIC ATLANTA INC" +
+"\r\nSGMS SCIENTIFIC GAMES CORP" +
+"\r\nSMG SCOTTS CO" +
+"\r\nSSP SCRIPPS E W CO" +
+"\r\nSCST SCS TRANSPORTATION INC" +
+"\r\nSEB SEABOARD CORP" +
+"\r\nSEAC SEACHANGE INTERNATIONAL" +
+"\r\nSBLK SEABULK INTERNATIONAL" +
+"\r\nSBCF SEACOAST BANKING CORP FL" +
+"\r\nSCFS SEACOAST FINANCIAL SVCS" +
+"\r\nCKH SEACOR SMIT INC" +
+"\r\nSEE SEALED AIR CORP" +
+"\r\nS SEARS ROEBUCK & CO" +
+"\r\nSGEN SEATTLE GENETICS INC" +
+"\r\nSECD SECOND BANCORP INC" +
+"\r\nSCUR SECURE COMPUTING CORP" +
+"\r\nSBKC SECURITY BANK CORP" +
+"\r\nSBYN SEEBEYOND TECHNOLOGY" +
+"\r\nSCSS SELECT COMFORT CORP" +
+"\r\nSEM SELECT MEDICAL CORP" +
+"\r\nSIGI SELECTIVE INSURANCE GRP" +
+"\r\nSMNS SEMINIS INC" +
+"\r\nSMTC SEMTECH CORP" +
+"\r\nSRE SEMPRA ENERGY" +
+"\r\nSMTL SEMITOOL INC" +
+"\r\nSNH SENIOR HOUSING PPTYS TR" +
+"\r\nSXT SENSIENT TECHNOLOGIES" +
+"\r\nSEPR SEPRACOR INC" +
+"\r\nSQA.A SEQUA CORPORATION" +
+"\r\nSRNA SERENA SOFTWARE INC" +
+"\r\nSERO SEROLOGICALS CORP" +
+"\r\nSRV SERVICE CORP INTL" +
+"\r\nSVM SERVICEMASTER CO" +
+"\r\nSE 7-ELEVEN INC" +
+"\r\nSHRP SHARPER IMAGE CORP" +
+"\r\nSGR SHAW GROUP INC" +
+"\r\nSHEN SHENANDOAH TELECOMM CO" +
+"\r\nSHW SHERWIN WILLIAMS CO" +
+"\r\nSCVL SHOE CARNIVAL INC" +
+"\r\nSKO SHOPKO STORES INC" +
+"\r\nSHBI SHORE BANCSHARES INC" +
+"\r\nSHFL SHUFFLE MASTER INC" +
+"\r\nSHU SHURGARD STORAGE CENTERS" +
+"\r\nSCRI SICOR INC" +
+"\r\nSEBL SIEBEL SYSTEMS INC" +
+"\r\nBSRR SIERRA BANCORP" +
+"\r\nSIE SIERRA HEALTH SERVICES" +
+"\r\nSRP SIERRA PACIFIC RESOURCES" +
+"\r\nSIAL SIGMA ALDRICH CORP" +
+"\r\nSIGM SIGMA DESIGNS INC" +
+"\r\nSLAB SILICON LABORATORIES INC" +
+"\r\nSLGN SILGAN HOLDINGS INC" +
+"\r\nSGI SILICON GRAPHICS INC" +
+"\r\nSSTI SILICON STORAGE TECH" +
+"\r\nSIMG SILICON IMAGE INC" +
+"\r\nSIVB SILICON VALLEY BANCSHRS" +
+"\r\nSILI SILICONIX INC" +
+"\r\nSFNCA SIMMONS FIRST NATIONAL" +
+"\r\nSPG SIMON PROPERTY GROUP INC" +
+"\r\nSTEC SIMPLETECH INC" +
+"\r\nSSD SIMPSON MANUFACTURING" +
+"\r\nSBGI SINCLAIR BROADCAST GROUP" +
+"\r\nRNAI SIRNA THERAPEUTICS INC" +
+"\r\nSIRI SIRIUS SATELLITE RADIO" +
+"\r\nSIPX SIPEX CORP" +
+"\r\nPKS SIX FLAGS INC" +
+"\r\nSIZ SIZELER PROPERTY INVS" +
+"\r\nSKX SKECHERS U S A INC" +
+"\r\nSKYF SKY FINANCIAL GROUP INC" +
+"\r\nSKY SKYLINE CORP" +
+"\r\nSKYW SKYWEST INC" +
+"\r\nSWKS SKYWORKS SOLUTIONS INC" +
+"\r\nSMF SMART & FINAL INC" +
+"\r\nAOS SMITH A O CORP" +
+"\r\nSII SMITH INTERNATIONAL INC" +
+"\r\nSFD SMITHFIELD FOODS INC" +
+"\r\nSJM SMUCKER J M CO" +
+"\r\nSSCC SMURFIT-STONE CONTAINER" +
+"\r\nSNA SNAP ON INC" +
+"\r\nSOHU SOHU COM INC" +
+"\r\nSOL SOLA INTERNATIONAL INC" +
+"\r\nSLR SOLECTRON CORP" +
+"\r\nSOI SOLUTIA INC" +
+"\r\nSONC SONIC CORP" +
+"\r\nSAH SONIC AUTOMOTIVE INC" +
+"\r\nSNIC SONIC SOLUTIONS" +
+"\r\nSNWL SONICWALL INC" +
+"\r\nSON SONOCO PRODUCTS CO" +
+"\r\nSONO SONOSITE INC" +
+"\r\nBID SOTHEBYS HOLDINGS INC" +
+"\r\nSONS SONUS NETWORKS INC" +
+"\r\nSFFS SOUND FED BANCORP INC" +
+"\r\nSNDVD SOUNDVIEW TECHNOLOGY GRP" +
+"\r\nSORC SOURCE INTERLINK COS INC" +
+"\r\nSRCP SOURCECORP INC" +
+"\r\nTSFG SOUTH FINANCIAL GROUP" +
+"\r\nSJI SOUTH JERSEY INDUSTRIES" +
+"\r\nSO SOUTHERN CO" +
+"\r\nSFFB SOUTHERN FINL BANCORP" +
+"\r\nPCU SOUTHERN PERU COPPER" +
+"\r\nSUG SOUTHERN UNION CO" +
+"\r\nSBSI SOUTHSIDE BANCSHARES INC" +
+"\r\nSOTR SOUTHTRUST CORP" +
+"\r\nLUV SOUTHWEST AIRLINES CO" +
+"\r\nOKSB SOUTHWEST BANCORP INC OK" +
+"\r\nSWBT SOUTHWEST BANCORP OF TEX" +
+"\r\nSWX SOUTHWEST GAS CORP" +
+"\r\nSWWC SOUTHWEST WATER CO" +
+"\r\nSWN SOUTHWESTERN ENERGY CO" +
+"\r\nSOV SOVEREIGN BANCORP INC" +
+"\r\nSSS SOVRAN SELF STORAGE" +
+"\r\nSBSA SPANISH BROADCASTING SYS" +
+"\r\nSEH SPARTECH CORP" +
+"\r\nSP SPECIALTY LABORATORIES" +
+"\r\nSLNK SPECTRALINK CORP" +
+"\r\nSPWX SPEECHWORKS INTL INC" +
+"\r\nTRK SPEEDWAY MOTORSPORTS INC" +
+"\r\nSFN SPHERION CORP" +
+"\r\nSKE SPINNAKER EXPLORATION CO" +
+"\r\nTSA SPORTS AUTHORITY INC" +
+"\r\nSPRI SPORTS RESORTS INTL INC" +
+"\r\nFON SPRINT FON GROUP" +
+"\r\nPCS SPRINT PCS GROUP" +
+"\r\nSSNC SS&C TECHNOLOGIES INC" +
+"\r\nSTAA STAAR SURGICAL CO" +
+"\r\nSTGS STAGE STORES INC" +
+"\r\nSTMP STAMPS COM INC" +
+"\r\nSFG STANCORP FINANCIAL GROUP" +
+"\r\nSTW STANDARD COML CORP" +
+"\r\nSMSC STANDARD MICROSYSTEM" +
+"\r\nSMP STANDARD MOTOR PRODUCTS" +
+"\r\nSPF STANDARD PACIFIC CORP" +
+"\r\nSR STANDARD REGISTER CO" +
+"\r\nSXI STANDEX INTERNATIONAL" +
+"\r\nSTLY STANLEY FURNITURE CO INC" +
+"\r\nSWK STANLEY WORKS" +
+"\r\nSPLS STAPLES INC" +
+"\r\nSTSI STAR SCIENTIFIC INC" +
+"\r\nSBUX STARBUCKS CORP" +
+"\r\nSRT STARTEK INC" +
+"\r\nSTFC STATE AUTO FINANCIAL" +
+"\r\nSTB STATE BANCORP INC" +
+"\r\nHOT STARWOOD HOTELS & RESRTS" +
+"\r\nSFSW STATE FINANCIAL SERVICES" +
+"\r\nSTT STATE STREET CORP" +
+"\r\nSIB STATEN ISLAND BANCORP" +
+"\r\nSTN STATION CASINOS INC" +
+"\r\nSNS STEAK N SHAKE CO" +
+"\r\nSTLD STEEL DYNAMICS INC" +
+"\r\nSCS STEELCASE INC" +
+"\r\nSMRT STEIN MART INC" +
+"\r\nLVB STEINWAY MUSICAL INS" +
+"\r\nSTEL STELLENT INC" +
+"\r\nSCL STEPAN CO" +
+"\r\nSBIB STERLING BANCSHARES" +
+"\r\nSRCL STERICYCLE INC" +
+"\r\nSTE STERIS CORP" +
+"\r\nSTL STERLING BANCORP" +
+"\r\nSLFI STERLING FINL CORP PA" +
+"\r\nSTSA STERLING FINL CORP WA" +
+"\r\nSVC STEWART & STEVENSON" +
+"\r\nSTEI STEWART ENTERPRISES" +
+"\r\nSTC STEWART INFORMATION" +
+"\r\nSWC STILLWATER MINING CO" +
+"\r\nSGY STONE ENERGY CORP" +
+"\r\nSRI STONERIDGE INC" +
+"\r\nSTK STORAGE TECHNOLOGY CORP" +
+"\r\nSTOR STORAGENETWORKS INC" +
+"\r\nSSYS STRATASYS INC" +
+"\r\nSTXN STRATEX NETWORKS INC" +
+"\r\nSTRT STRATTEC SECURITY CORP" +
+"\r\nSTRA STRAYER EDUCATION INC" +
+"\r\nSRR STRIDE RITE CORP" +
+"\r\nSYK STRYKER CORP" +
+"\r\nSTU STUDENT LOAN CORP" +
+"\r\nRGR STURM RUGER & CO INC" +
+"\r\nSUBK SUFFOLK BANCORP" +
+"\r\nSATH SUMMIT AMER TELEVISION" +
+"\r\nSBIT SUMMIT BANCSHARES INC" +
+"\r\nSMT SUMMIT PROPERTIES INC" +
+"\r\nSUBI SUN BANCORP INC PA" +
+"\r\nSNBC SUN BANCORP INC NJ" +
+"\r\nSUI SUN COMMUNITIES INC" +
+"\r\nSUNW SUN MICROSYSTEMS INC" +
+"\r\nSDS SUNGARD DATA SYSTEMS INC" +
+"\r\nSUN SUNOCO INC" +
+"\r\nSRZ SUNRISE SENIOR LIVING" +
+"\r\nSTI SUNTRUST BANKS INC" +
+"\r\nSCON SUPERCONDUCTOR TECH" +
+"\r\nSUPG SUPERGEN INC" +
+"\r\nSPN SUPERIOR ENERGY SERVICES" +
+"\r\nSUFI SUPERIOR FINANCIAL CORP" +
+"\r\nSUP SUPERIOR INDUSTRIES INTL" +
+"\r\nSUPX SUPERTEX INC" +
+"\r\nSVU SUPERVALU INC" +
+"\r\nSPRT SUPPORTSOFT INC" +
+"\r\nSURE SUREBEAM CORP" +
+"\r\nSURW SUREWEST COMMUNICATIONS" +
+"\r\nSRDX SURMODICS INC" +
+"\r\nSUSQ SUSQUEHANNA BANCSHARES" +
+"\r\nSFY SWIFT ENERGY CO" +
+"\r\nSWFT SWIFT TRANSPORTATION CO" +
+"\r\nSY SYBASE INC" +
+"\r\nSYD SYBRON DENTAL SPECIALTIE" +
+"\r\nSCMR SYCAMORE NETWORKS INC" +
+"\r\nSYKE SYKES ENTERPRISES INC" +
+"\r\nSLVN SYLVAN LEARNING SYSTEMS" +
+"\r\nSYMC SYMANTEC CORP" +
+"\r\nSBL SYMBOL TECHNOLOGIES" +
+"\r\nSYMM SYMMETRICOM INC" +
+"\r\nSMMX SYMYX TECHNOLOGIES" +
+"\r\nSYNA SYNAPTICS INC" +
+"\r\nSNPS SYNOPSYS INC" +
+"\r\nSYNP SYNPLICITY INC" +
+"\r\nSNV SYNOVUS FINANCIAL CORP" +
+"\r\nSYNO SYNOVIS LIFE TECH INC" +
+"\r\nSYNT SYNTEL INC" +
+"\r\nSYPR SYPRIS SOLUTIONS INC" +
+"\r\nSYY SYSCO CORP" +
+"\r\nSYX SYSTEMAX INC" +
+"\r\nSCTC SYSTEMS & COMPUTER TECH" +
+"\r\nTBCC TBC CORP" +
+"\r\nTCB TCF FINANCIAL CORP" +
+"\r\nTE TECO ENERGY INC" +
+"\r\nTHQI THQ INC" +
+"\r\nTJX TJX COMPANIES INC" +
+"\r\nTRR TRC COS INC" +
+"\r\nTTMI TTM TECHNOLOGIES INC" +
+"\r\nTXU TXU CORP" +
+"\r\nTTWO TAKE-TWO INTERACTIVE" +
+"\r\nTLB TALBOTS INC" +
+"\r\nTALK TALK AMERICA HLDGS INC" +
+"\r\nTALX TALX CORP" +
+"\r\nSKT TANGER FACTORY OUTLET" +
+"\r\nTNOX TANOX INC" +
+"\r\nTGT TARGET CORP" +
+"\r\nTARR TARAGON REALTY INVS INC" +
+"\r\nTCO TAUBMAN CENTERS INC" +
+"\r\nTAYC TAYLOR CAPITAL GROUP INC" +
+"\r\nTECD TECH DATA CORP" +
+"\r\nTECH TECHNE CORP" +
+"\r\nTOUS TECHNICAL OLYMPIC USA" +
+"\r\nTNL TECHNITROL INC" +
+"\r\nTECUA TECUMSEH PRODS CO" +
+"\r\nTRC TEJON RANCH CO" +
+"\r\nTKLC TEKELEC" +
+"\r\nTEK TEKTRONIX INC" +
+"\r\nTDY TELEDYNE TECHNOLOGIES" +
+"\r\nTFX TELEFLEX INC" +
+"\r\nTDS TELEPHONE & DATA SYSTEMS" +
+"\r\nTELK TELIK INC" +
+"\r\nTLAB TELLABS INC" +
+"\r\nTELM TELLIUM INC" +
+"\r\nTIN TEMPLE INLAND INC" +
+"\r\nTTEC TELETECH HOLDINGS INC" +
+"\r\nTHC TENET HEALTHCARE CORP" +
+"\r\nTNC TENNANT CO" +
+"\r\nTEN TENNECO AUTOMOTIVE INC" +
+"\r\nTER TERADYNE INC" +
+"\r\nTERN TERAYON COMM SYSTEMS INC" +
+"\r\nTEX TEREX CORP" +
+"\r\nTSO TESORO PETROLEUM CORP" +
+"\r\nTTI TETRA TECHNOLOGIES INC" +
+"\r\nTTEK TETRA TECH INC" +
+"\r\nTGN TEXAS GENCO HOLDINGS" +
+"\r\nTXI TEXAS INDUSTRIES INC" +
+"\r\nTXN TEXAS INSTRUMENTS INC" +
+"\r\nTRBS TEXAS REGIONAL BANCSHRS" +
+"\r\nTXT TEXTRON INC" +
+"\r\nTGX THERAGENICS CORP" +
+"\r\nTHER THERASENSE INC" +
+"\r\nTMO THERMO ELECTRON CORP" +
+"\r\nTSCM THESTREET COM" +
+"\r\nTWTI THIRD WAVE TECHNOLOGIES" +
+"\r\nTNB THOMAS & BETTS CORP" +
+"\r\nTII THOMAS INDUSTRIES INC" +
+"\r\nTHO THOR INDUSTRIES INC" +
+"\r\nTHOR THORATEC CORP" +
+"\r\nTMA THORNBURG MORTGAGE INC" +
+"\r\nCOMS 3COM CORP" +
+"\r\nTFS THREE FIVE SYSTEMS INC" +
+"\r\nMMM 3M CO" +
+"\r\nTIBX TIBCO SOFTWARE INC" +
+"\r\nTDW TIDEWATER INC" +
+"\r\nTIER TIER TECHNOLOGIES INC" +
+"\r\nTONE TIERONE CORP" +
+"\r\nTIF TIFFANY & CO" +
+"\r\nTBL TIMBERLAND CO" +
+"\r\nTWTC TIME WARNER TELECOM" +
+"\r\nTKR TIMKEN CO" +
+"\r\nTTN TITAN CORP" +
+"\r\nTIVO TIVO INC" +
+"\r\nTOL TOLL BROTHERS INC" +
+"\r\nTLGD TOLLGRADE COMMUNICATIONS" +
+"\r\nTMP TOMPKINSTRUSTCO INC" +
+"\r\nTOO TOO INC" +
+"\r\nTR TOOTSIE ROLL INDUSTRIES" +
+"\r\nTOPP TOPPS INC" +
+"\r\nTMK TORCHMARK CORP" +
+"\r\nTTC TORO CO" +
+"\r\nTWR TOWER AUTOMOTIVE INC" +
+"\r\nTSS TOTAL SYSTEM SERVICES" +
+"\r\nTCT TOWN & COUNTRY TRUST" +
+"\r\nTOY TOYS R US INC" +
+"\r\nTSCO TRACTOR SUPPLY CO" +
+"\r\nTRAD TRADESTATION GROUP INC" +
+"\r\nTCC TRAMMELL CROW CO" +
+"\r\nTWMC TRANS WORLD ENTMT CORP" +
+"\r\nTSAI TRANSACTION SYSTEMS ARCH" +
+"\r\nTRH TRANSATLANTIC HLDGS INC" +
+"\r\nTCI TRANSCONTINENTAL REALTY" +
+"\r\nTKTX TRANSKARYOTIC THERAPIES" +
+"\r\nTMTA TRANSMETA CORP" +
+"\r\nTMG TRANSMONTAIGNE INC" +
+"\r\nTAP.B TRAVELERS PPTY CAS CORP" +
+"\r\nTG TREDEGAR CORP" +
+"\r\nTWP TREX INC" +
+"\r\nTRI TRIAD HOSPITALS INC" +
+"\r\nTGIC TRIAD GUARANTY INC" +
+"\r\nTRY TRIARC COS INC" +
+"\r\nTRB TRIBUNE CO" +
+"\r\nTCBK TRICO BANCSHARES" +
+"\r\nTRMB TRIMBLE NAVIGATION LTD" +
+"\r\nTRMS TRIMERIS INC" +
+"\r\nTRN TRINITY INDUSTRIES INC" +
+"\r\nTQNT TRIQUINT SEMICONDUCTOR" +
+"\r\nTPC TRITON PCS HOLDINGS INC" +
+"\r\nTGI TRIUMPH GROUP INC" +
+"\r\nTRZ TRIZEC PROPERTIES INC" +
+"\r\nTZIX TRIZETTO GROUP INC" +
+"\r\nTPTH TRIPATH IMAGING INC" +
+"\r\nTRYF TROY FINANCIAL CORP" +
+"\r\nTCNJ TRUST CO OF NEW JERSEY" +
+"\r\nTRST TRUSTCO BANK CORP NY" +
+"\r\nTRMK TRUSTMARK CORP" +
+"\r\nTUES TUESDAY MORNING CORP" +
+"\r\nTLRK TULARIK INC" +
+"\r\nTUP TUPPERWARE CORP" +
+"\r\nTSTN TURNSTONE SYSTEMS INC" +
+"\r\nTWTR TWEETER HOME ENTMT GRP" +
+"\r\nTW 21ST CENTY INS GROUP" +
+"\r\nIIVI II VI INC" +
+"\r\nTYL TYLER TECHNOLOGIES INC" +
+"\r\nTSN TYSON FOODS INC" +
+"\r\nUCBH UCBH HOLDINGS INC" +
+"\r\nUGI UGI CORP" +
+"\r\nUCI UICI" +
+"\r\nUIL UIL HOLDINGS CORP" +
+"\r\nUMBF UMB FINANCIAL CORP" +
+"\r\nUBH U S B HOLDING INC" +
+"\r\nUST UST INC" +
+"\r\nUSV U S RESTAURANT PPTYS" +
+"\r\nUSB US BANCORP" +
+"\r\nURS URS CORP" +
+"\r\nUSNA USANA HEALTH SCIENCES" +
+"\r\nUSG U S G CORP" +
+"\r\nUSU USEC INC" +
+"\r\nUSIH U S I HOLDINGS CORP" +
+"\r\nUSPH U S PHYSICAL THERAPY" +
+"\r\nXPRSA U S XPRESS ENTERPRISES" +
+"\r\nUSON US ONCOLOGY INC" +
+"\r\nULCM ULTICOM INC" +
+"\r\nULTE ULTIMATE ELECTRS INC" +
+"\r\nUTEK ULTRATECH INC" +
+"\r\nUMPQ UMPQUA HOLDINGS CORP" +
+"\r\nUFI UNIFI INC" +
+"\r\nUNF UNIFIRST CORP MASS" +
+"\r\nUBSH UNION BANKSHARES CORP" +
+"\r\nUNP UNION PACIFIC CORP" +
+"\r\nUPC UNION PLANTERS CORP" +
+"\r\nUB UNIONBANCAL CORP" +
+"\r\nUNS UNISOURCE ENERGY CORP" +
+"\r\nUIS UNISYS CORP" +
+"\r\nUNT UNIT CORP" +
+"\r\nUAG UNITED AUTO GROUP INC" +
+"\r\nUCFC UNITED CMNTY FINL CO" +
+"\r\nUCBI UNITED COMMUNITY BANKS" +
+"\r\nUBSI UNITED BANKSHARES INC" +
+"\r\nAFP UNITED CAPITAL CORP" +
+"\r\nUDI UNITED DEFENSE INDS INC" +
+"\r\nUDR UNITED DOMINION REALTY" +
+"\r\nUFCS UNITED FIRE & CAS CO" +
+"\r\nUIC UNITED INDUSTRIAL CORP" +
+"\r\nUNBJ UNITED NATIONAL BANCORP" +
+"\r\nUMH UNITED MOBILE HOMES INC" +
+"\r\nUNFI UNITED NATURAL FOODS INC" +
+"\r\nUNTD UNITED ONLINE INC" +
+"\r\nUPFC UNITED PANAM FINANCIAL" +
+"\r\nUPS UNITED PARCEL SERVICE" +
+"\r\nURI UNITED RENTALS INC" +
+"\r\nUSBI UNITED SEC BANCSHARES DE" +
+"\r\nUBFO UNITED SEC BANCSHARES CA" +
+"\r\nUSM UNITED STATES CELLULAR" +
+"\r\nX UNITED STATES STEEL CORP" +
+"\r\nUSTR UNITED STATIONERS INC" +
+"\r\nUSPI UNITED SURGICAL PARTNERS" +
+"\r\nUTX UNITED TECHNOLOGIES" +
+"\r\nUTHR UNITED THERAPEUTICS" +
+"\r\nUCOMA UNITEDGLOBALCOM" +
+"\r\nUNH UNITEDHEALTH GROUP INC" +
+"\r\nUTR UNITRIN INC" +
+"\r\nUHCO UNIVERSAL AMERICAN FINL" +
+"\r\nUCO UNIVERSAL COMPRESSION" +
+"\r\nUVV UNIVERSAL CORP" +
+"\r\nPANL UNIVERSAL DISPLAY CORP" +
+"\r\nUEIC UNIVERSAL ELECTRONICS" +
+"\r\nUFPI UNIVERSAL FOREST PRODS" +
+"\r\nUHT UNIVERSAL HEALTH REALTY" +
+"\r\nUHS UNIVERSAL HEALTH SVCS" +
+"\r\nUVN UNIVISION COMMUNICATIONS" +
+"\r\nUCL UNOCAL CORP" +
+"\r\nUNIZ UNIZAN FINANCIAL CORP" +
+"\r\nUNA UNOVA INC" +
+"\r\nUNM UNUMPROVIDENT CORP" +
+"\r\nURBN URBAN OUTFITTERS INC" +
+"\r\nUBA URSTADT BIDDLE PPTYS INS" +
+"\r\nUSFC USF CORP" +
+"\r\nUTSI UTSTARCOM INC" +
+"\r\nWOOF VCA ANTECH INC" +
+"\r\nVFC V F CORP" +
+"\r\nMTN VAIL RESORTS INC" +
+"\r\nVCI VALASSIS COMMUNICATIONS" +
+"\r\nVHI VALHI INC" +
+"\r\nVLNC VALENCE TECHNOLOGY INC" +
+"\r\nVLO VALERO ENERGY CORP" +
+"\r\nVLY VALLEY NATIONAL BANCORP" +
+"\r\nVMI VALMONT INDUSTRIES INC" +
+"\r\nVAL VALSPAR CORP" +
+"\r\nVALU VALUE LINE INC" +
+"\r\nVCLK VALUECLICK INC" +
+"\r\nVVTV VALUEVISION MEDIA INC" +
+"\r\nVANS VANS INC" +
+"\r\nVRC VARCO INTERNATIONAL INC" +
+"\r\nVARI VARIAN INC" +
+"\r\nVSEA VARIAN SEMICONDUCTOR" +
+"\r\nVAR VARIAN MEDICAL SYSTEMS" +
+"\r\nVAST VASTERA INC" +
+"\r\nVVC VECTREN CORP" +
+"\r\nVGR VECTOR GROUP LTD" +
+"\r\nVECO VEECO INSTRUMENTS INC" +
+"\r\nVTR VENTAS INC" +
+"\r\nVMSI VENTANA MEDICAL SYSTEMS" +
+"\r\nVNX VERIDIAN CORP" +
+"\r\nVRTS VERITAS SOFTWARE CO" +
+"\r\nVRTY VERITY INC" +
+"\r\nVRSN VERISIGN INC" +
+"\r\nVTS VERITAS DGC INC" +
+"\r\nVZ VERIZON COMMUNICATIONS" +
+"\r\nVRNT VERINT SYSTEMS INC" +
+"\r\nVRSO VERSO TECHNOLOGIES INC" +
+"\r\nVRTX VERTEX PHARMACEUTICALS" +
+"\r\nVIA.B VIACOM INC" +
+"\r\nVVI VIAD CORP" +
+"\r\nVSAT VIASAT INC" +
+"\r\nVAS VIASYS HEALTHCARE INC" +
+"\r\nVICR VICOR CORP" +
+"\r\nMICU VICURON PHARMACEUTICALS" +
+"\r\nVIGN VIGNETTE CORP" +
+"\r\nVPI VINTAGE PETROLEUM INC" +
+"\r\nVIRL VIRAGE LOGIC CORP" +
+"\r\nVBAC VIRBAC CORP" +
+"\r\nVCBI VIRGINIA COMM BANCORP" +
+"\r\nVFGI VIRGINIA FINANCIAL CORP" +
+"\r\nVSH VISHAY INTERTECHNOLOGY" +
+"\r\nVC VISTEON CORP" +
+"\r\nVSTA VISTACARE INC" +
+"\r\nEYE VISX INC" +
+"\r\nVITL VITAL SIGNS INC" +
+"\r\nVTAL VITAL IMAGES INC" +
+"\r\nVWKS VITALWORKS INC" +
+"\r\nVTSS VITESSE SEMICONDUCTOR" +
+"\r\nVITR VITRIA TECHNOLOGY INC" +
+"\r\nVVUS VIVUS INC" +
+"\r\nVOL VOLT INFORMATION SCI" +
+"\r\nVNO VORNADO REALTY TRUST" +
+"\r\nVMC VULCAN MATERIALS CO" +
+"\r\nWDFC WD-40 CO" +
+"\r\nWFSI WFS FINANCIAL INC" +
+"\r\nWCI WCI COMMUNITIES INC" +
+"\r\nWGL WGL HOLDINGS INC" +
+"\r\nWHI W HOLDING CO INC" +
+"\r\nWHES W-H ENERGY SVCS INC" +
+"\r\nWMS WMS INDUSTRIES INC" +
+"\r\nWPS WPS RESOURCES CORP" +
+"\r\nWSFS WSFS FINANCIAL CORP" +
+"\r\nWNC WABASH NATIONAL CORP" +
+"\r\nWAB WABTEC CORP" +
+"\r\nWHC WACKENHUT CORRECTION" +
+"\r\nWB WACHOVIA CORP" +
+"\r\nWDR WADDELL & REED FINANCIAL" +
+"\r\nWMT WAL MART STORES INC" +
+"\r\nWAG WALGREEN CO" +
+"\r\nWLT WALTER INDUSTRIES INC" +
+"\r\nWRNC WARNACO GROUP INC" +
+"\r\nWSBI WARWICK CMNTY BANCORP" +
+"\r\nWWVY WARWICK VALLEY TELEPHONE" +
+"\r\nWFSL WASHINGTON FED INC" +
+"\r\nWGII WASHINGTON GROUP INTL" +
+"\r\nWM WASHINGTON MUTUAL INC" +
+"\r\nWPO WASHINGTON POST CO" +
+"\r\nWRE WASHINGTON REAL ESTATE" +
+"\r\nWASH WASHINGTON TRUST BANCORP" +
+"\r\nWCN WASTE CONNECTIONS INC" +
+"\r\nWMI WASTE MGMT INC" +
+"\r\nWGRD WATCHGUARD TECHNOLOGIES" +
+"\r\nWAT WATERS CORP" +
+"\r\nWSO WATSCO INC" +
+"\r\nWPI WATSON PHARMACEUTICALS" +
+"\r\nWW WATSON WYATT & CO HLDGS" +
+"\r\nWTS WATTS INDUSTRIES INC" +
+"\r\nWMO WAUSAU-MOSINEE PAPER" +
+"\r\nWNNB WAYNE BANCORP INC" +
+"\r\nWYPT WAYPOINT FINANCIAL CORP" +
+"\r\nWEBX WEBEX INC" +
+"\r\nWBSN WEBSENSE INC" +
+"\r\nWEBM WEBMETHODS INC" +
+"\r\nHLTH WEBMD CORP" +
+"\r\nWBS WEBSTER FINANCIAL CORP" +
+"\r\nWTW WEIGHT WATCHERS INTL INC" +
+"\r\nWRI WEINGARTEN RLTY INVS" +
+"\r\nWMK WEIS MARKETS INC" +
+"\r\nWC WELLCHOICE INC" +
+"\r\nWLM WELLMAN INC" +
+"\r\nWLP WELLPOINT HEALTH NETWORK" +
+"\r\nWFC WELLS FARGO & CO" +
+"\r\nWEN WENDYS INTERNATIONAL INC" +
+"\r\nWERN WERNER ENTERPRISES INC" +
+"\r\nWSBC WESBANCO INC" +
+"\r\nWSC WESCO FINANCIAL CORP" +
+"\r\nWCC WESCO INTERNATIONAL INC" +
+"\r\nWTBA WEST BANCORPORATION INC" +
+"\r\nWCBO WEST COAST BANCORP" +
+"\r\nWSTC WEST CORP" +
+"\r\nWEBK WEST ESSEX BANCORP" +
+"\r\nWMAR WEST MARINE INC" +
+"\r\nWST WEST PHARMACEUTICAL SVCS" +
+"\r\nWABC WESTAMERICA BANCORP" +
+"\r\nWR WESTAR ENERGY INC" +
+"\r\nWSTL WESTELL TECHNOLOGIES INC" +
+"\r\nWES WESTCORP INC" +
+"\r\nWDC WESTERN DIGITAL CORP" +
+"\r\nWGR WESTERN GAS RESOURCES" +
+"\r\nWSBA WESTERN SIERRA BANCORP" +
+"\r\nWWCA WESTERN WIRELESS CORP" +
+"\r\nWFD WESTFIELD FINANCIAL INC" +
+"\r\nWLB WESTMORELAND COAL CO" +
+"\r\nWRC WESTPORT RESOURCES CORP" +
+"\r\nWON WESTWOOD ONE INC" +
+"\r\nWTSLA WET SEAL INC" +
+"\r\nWEYS WEYCO GROUP INC" +
+"\r\nWY WEYERHAEUSER CO" +
+"\r\nWHR WHIRLPOOL CORP" +
+"\r\nWEDC WHITE ELECTRONIC DESIGNS" +
+"\r\nJWL WHITEHALL JEWELLERS INC" +
+"\r\nWIX WHITMAN ED GROUP INC" +
+"\r\nWTNY WHITNEY HOLDING CORP" +
+"\r\nWFMI WHOLE FOODS MARKET INC" +
+"\r\nOATS WILD OATS MARKETS INC" +
+"\r\nJW.A WILEY JOHN & SONS INC" +
+"\r\nWMB WILLIAMS COMPANIES INC" +
+"\r\nCWEI WILLIAMS CLAYTON ENERGY" +
+"\r\nWSM WILLIAMS SONOMA INC" +
+"\r\nWGBC WILLOW GROVE BANCORP INC" +
+"\r\nWL WILMINGTON TRUST CORP" +
+"\r\nGB WILSON GREATBATCH TECH" +
+"\r\nWLSN WILSONS LEATHER EXPERTS" +
+"\r\nWTEL WILTEL COMMUNICATIONS" +
+"\r\nWIND WIND RIVER SYSTEMS INC" +
+"\r\nWIN WINN DIXIE STORES INC" +
+"\r\nWGO WINNEBAGO INDUSTRIES INC" +
+"\r\nWXH WINSTON HOTELS INC" +
+"\r\nWTFC WINTRUST FINANCIAL CORP" +
+"\r\nWFII WIRELESS FACILITIES" +
+"\r\nWEC WISCONSIN ENERGY CORP" +
+"\r\nWWW WOLVERINE WORLD WIDE" +
+"\r\nWDHD WOODHEAD INDUSTRIES INC" +
+"\r\nWGOV WOODWARD GOVERNOR CO" +
+"\r\nWRLD WORLD ACCEPTANCE CORP" +
+"\r\nINT WORLD FUEL SVCS CORP" +
+"\r\nWWE WORLD WRESTLING ENTMNT" +
+"\r\nWOR WORTHINGTON INDUSTRIES" +
+"\r\nWMGI WRIGHT MEDICAL GROUP INC" +
+"\r\nWWY WRIGLEY WM JR CO" +
+"\r\nWYE WYETH" +
+"\r\nWYNN WYNN RESORTS LTD" +
+"\r\nXMSR XM SATELLITE RADIO HLDGS" +
+"\r\nXRIT X-RITE INC" +
+"\r\nXTO XTO ENERGY INC" +
+"\r\nXEL XCEL ENERGY INC" +
+"\r\nXLNX XILINX INC" +
+"\r\nXRX XEROX CORP" +
+"\r\nYAVY YADKIN VALLEY BANK & TR" +
+"\r\nYHOO YAHOO INC" +
+"\r\nYCC YANKEE CANDLE INC" +
+"\r\nXICO XICOR INC" +
+"\r\nYANB YARDVILLE NATL BANCORP" +
+"\r\nYELL YELLOW CORP" +
+"\r\nYRK YORK INTERNATIONAL CORP" +
+"\r\nYBTVA YOUNG BROADCASTING INC" +
+"\r\nYDNT YOUNG INNOVATIONS INC" +
+"\r\nYUM YUM! BRANDS INC" +
+"\r\nZLC ZALE CORP" +
+"\r\nZBRA ZEBRA TECHNOLOGIES CORP" +
+"\r\nZNT ZENITH NATIONAL INS CORP" +
+"\r\nZMH ZIMMER HOLDINGS INC" +
+"\r\nZION ZIONS BANCORPORATION" +
+"\r\nZRAN ZORAN CORP" +
+"\r\nZIGO ZYGO CORP" +
+"\r\nZGEN ZYMOGENETICS INC" +
+"\r\nZOLL ZOLL MEDICAL CORP" ;
+
+      // delimit from spaces between symbols and names, line returns between rows.
+      ArrayList arrComponents = new ArrayList();
+      string[] sLines;
+      string[] sWords;
+      // Splitting only on '\n' leaves a trailing '\r' on every row but the last, because rows are
+      // joined with "\r\n". That '\r' ends up on the last word of the row, the company name, so
+      // the symbol comes out clean. For example, "AAON AAON INC\r" splits into "AAON", "AAON",
+      // "INC\r", and only "AAON" is kept. A row holding a bare symbol with no name after it would
+      // keep the '\r' on the symbol itself.
+      sLines = requestString.Split(new char[] { '\n' });
+      foreach (string sLine in sLines)
+      {
+        // Only spaces separate words, so class suffixes written with a dot, such as "BF.B" or
+        // "AGR.B", stay whole as one symbol. Every row must start with the symbol and the symbol
+        // must contain no space, or a different word is taken.
+        sWords = sLine.Split(new char[] { ' ' });
+        // An empty row still yields one element, an empty string, which would be added as a
+        // symbol. Rows are added in list order and duplicates are not removed.
+        if (sWords.Length > 0)
+          arrComponents.Add(sWords[0]);
+      }
+
+      // The list holds one entry per row of the built-in list, in the same order as written above.
+      return arrComponents;
+    }
+
+    
+  }
+}

@@ -1,0 +1,7 @@
+namespace MarketUpdater
+{
+	/// <summary>
+	/// A data-processing step that returns a boolean.
+	/// </summary>
+	public delegate bool ProcessDataDelegate();
+}
