@@ -178,9 +178,9 @@ namespace Markets
 					throw new ApplicationException("Bad month: " + tok[1]);
 			}
 			int year = int.Parse(tok[2]);
-			// Two-digit years below 10 become 2000 to 2009, all others 1900s: "5" gives 2005, "99"
-			// gives 1999, "15" gives 1915.
-			if(year < 10)
+			// Two-digit years up to this year's become 2000s, all others 1900s: "5" gives 2005, "99"
+			// gives 1999, "15" gives 2015.
+			if(year <= DateTime.Today.Year % 100)
 			{
 				year += 2000;
 			}

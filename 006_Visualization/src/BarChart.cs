@@ -293,7 +293,7 @@ namespace Visualization
 			format.NumberDecimalDigits = decimals;
 
 			// Compute grid lines
-			double stepSize = Bounds.CalcStepSize(m_bounds.Maximum - m_bounds.Minimum, Height / 50);
+			double stepSize = Visualization.Bounds.CalcStepSize(m_bounds.Maximum - m_bounds.Minimum, Height / 50);
 			// Truncation toward zero means the first and last lines can fall just inside the
 			// bounds.
 			int topStep = (int)(m_bounds.Maximum / stepSize);
@@ -471,6 +471,50 @@ namespace Visualization
 
 		private void DrawLineChart(int subgraph)
 		{
+			foreach (ISubGraphElement element in m_subgraphElements)
+			{
+				if (element is SubGraphElementDataStream)
+				{
+					BarHistory bars = (element as SubGraphElementDataStream).DataStream.BarHistory;
+					if (bars.Bars.Count <= 2)
+					{
+						return;
+					}
+
+					int startIndex, endIndex;
+					GetDomain(subgraph, out startIndex, out endIndex);
+					Color upColor = (Color) Format.Colors["Directional Values - Positive"];
+					Pen pen = new Pen(upColor, 1);
+
+					try
+					{
+						int wingSize = WingSize;
+						int count = endIndex - startIndex;
+						float lastX = 0;
+						float lastY = float.NaN;
+						for (int i = 0; i < count; i++)
+						{
+							Bar bar = bars.Bars[i + startIndex] as Bar;
+							if (bars.AlwaysVisible(i + startIndex))
+							{
+								// Map the close to a pixel row and join it to the last close drawn
+								float time = i * Format.BarSpacing + wingSize;
+								float close = (Size.Height - 1) * (1 - m_bounds.GetPercentage(bar.Close));
+								if ( ! float.IsNaN(close) && ! float.IsNaN(lastY))
+								{
+									m_graphics.DrawLine(pen, lastX, lastY, time, close);
+								}
+								lastX = time;
+								lastY = close;
+							}
+						}
+					}
+					finally
+					{
+						pen?.Dispose();
+					}
+				}
+			}
 		}
 
 		private void DrawPriceOverlays( )

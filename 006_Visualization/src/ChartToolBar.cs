@@ -172,72 +172,72 @@ namespace Visualization
         /// </summary>
         private void m_Click1Tick(object sender, EventArgs args)
         {
-            m_chart.TimePeriod = TimePeriods.IntervalOneTick;
+            m_chart.TimePeriod = TimePeriods.OneTick;
         }
 
         private void m_Click10Ticks(object sender, EventArgs args)
         {
-            m_chart.TimePeriod = TimePeriods.IntervalTenTicks;
+            m_chart.TimePeriod = TimePeriods.TenTicks;
         }
 
         private void m_Click25Ticks(object sender, EventArgs args)
         {
-            m_chart.TimePeriod = TimePeriods.IntervalTwentyFiveTicks;
+            m_chart.TimePeriod = TimePeriods.TwentyFiveTicks;
         }
 
         private void m_Click10Sec(object sender, EventArgs args)
         {
-            m_chart.TimePeriod = TimePeriods.IntervalTenSeconds;
+            m_chart.TimePeriod = TimePeriods.TenSeconds;
         }
 
         private void m_Click1Min(object sender, EventArgs args)
         {
-            m_chart.TimePeriod = TimePeriods.IntervalOneMinute;
+            m_chart.TimePeriod = TimePeriods.OneMinute;
         }
 
         private void m_Click2Min(object sender, EventArgs args)
         {
-            m_chart.TimePeriod = TimePeriods.IntervalTwoMinute;
+            m_chart.TimePeriod = TimePeriods.TwoMinutes;
         }
 
         private void m_Click3Min(object sender, EventArgs args)
         {
-            m_chart.TimePeriod = TimePeriods.IntervalThreeMinute;
+            m_chart.TimePeriod = TimePeriods.ThreeMinutes;
         }
 
         private void m_Click4Min(object sender, EventArgs args)
         {
-            m_chart.TimePeriod = TimePeriods.IntervalFourMinutes;
+            m_chart.TimePeriod = TimePeriods.FourMinutes;
         }
 
         private void m_Click5Min(object sender, EventArgs args)
         {
-            m_chart.TimePeriod = TimePeriods.IntervalFiveMinutes;
+            m_chart.TimePeriod = TimePeriods.FiveMinutes;
         }
 
         private void m_Click10Min(object sender, EventArgs args)
         {
-            m_chart.TimePeriod = TimePeriods.IntervalTenMinutes;
+            m_chart.TimePeriod = TimePeriods.TenMinutes;
         }
 
         private void m_Click15Min(object sender, EventArgs args)
         {
-            m_chart.TimePeriod = TimePeriods.IntervalFifteenMinutes;
+            m_chart.TimePeriod = TimePeriods.FifteenMinutes;
         }
 
         private void m_Click20Min(object sender, EventArgs args)
         {
-            m_chart.TimePeriod = TimePeriods.IntervalTwentyMinutes;
+            m_chart.TimePeriod = TimePeriods.TwentyMinutes;
         }
 
         private void m_Click30Min(object sender, EventArgs args)
         {
-            m_chart.TimePeriod = TimePeriods.IntervalThirtyMinutes;
+            m_chart.TimePeriod = TimePeriods.ThirtyMinutes;
         }
 
         private void m_Click60Min(object sender, EventArgs args)
         {
-            m_chart.TimePeriod = TimePeriods.IntervalOneHour;
+            m_chart.TimePeriod = TimePeriods.OneHour;
         }
 
         #endregion

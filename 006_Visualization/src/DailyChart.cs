@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using System.ComponentModel;
 using Utilities;
 using Markets;
+using Day = Markets.Day;
 using Visualization;
 
 namespace Visualization

@@ -1,7 +1,5 @@
 using System;
 using System.Collections;
-using Steema.TeeChart;
-using Steema.TeeChart.Drawing;
 
 namespace Markets.Indicators
 {

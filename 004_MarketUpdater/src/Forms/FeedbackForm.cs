@@ -91,6 +91,7 @@ namespace MarketUpdater.Forms
 			if( App.Settings.SmtpServer == String.Empty )
 			{
 				SettingsForm settingsForm = new SettingsForm();
+				settingsForm.Settings = App.Settings;
 				settingsForm.CurrentPage = Forms.SettingsForm.SettingsPages.Email;
 				DialogResult result = settingsForm.ShowDialog();
 				
