@@ -53,9 +53,9 @@ namespace Evolution
     public virtual double Evaluate(PricingData pricingData)
     {
       FillQueue(pricingData);
-      // Takes out the oldest value, so the queue loses one item on every call. On the first call
-      // it returns the value it just added.
-      return((double)(m_queue.Dequeue()));
+      // Reads the oldest value, size steps back once the queue is full. On the first call it
+      // returns the value it just added.
+      return((double)(m_queue.Peek()));
     }
 
     public override string ToString()
