@@ -5,6 +5,7 @@ namespace Markets
 	/// <summary>
 	/// Daily (or weekly or monthly) price line plus date
 	/// </summary>
+	[Serializable]
 	public class Day : ICloneable
 	{
 		#region members

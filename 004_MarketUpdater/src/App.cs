@@ -110,7 +110,7 @@ namespace MarketUpdater
 			settings.FixedStartDate = DateTime.Today.AddYears(-5);
 			settings.MaximumEndDate = true;
 			settings.FixedEndDate = DateTime.Today;
-			settings.SmtpServer = String.Empty;
+			settings.SmtpServer = "localhost";
 			settings.KnownEmails = new ArrayList();
 			return settings;
 		}
