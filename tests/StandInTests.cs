@@ -132,6 +132,7 @@ namespace Tests
 				Assert.False(Registration.ValidateTimeLimit());
 				// a Saturday start gives the next trading day; fixed dates outside the history give way to its ends
 				Check(false, new DateTime(2003, 3, 1), new DateTime(2004, 7, 2), new DateTime(2003, 3, 3), new DateTime(2004, 7, 2));
+				Assert.False(Registration.ValidateTimeLimit());  // a fixed end date does not pass the expiry check
 				Check(false, new DateTime(1990, 1, 1), DateTime.Today.AddDays(30), Store.StartDate, Store.LastTradingDay);
 			}
 			finally

@@ -99,13 +99,13 @@ namespace MarketUpdater
 		}
 
 		/// <summary>
-		/// True only while the calendar's latest date is before the constant. Reading it forces the
-		/// MarketCalendar fetch.
+		/// True only while the calendar's latest date and today are before the constant, so a fixed
+		/// end date does not pass it. Reading it forces the MarketCalendar fetch.
 		/// </summary>
 		public static bool ValidateTimeLimit()
 		{
 			DateTime validDate = new DateTime(2006, 1, 1);
-			return MarketCalendar.LatestDate < validDate;
+			return MarketCalendar.LatestDate < validDate && DateTime.Today < validDate;
 		} 
 
 		public static void ValidateUsernamePassword()
