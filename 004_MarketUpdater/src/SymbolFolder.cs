@@ -36,6 +36,15 @@ namespace MarketUpdater
 			get { return m_format.ToString(); }
 			set { m_format = DiskFormat.Parse(value); }
 		}
+		/// <summary>
+		/// The header flag is not part of that string, so XML carries it here; it is read after
+		/// DiskFormatAsString, whose Parse resets it.
+		/// </summary>
+		public bool DiskFormatHeaderRow
+		{
+			get { return m_format.HeaderRow; }
+			set { m_format.HeaderRow = value; }
+		}
 		public string Destination
 		{
 			get { return m_destinationPath; }

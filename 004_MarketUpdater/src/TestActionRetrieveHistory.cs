@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 
 using Markets;
+using Day = Markets.Day;
 
 namespace MarketUpdater
 {

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Windows.Forms;
 
 using Markets;
+using Day = Markets.Day;
 using Markets.Yahoo;
 
 namespace MarketUpdater
