@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using Markets;
+using Day = Markets.Day;
 using System.Collections.Generic;
 
 using MarketUpdater.Forms;
@@ -391,10 +392,8 @@ namespace MarketUpdater.Controls
             {
                 // Compares with the selection before the click is processed, so only a second
                 // click on the same folder enters edit mode.
-                if (m_treeView.SelectedNode == node)
+                if (m_treeView.SelectedNode == node && node != null)
                 {
-                    // A left click on empty space also lands here when nothing is selected, since
-                    // both sides are null.
                     if (node.Tag.GetType() == typeof(SymbolFolder))
                     {
                         m_treeView.LabelEdit = true;
@@ -542,6 +541,7 @@ namespace MarketUpdater.Controls
                 if (dlg.ShowDialog() == DialogResult.OK)
                 {
                     m_treeView.SelectedNode.Tag = dlg.SymbolFolder;
+                    m_treeView.SelectedNode.Text = dlg.SymbolFolder.Name;
                     m_treeView.SelectedNode.Nodes.Clear();
                     
                     foreach (TreeNode node in CreateTreeNode(dlg.SymbolFolder).Nodes)
