@@ -3,14 +3,17 @@ using System.IO;
 using System.Collections;
 using System.Windows.Forms;
 using System.Runtime.Serialization.Formatters.Binary;
+using System.Xml.Serialization;
 
+using Markets;
 using MarketUpdater.Forms;
 
 namespace MarketUpdater
 {
 	/// <summary>
-	/// The program's start, and the settings every part reads. The settings are loaded from the
-	/// last run's file when the class is first touched and saved when the main window closes.
+	/// The program's start, and the settings every part reads. The settings and the symbol folders
+	/// are loaded from the last run's files when the class is first touched and saved when the
+	/// main window closes.
 	/// </summary>
 	public class App
 	{
@@ -20,6 +23,17 @@ namespace MarketUpdater
 		public static OptimizationSettings Settings
 		{
 			get { return m_settings; }
+		}
+
+		private static SymbolFolderList m_symbolFolderList;
+		/// <summary>
+		/// The symbol folders; the main window shows them in its symbol tree and puts the tree's
+		/// folders back here when it closes.
+		/// </summary>
+		public static SymbolFolderList SymbolFolderList
+		{
+			get { return m_symbolFolderList; }
+			set { m_symbolFolderList = value; }
 		}
 
 		/// <summary>
@@ -33,6 +47,11 @@ namespace MarketUpdater
 		private static string SettingsPath
 		{
 			get { return Path.Combine(DataFolder, "settings.bin"); }
+		}
+
+		private static string SymbolFoldersPath
+		{
+			get { return Path.Combine(DataFolder, "symbolfolders.xml"); }
 		}
 
 		#endregion
@@ -76,6 +95,26 @@ namespace MarketUpdater
 			{
 				m_settings = CreateDefaultSettings();
 			}
+
+			if (File.Exists(SymbolFoldersPath))
+			{
+				using (FileStream stream = File.OpenRead(SymbolFoldersPath))
+				{
+					m_symbolFolderList = (SymbolFolderList)new XmlSerializer(typeof(SymbolFolderList)).Deserialize(stream);
+				}
+				// Parent is not serialized, so each symbol is given its folder again.
+				foreach (SymbolFolder folder in m_symbolFolderList.Folders)
+				{
+					foreach (DataElement element in folder.Symbols)
+					{
+						element.Parent = folder;
+					}
+				}
+			}
+			else
+			{
+				m_symbolFolderList = CreateDefaultSymbolFolders();
+			}
 		}
 
 		public static void Save()
@@ -84,6 +123,10 @@ namespace MarketUpdater
 			using (FileStream stream = File.Create(SettingsPath))
 			{
 				new BinaryFormatter().Serialize(stream, m_settings);
+			}
+			using (FileStream stream = File.Create(SymbolFoldersPath))
+			{
+				new XmlSerializer(typeof(SymbolFolderList)).Serialize(stream, m_symbolFolderList);
 			}
 		}
 
@@ -113,6 +156,29 @@ namespace MarketUpdater
 			settings.SmtpServer = String.Empty;
 			settings.KnownEmails = new ArrayList();
 			return settings;
+		}
+
+		/// <summary>
+		/// The one folder a first run starts with, "Nasdaq 100" with that index's members, written
+		/// to a directory of its own under DataFolder until the user picks another. When the
+		/// members cannot be fetched the folder starts empty; Edit folder fills it.
+		/// </summary>
+		private static SymbolFolderList CreateDefaultSymbolFolders()
+		{
+			SymbolFolder folder = new SymbolFolder("Nasdaq 100", Path.Combine(DataFolder, "Nasdaq 100"));
+			try
+			{
+				folder.SymbolsAsStrings = (string[])YahooComponents.GetComponents(Indices.Nasdaq100).ToArray(typeof(string));
+			}
+			catch (Exception e)
+			{
+				Utilities.Log.Msg("The members of the Nasdaq 100 could not be fetched: " + e.Message);
+			}
+			Directory.CreateDirectory(folder.Destination);
+
+			SymbolFolderList list = new SymbolFolderList();
+			list.AddFolder(folder);
+			return list;
 		}
 	}
 }

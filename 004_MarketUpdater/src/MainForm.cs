@@ -1,15 +1,19 @@
 using System;
 using System.Drawing;
+using System.Reflection;
+using System.Collections;
 using System.ComponentModel;
 using System.Windows.Forms;
 
+using Markets;
 using MarketUpdater.Controls;
 using MarketUpdater.Forms;
 
 namespace MarketUpdater
 {
 	/// <summary>
-	/// The main window: the menu, the test queue and the status bar that the actions report to.
+	/// The main window: the menu, the symbol tree, the test queue and the status bar that the
+	/// actions report to.
 	/// </summary>
 	public class MainForm : System.Windows.Forms.Form
 	{
@@ -18,13 +22,23 @@ namespace MarketUpdater
 		private System.Windows.Forms.MenuItem m_settingsMenuItem;
 		private System.Windows.Forms.MenuItem m_separatorMenuItem;
 		private System.Windows.Forms.MenuItem m_exitMenuItem;
+		private System.Windows.Forms.MenuItem m_insertMenuItem;
+		private System.Windows.Forms.MenuItem m_newFolderMenuItem;
+		private System.Windows.Forms.MenuItem m_newIndexFolderMenuItem;
 		private System.Windows.Forms.MenuItem m_helpMenuItem;
 		private System.Windows.Forms.MenuItem m_gettingStartedMenuItem;
 		private System.Windows.Forms.MenuItem m_feedbackMenuItem;
 		private System.Windows.Forms.MenuItem m_aboutMenuItem;
 		private System.Windows.Forms.StatusBar m_statusBar;
 		private MarketUpdater.Controls.TestQueueControl m_testQueue;
-		private System.ComponentModel.Container components = null;
+		private MarketUpdater.Controls.SymbolTree m_symbolTree;
+		private System.Windows.Forms.Timer m_nightlyTimer;
+		private System.ComponentModel.IContainer components;
+
+		/// <summary>
+		/// The local hour after which the nightly update runs, a while after the market's close.
+		/// </summary>
+		private static readonly int m_nightlyUpdateHour = 18;
 
 		#region static access
 
@@ -51,6 +65,11 @@ namespace MarketUpdater
 			InitializeComponent();
 			m_theStatusBar = m_statusBar;
 			m_theTestQueue = m_testQueue;
+			m_symbolTree.SymbolFolderList = App.SymbolFolderList;
+			// Folder nodes have no image index of their own. Mono's TreeView then draws none,
+			// where Windows draws the tree's first image, the folder.
+			m_symbolTree.TreeView.ImageIndex = 0;
+			m_symbolTree.TreeView.MouseDown += new MouseEventHandler(m_symbolTreeView_MouseDown);
 		}
 
 		protected override void Dispose( bool disposing )
@@ -68,23 +87,30 @@ namespace MarketUpdater
 		#region Windows Form Designer generated code
 		private void InitializeComponent()
 		{
+			this.components = new System.ComponentModel.Container();
 			this.m_mainMenu = new System.Windows.Forms.MainMenu();
 			this.m_fileMenuItem = new System.Windows.Forms.MenuItem();
 			this.m_settingsMenuItem = new System.Windows.Forms.MenuItem();
 			this.m_separatorMenuItem = new System.Windows.Forms.MenuItem();
 			this.m_exitMenuItem = new System.Windows.Forms.MenuItem();
+			this.m_insertMenuItem = new System.Windows.Forms.MenuItem();
+			this.m_newFolderMenuItem = new System.Windows.Forms.MenuItem();
+			this.m_newIndexFolderMenuItem = new System.Windows.Forms.MenuItem();
 			this.m_helpMenuItem = new System.Windows.Forms.MenuItem();
 			this.m_gettingStartedMenuItem = new System.Windows.Forms.MenuItem();
 			this.m_feedbackMenuItem = new System.Windows.Forms.MenuItem();
 			this.m_aboutMenuItem = new System.Windows.Forms.MenuItem();
 			this.m_statusBar = new System.Windows.Forms.StatusBar();
 			this.m_testQueue = new MarketUpdater.Controls.TestQueueControl();
+			this.m_symbolTree = new MarketUpdater.Controls.SymbolTree();
+			this.m_nightlyTimer = new System.Windows.Forms.Timer(this.components);
 			this.SuspendLayout();
 			// 
 			// m_mainMenu
 			// 
 			this.m_mainMenu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 				this.m_fileMenuItem,
+				this.m_insertMenuItem,
 				this.m_helpMenuItem});
 			// 
 			// m_fileMenuItem
@@ -113,9 +139,29 @@ namespace MarketUpdater
 			this.m_exitMenuItem.Text = "E&xit";
 			this.m_exitMenuItem.Click += new System.EventHandler(this.m_exitMenuItem_Click);
 			// 
+			// m_insertMenuItem
+			// 
+			this.m_insertMenuItem.Index = 1;
+			this.m_insertMenuItem.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+				this.m_newFolderMenuItem,
+				this.m_newIndexFolderMenuItem});
+			this.m_insertMenuItem.Text = "&Insert";
+			// 
+			// m_newFolderMenuItem
+			// 
+			this.m_newFolderMenuItem.Index = 0;
+			this.m_newFolderMenuItem.Text = "New &Folder...";
+			this.m_newFolderMenuItem.Click += new System.EventHandler(this.m_newFolderMenuItem_Click);
+			// 
+			// m_newIndexFolderMenuItem
+			// 
+			this.m_newIndexFolderMenuItem.Index = 1;
+			this.m_newIndexFolderMenuItem.Text = "New &Index Folder...";
+			this.m_newIndexFolderMenuItem.Click += new System.EventHandler(this.m_newIndexFolderMenuItem_Click);
+			// 
 			// m_helpMenuItem
 			// 
-			this.m_helpMenuItem.Index = 1;
+			this.m_helpMenuItem.Index = 2;
 			this.m_helpMenuItem.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 				this.m_gettingStartedMenuItem,
 				this.m_feedbackMenuItem,
@@ -156,15 +202,33 @@ namespace MarketUpdater
 			this.m_testQueue.Size = new System.Drawing.Size(792, 48);
 			this.m_testQueue.TabIndex = 1;
 			// 
+			// m_symbolTree
+			// 
+			this.m_symbolTree.Dock = System.Windows.Forms.DockStyle.Left;
+			this.m_symbolTree.Location = new System.Drawing.Point(0, 0);
+			this.m_symbolTree.Name = "m_symbolTree";
+			this.m_symbolTree.Size = new System.Drawing.Size(232, 503);
+			this.m_symbolTree.TabIndex = 2;
+			this.m_symbolTree.RegistrationFailed += new System.EventHandler(this.m_symbolTree_RegistrationFailed);
+			// 
+			// m_nightlyTimer
+			// 
+			this.m_nightlyTimer.Enabled = true;
+			this.m_nightlyTimer.Interval = 60000;
+			this.m_nightlyTimer.Tick += new System.EventHandler(this.m_nightlyTimer_Tick);
+			// 
 			// MainForm
 			// 
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
 			this.ClientSize = new System.Drawing.Size(792, 573);
+			this.Controls.Add(this.m_symbolTree);
 			this.Controls.Add(this.m_testQueue);
 			this.Controls.Add(this.m_statusBar);
 			this.Menu = this.m_mainMenu;
 			this.Name = "MainForm";
 			this.Text = "Market Updater";
+			this.Load += new System.EventHandler(this.MainForm_Load);
+			this.Closed += new System.EventHandler(this.MainForm_Closed);
 			this.ResumeLayout(false);
 		}
 		#endregion
@@ -183,6 +247,54 @@ namespace MarketUpdater
 			Close();
 		}
 
+		private void m_newFolderMenuItem_Click(object sender, System.EventArgs e)
+		{
+			NewFolderDialog dlg = new NewFolderDialog();
+			if (dlg.ShowDialog(this) == DialogResult.OK)
+			{
+				m_symbolTree.AddSymbolFolder(dlg.SymbolFolder);
+			}
+		}
+
+		/// <summary>
+		/// Fetches the members of the chosen index and opens them as a new folder, which still
+		/// needs its destination.
+		/// </summary>
+		private void m_newIndexFolderMenuItem_Click(object sender, System.EventArgs e)
+		{
+			SelectIndexForm form = new SelectIndexForm();
+			if (form.ShowDialog(this) != DialogResult.OK)
+			{
+				return;
+			}
+
+			ArrayList members;
+			Cursor = Cursors.WaitCursor;
+			try
+			{
+				members = YahooComponents.GetComponents(form.Index);
+			}
+			catch (Exception ex)
+			{
+				MessageBox.Show(this, "The members of " + form.Index + " could not be fetched:\n" + ex.Message, "New index folder");
+				return;
+			}
+			finally
+			{
+				Cursor = Cursors.Default;
+			}
+
+			SymbolFolder folder = new SymbolFolder(form.Index.ToString());
+			folder.SymbolsAsStrings = (string[])members.ToArray(typeof(string));
+			NewFolderDialog dlg = new NewFolderDialog();
+			dlg.Text = "New index folder...";
+			dlg.SymbolFolder = folder;
+			if (dlg.ShowDialog(this) == DialogResult.OK)
+			{
+				m_symbolTree.AddSymbolFolder(dlg.SymbolFolder);
+			}
+		}
+
 		private void m_gettingStartedMenuItem_Click(object sender, System.EventArgs e)
 		{
 			new GettingStarted().ShowDialog(this);
@@ -196,6 +308,69 @@ namespace MarketUpdater
 		private void m_aboutMenuItem_Click(object sender, System.EventArgs e)
 		{
 			new About().ShowDialog(this);
+		}
+
+		#endregion
+
+		#region symbol tree and nightly update
+
+		private void m_symbolTree_RegistrationFailed(object sender, System.EventArgs e)
+		{
+			new InitialRegistrationForm().ShowDialog(this);
+		}
+
+		/// <summary>
+		/// Runs after the tree's own handler, whose context menu has closed by then. Mono's
+		/// TreeView takes a right click on a node that had not the focus for the start of a
+		/// selection by dragging, which the menu's mouse-up never ends; when the menu removed that
+		/// node, the next mouse move over the tree throws. Elsewhere the field does not exist.
+		/// </summary>
+		private void m_symbolTreeView_MouseDown(object sender, MouseEventArgs e)
+		{
+			FieldInfo selectionByDragging = typeof(TreeView).GetField("select_mmove", BindingFlags.NonPublic | BindingFlags.Instance);
+			if (e.Button == MouseButtons.Right && selectionByDragging != null)
+			{
+				selectionByDragging.SetValue(sender, false);
+			}
+		}
+
+		/// <summary>
+		/// Once a day, on weekdays after m_nightlyUpdateHour, while UpdateNightly is set: the
+		/// calendar is read again, since the program may have run since an earlier day, and every
+		/// folder is updated.
+		/// </summary>
+		private void m_nightlyTimer_Tick(object sender, System.EventArgs e)
+		{
+			DateTime now = DateTime.Now;
+			if (!App.Settings.UpdateNightly ||
+				App.Settings.LastNightlyUpdate.Date >= now.Date ||
+				now.Hour < m_nightlyUpdateHour ||
+				now.DayOfWeek == DayOfWeek.Saturday || now.DayOfWeek == DayOfWeek.Sunday)
+			{
+				return;
+			}
+			App.Settings.LastNightlyUpdate = now;
+			MarketCalendar.UpdateCalendar();
+			m_symbolTree.PerformDailyUpdate();
+		}
+
+		/// <summary>
+		/// The symbol tree lays out its buttons when its size changes. Under Mono the form's
+		/// font scaling then moves them again (the Update button out of sight), so the tree is
+		/// made to lay them out once more.
+		/// </summary>
+		private void MainForm_Load(object sender, System.EventArgs e)
+		{
+			m_symbolTree.Width++;
+			m_symbolTree.Width--;
+		}
+
+		/// <summary>
+		/// Runs before App saves, so the folders as the tree holds them are saved.
+		/// </summary>
+		private void MainForm_Closed(object sender, System.EventArgs e)
+		{
+			App.SymbolFolderList = m_symbolTree.SymbolFolderList;
 		}
 
 		#endregion
