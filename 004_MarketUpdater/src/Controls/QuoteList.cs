@@ -341,13 +341,13 @@ static string readLine(TcpClient socket)
 				{
 					switch(item.Source)
 					{
-					case Markets.QuoteSources.unknown:
+					case Markets.QuoteSources.Unknown:
 						unknown.Add(item.Symbol.ToUpper());
 						break;
-					case Markets.QuoteSources.INetQuoteCache:
+					case Markets.QuoteSources.INet:
 						quoteCacheQuotes.Add(item.Symbol.ToUpper());
 						break;
-					case Markets.QuoteSources.ForexCache:
+					case Markets.QuoteSources.Forex:
 						oanda.Add(item.Symbol.ToUpper());
 						break;
 					}
@@ -370,7 +370,7 @@ static string readLine(TcpClient socket)
 							// upper-cased symbols.
 							if(quote.Symbol.ToUpper() == item)
 							{
-								quote.Source = Markets.QuoteSources.INetQuoteCache;
+								quote.Source = Markets.QuoteSources.INet;
 							}
 						}
 					}
@@ -381,7 +381,7 @@ static string readLine(TcpClient socket)
 							if(quote.Symbol.ToUpper() == item)
 							{
 								quote.Valid = true;
-								quote.Source = Markets.QuoteSources.ForexCache;
+								quote.Source = Markets.QuoteSources.Forex;
 							}
 						}
 					}
@@ -392,7 +392,7 @@ static string readLine(TcpClient socket)
 							if(quote.Symbol.ToUpper() == item)
 							{
 								quote.Valid = false;
-								quote.Source = Markets.QuoteSources.unknown;
+								quote.Source = Markets.QuoteSources.Unknown;
 							}
 						}
 					}

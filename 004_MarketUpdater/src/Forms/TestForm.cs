@@ -108,12 +108,12 @@ namespace MarketUpdater.Forms
         #endregion
 
         /// <summary>
-        /// Only Yahoo and Nexcore symbols are charted; any other source leaves the chart as it is.
+        /// Only INet and Forex symbols are charted; any other source leaves the chart as it is.
         /// </summary>
         private void m_quotes_SymbolSelected(object sender, SelectionEventArgs args)
         {
 
-            if (args.SelectedItem.Source == Markets.QuoteSources.Yahoo)
+            if (args.SelectedItem.Source == Markets.QuoteSources.INet)
             {
                 m_chart.Text = string.Format("Loading data for {0}", args.SelectedItem.Symbol.ToUpper());
 
@@ -121,9 +121,9 @@ namespace MarketUpdater.Forms
                 // builds the data stream and indicators below.
                 m_chart.Refresh();
                 QuoteItem quote = new QuoteItem(args.SelectedItem.Symbol);
-                quote.Source = QuoteSources.Yahoo;
+                quote.Source = QuoteSources.INet;
 
-                DataStream ds = new DataStream(quote, TimePeriods.Day);
+                DataStream ds = new DataStream(quote, TimePeriods.OneDay);
 
                 // Drops the previous symbol's series, then draws the daily bars with two simple
                 // averages (5 and 15 bars) and two EMAs.
@@ -135,15 +135,15 @@ namespace MarketUpdater.Forms
                 m_chart.AddElement(new SubGraphElementIndicator(new EMA(ds.BarHistory, 0.2), 0));
                 m_chart.Refresh();
             }
-            else if (args.SelectedItem.Source == QuoteSources.Nexcore)
+            else if (args.SelectedItem.Source == QuoteSources.Forex)
             {
                 m_chart.Text = string.Format("Loading data for {0}", args.SelectedItem.Symbol.ToUpper());
 
                 m_chart.Refresh();
                 QuoteItem quote = new QuoteItem(args.SelectedItem.Symbol);
-                quote.Source = QuoteSources.Nexcore;
+                quote.Source = QuoteSources.Forex;
 
-                m_chart.AddElement(new SubGraphElementDataStream(new DataStream(quote, TimePeriods.Day), 0));
+                m_chart.AddElement(new SubGraphElementDataStream(new DataStream(quote, TimePeriods.OneDay), 0));
                 m_chart.Refresh();
             }
         }
