@@ -187,7 +187,7 @@ namespace Markets
 					Bar add = new Bar();
 
 					// current time in terms of seconds through the current day
-					int currentSeconds = firstMatch.Time.Hour * 60 + firstMatch.Time.Second;
+					int currentSeconds = firstMatch.Time.Hour * 3600 + firstMatch.Time.Minute * 60 + firstMatch.Time.Second;
 
 					// the current bar in seconds through the current day
 					int currentBarBySeconds = currentSeconds / barSizeInSeconds;
@@ -204,19 +204,19 @@ namespace Markets
 					// the remainder of seconds after you take out the base
 					int remainder = ( remainderSeconds - currentBase * barSizeInSeconds );
 
-					DateTime base_time = new DateTime( firstMatch.Time.Year, firstMatch.Time.Month, firstMatch.Time.Day, firstMatch.Time.Hour, currentMinutes, remainderSeconds - remainder );
+					DateTime base_time = new DateTime( firstMatch.Time.Year, firstMatch.Time.Month, firstMatch.Time.Day, firstMatch.Time.Hour, currentMinutes % 60, remainderSeconds - remainder );
 					add.Time = base_time;
 
 					add.Open = add.Low = add.High = firstMatch.Price;
 
 					foreach( INetMatch match in matchList )
 					{
-						int seconds = match.Time.Hour * 60 + match.Time.Second;
-						while( currentBarBySeconds < seconds )
+						int seconds = match.Time.Hour * 3600 + match.Time.Minute * 60 + match.Time.Second;
+						while( currentBarBySeconds < seconds / barSizeInSeconds )
 						{
 							ret.Bars.Add( add );
 							add = new Bar();
-							add.Time = base_time.AddSeconds( barSizeInSeconds * currentBarBySeconds );
+							add.Time = base_time.Date.AddSeconds( barSizeInSeconds * (currentBarBySeconds + 1) );
 							currentBarBySeconds++;
 						}
 						// A bar with no volume yet takes its first trade as open, high and low.
