@@ -290,6 +290,7 @@ static string readLine(TcpClient socket)
 			this.ContextMenu											= m_contextMenu;
 			this.GridLines												= true;
 			this.LabelEdit												= true;
+			this.MultiSelect											= false;
 			this.View													= System.Windows.Forms.View.Details;
 			this.FullRowSelect											= true;
 
@@ -588,8 +589,9 @@ static string readLine(TcpClient socket)
 
 		private void QuoteList_AfterLabelEdit(object sender, LabelEditEventArgs args)
 		{
-			// A null Label means the edit was cancelled, so the row is left as it was.
-			if(args.Label == null)
+			// A null Label means the edit was cancelled, so the row is left as it was; a label row
+			// keeps its QuoteItem and takes only the new text.
+			if(args.Label == null || (Items[args.Item].Tag as Markets.QuoteItem).LabelRow)
 			{
 				return;
 			}

@@ -143,6 +143,7 @@ namespace MarketUpdater.Forms
                 QuoteItem quote = new QuoteItem(args.SelectedItem.Symbol);
                 quote.Source = QuoteSources.Forex;
 
+                m_chart.ClearElements();
                 m_chart.AddElement(new SubGraphElementDataStream(new DataStream(quote, TimePeriods.OneDay), 0));
                 m_chart.Refresh();
             }
