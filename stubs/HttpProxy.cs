@@ -175,7 +175,7 @@ namespace Stubs
 			string head = "HTTP/1.1 " + response.Status + " " + reason + "\r\n" +
 				"Content-Type: " + response.ContentType + "\r\n" +
 				"Content-Length: " + body.Length + "\r\n" +
-				"Connection: close\r\n\r\n";
+				"Connection: close\r\nProxy-Connection: close\r\n\r\n";
 			byte[] headBytes = Encoding.ASCII.GetBytes(head);
 			s.Write(headBytes, 0, headBytes.Length);
 			s.Write(body, 0, body.Length);
