@@ -290,6 +290,7 @@ static string readLine(TcpClient socket)
 			this.ContextMenu											= m_contextMenu;
 			this.GridLines												= true;
 			this.LabelEdit												= true;
+			this.MultiSelect											= false;
 			this.View													= System.Windows.Forms.View.Details;
 			this.FullRowSelect											= true;
 
@@ -341,13 +342,13 @@ static string readLine(TcpClient socket)
 				{
 					switch(item.Source)
 					{
-					case Markets.QuoteSources.unknown:
+					case Markets.QuoteSources.Unknown:
 						unknown.Add(item.Symbol.ToUpper());
 						break;
-					case Markets.QuoteSources.INetQuoteCache:
+					case Markets.QuoteSources.INet:
 						quoteCacheQuotes.Add(item.Symbol.ToUpper());
 						break;
-					case Markets.QuoteSources.ForexCache:
+					case Markets.QuoteSources.Forex:
 						oanda.Add(item.Symbol.ToUpper());
 						break;
 					}
@@ -370,7 +371,7 @@ static string readLine(TcpClient socket)
 							// upper-cased symbols.
 							if(quote.Symbol.ToUpper() == item)
 							{
-								quote.Source = Markets.QuoteSources.INetQuoteCache;
+								quote.Source = Markets.QuoteSources.INet;
 							}
 						}
 					}
@@ -381,7 +382,7 @@ static string readLine(TcpClient socket)
 							if(quote.Symbol.ToUpper() == item)
 							{
 								quote.Valid = true;
-								quote.Source = Markets.QuoteSources.ForexCache;
+								quote.Source = Markets.QuoteSources.Forex;
 							}
 						}
 					}
@@ -392,7 +393,7 @@ static string readLine(TcpClient socket)
 							if(quote.Symbol.ToUpper() == item)
 							{
 								quote.Valid = false;
-								quote.Source = Markets.QuoteSources.unknown;
+								quote.Source = Markets.QuoteSources.Unknown;
 							}
 						}
 					}
@@ -588,8 +589,9 @@ static string readLine(TcpClient socket)
 
 		private void QuoteList_AfterLabelEdit(object sender, LabelEditEventArgs args)
 		{
-			// A null Label means the edit was cancelled, so the row is left as it was.
-			if(args.Label == null)
+			// A null Label means the edit was cancelled, so the row is left as it was; a label row
+			// keeps its QuoteItem and takes only the new text.
+			if(args.Label == null || (Items[args.Item].Tag as Markets.QuoteItem).LabelRow)
 			{
 				return;
 			}
