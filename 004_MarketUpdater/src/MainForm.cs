@@ -6,14 +6,15 @@ using System.ComponentModel;
 using System.Windows.Forms;
 
 using Markets;
+using Trading;
 using MarketUpdater.Controls;
 using MarketUpdater.Forms;
 
 namespace MarketUpdater
 {
 	/// <summary>
-	/// The main window: the menu, the symbol tree, the test queue and the status bar that the
-	/// actions report to.
+	/// The main window: the menu, the symbol tree, the detail pane that shows what is selected,
+	/// the test queue and the status bar that the actions report to.
 	/// </summary>
 	public class MainForm : System.Windows.Forms.Form
 	{
@@ -22,6 +23,11 @@ namespace MarketUpdater
 		private System.Windows.Forms.MenuItem m_settingsMenuItem;
 		private System.Windows.Forms.MenuItem m_separatorMenuItem;
 		private System.Windows.Forms.MenuItem m_exitMenuItem;
+		private System.Windows.Forms.MenuItem m_viewMenuItem;
+		private System.Windows.Forms.MenuItem m_chartMenuItem;
+		private System.Windows.Forms.MenuItem m_tabularMenuItem;
+		private System.Windows.Forms.MenuItem m_histogramMenuItem;
+		private System.Windows.Forms.MenuItem m_overviewMenuItem;
 		private System.Windows.Forms.MenuItem m_insertMenuItem;
 		private System.Windows.Forms.MenuItem m_newFolderMenuItem;
 		private System.Windows.Forms.MenuItem m_newIndexFolderMenuItem;
@@ -32,6 +38,7 @@ namespace MarketUpdater
 		private System.Windows.Forms.StatusBar m_statusBar;
 		private MarketUpdater.Controls.TestQueueControl m_testQueue;
 		private MarketUpdater.Controls.SymbolTree m_symbolTree;
+		private MarketUpdater.Controls.DetailControl m_detailControl;
 		private System.Windows.Forms.Timer m_nightlyTimer;
 		private System.ComponentModel.IContainer components;
 
@@ -93,6 +100,11 @@ namespace MarketUpdater
 			this.m_settingsMenuItem = new System.Windows.Forms.MenuItem();
 			this.m_separatorMenuItem = new System.Windows.Forms.MenuItem();
 			this.m_exitMenuItem = new System.Windows.Forms.MenuItem();
+			this.m_viewMenuItem = new System.Windows.Forms.MenuItem();
+			this.m_chartMenuItem = new System.Windows.Forms.MenuItem();
+			this.m_tabularMenuItem = new System.Windows.Forms.MenuItem();
+			this.m_histogramMenuItem = new System.Windows.Forms.MenuItem();
+			this.m_overviewMenuItem = new System.Windows.Forms.MenuItem();
 			this.m_insertMenuItem = new System.Windows.Forms.MenuItem();
 			this.m_newFolderMenuItem = new System.Windows.Forms.MenuItem();
 			this.m_newIndexFolderMenuItem = new System.Windows.Forms.MenuItem();
@@ -103,6 +115,7 @@ namespace MarketUpdater
 			this.m_statusBar = new System.Windows.Forms.StatusBar();
 			this.m_testQueue = new MarketUpdater.Controls.TestQueueControl();
 			this.m_symbolTree = new MarketUpdater.Controls.SymbolTree();
+			this.m_detailControl = new MarketUpdater.Controls.DetailControl();
 			this.m_nightlyTimer = new System.Windows.Forms.Timer(this.components);
 			this.SuspendLayout();
 			// 
@@ -110,6 +123,7 @@ namespace MarketUpdater
 			// 
 			this.m_mainMenu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 				this.m_fileMenuItem,
+				this.m_viewMenuItem,
 				this.m_insertMenuItem,
 				this.m_helpMenuItem});
 			// 
@@ -139,9 +153,43 @@ namespace MarketUpdater
 			this.m_exitMenuItem.Text = "E&xit";
 			this.m_exitMenuItem.Click += new System.EventHandler(this.m_exitMenuItem_Click);
 			// 
+			// m_viewMenuItem
+			// 
+			this.m_viewMenuItem.Index = 1;
+			this.m_viewMenuItem.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+				this.m_chartMenuItem,
+				this.m_tabularMenuItem,
+				this.m_histogramMenuItem,
+				this.m_overviewMenuItem});
+			this.m_viewMenuItem.Text = "&View";
+			// 
+			// m_chartMenuItem
+			// 
+			this.m_chartMenuItem.Index = 0;
+			this.m_chartMenuItem.Text = "&Chart";
+			this.m_chartMenuItem.Click += new System.EventHandler(this.m_chartMenuItem_Click);
+			// 
+			// m_tabularMenuItem
+			// 
+			this.m_tabularMenuItem.Index = 1;
+			this.m_tabularMenuItem.Text = "&Tabular";
+			this.m_tabularMenuItem.Click += new System.EventHandler(this.m_tabularMenuItem_Click);
+			// 
+			// m_histogramMenuItem
+			// 
+			this.m_histogramMenuItem.Index = 2;
+			this.m_histogramMenuItem.Text = "&Histogram";
+			this.m_histogramMenuItem.Click += new System.EventHandler(this.m_histogramMenuItem_Click);
+			// 
+			// m_overviewMenuItem
+			// 
+			this.m_overviewMenuItem.Index = 3;
+			this.m_overviewMenuItem.Text = "&Overview";
+			this.m_overviewMenuItem.Click += new System.EventHandler(this.m_overviewMenuItem_Click);
+			// 
 			// m_insertMenuItem
 			// 
-			this.m_insertMenuItem.Index = 1;
+			this.m_insertMenuItem.Index = 2;
 			this.m_insertMenuItem.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 				this.m_newFolderMenuItem,
 				this.m_newIndexFolderMenuItem});
@@ -161,7 +209,7 @@ namespace MarketUpdater
 			// 
 			// m_helpMenuItem
 			// 
-			this.m_helpMenuItem.Index = 2;
+			this.m_helpMenuItem.Index = 3;
 			this.m_helpMenuItem.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 				this.m_gettingStartedMenuItem,
 				this.m_feedbackMenuItem,
@@ -210,6 +258,16 @@ namespace MarketUpdater
 			this.m_symbolTree.Size = new System.Drawing.Size(232, 503);
 			this.m_symbolTree.TabIndex = 2;
 			this.m_symbolTree.RegistrationFailed += new System.EventHandler(this.m_symbolTree_RegistrationFailed);
+			this.m_symbolTree.SymbolSelected += new System.EventHandler(this.m_symbolTree_SymbolSelected);
+			this.m_symbolTree.FolderSelected += new System.EventHandler(this.m_symbolTree_FolderSelected);
+			// 
+			// m_detailControl
+			// 
+			this.m_detailControl.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.m_detailControl.Location = new System.Drawing.Point(232, 0);
+			this.m_detailControl.Name = "m_detailControl";
+			this.m_detailControl.Size = new System.Drawing.Size(560, 503);
+			this.m_detailControl.TabIndex = 3;
 			// 
 			// m_nightlyTimer
 			// 
@@ -221,6 +279,7 @@ namespace MarketUpdater
 			// 
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
 			this.ClientSize = new System.Drawing.Size(792, 573);
+			this.Controls.Add(this.m_detailControl);
 			this.Controls.Add(this.m_symbolTree);
 			this.Controls.Add(this.m_testQueue);
 			this.Controls.Add(this.m_statusBar);
@@ -308,6 +367,83 @@ namespace MarketUpdater
 		private void m_aboutMenuItem_Click(object sender, System.EventArgs e)
 		{
 			new About().ShowDialog(this);
+		}
+
+		private void m_chartMenuItem_Click(object sender, System.EventArgs e)
+		{
+			ShowStyle(DetailControlStyles.Chart);
+		}
+
+		private void m_tabularMenuItem_Click(object sender, System.EventArgs e)
+		{
+			ShowStyle(DetailControlStyles.Tabular);
+		}
+
+		private void m_histogramMenuItem_Click(object sender, System.EventArgs e)
+		{
+			ShowStyle(DetailControlStyles.Histogram);
+		}
+
+		private void m_overviewMenuItem_Click(object sender, System.EventArgs e)
+		{
+			ShowStyle(DetailControlStyles.Overview);
+		}
+
+		/// <summary>
+		/// The detail pane only stores a new style, so what it shows is drawn again here.
+		/// </summary>
+		private void ShowStyle(DetailControlStyles style)
+		{
+			m_detailControl.Style = style;
+			m_detailControl.ShowDetails();
+		}
+
+		#endregion
+
+		#region detail pane
+
+		/// <summary>
+		/// Reads the symbol's history from its folder each time, so the pane shows what the last
+		/// update wrote. The pane's text is the chart's title.
+		/// </summary>
+		private void m_symbolTree_SymbolSelected(object sender, System.EventArgs e)
+		{
+			DataElement symbol = m_symbolTree.SelectedSymbol;
+			DiskHistory history = new DiskHistory(symbol.Parent.Destination, symbol.Name, symbol.Parent.Format);
+			history.Read();
+			m_detailControl.Text = symbol.Name;
+			m_detailControl.Object = new DayListSubset(history.Days);
+		}
+
+		private void m_symbolTree_FolderSelected(object sender, System.EventArgs e)
+		{
+			m_detailControl.Object = m_symbolTree.SelectedFolder;
+		}
+
+		private void ShowStrategyFolder(StrategyFolder folder)
+		{
+			m_detailControl.Object = folder;
+		}
+
+		private void ShowStrategy(TestHarness harness)
+		{
+			m_detailControl.Object = harness;
+		}
+
+		/// <summary>
+		/// One symbol's trades over the history they were made on, read from where the test read it.
+		/// </summary>
+		private void ShowTransactions(TradeResults results)
+		{
+			DiskHistory history = new DiskHistory(results.Path, results.Symbol, DiskFormat.Parse(results.DiskFormatAsString));
+			history.Read();
+			m_detailControl.Text = results.Symbol;
+			m_detailControl.Object = new BuysAndSells(new DayListSubset(history.Days), results);
+		}
+
+		private void ShowDistribution(StrategyDistribution distribution)
+		{
+			m_detailControl.Object = distribution;
 		}
 
 		#endregion

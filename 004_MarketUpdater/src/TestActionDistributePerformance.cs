@@ -89,7 +89,7 @@ namespace MarketUpdater
 	        {
 		        foreach (Trade trade in results.Transactions)
 		        {
-			        if (trade.Type == Trade.TradeType.ClosePosition)
+			        if (trade.Type == Trade.TradeType.SellLong)
 			        {
 				        trades.Add(trade);
 			        }
@@ -142,15 +142,15 @@ namespace MarketUpdater
                 string symbol = string.Format("<a href=\"http://finance.yahoo.com/q?s={0}\">{0}</a>", trade.Symbol);
 
                 // calculate portfolio column entries
-                if (trade.Type == Trade.TradeType.OpenLong || trade.Type == Trade.TradeType.OpenShort)
+                if (trade.Type == Trade.TradeType.PotentialBuyLong || trade.Type == Trade.TradeType.PotentialSellLong)
                 {
                     // open action column
-                    string action = (trade.Type == Trade.TradeType.OpenLong ? "Buy" : "Sell");
+                    string action = (trade.Type == Trade.TradeType.PotentialBuyLong ? "Buy" : "Sell");
 
                     // For a long open the position is price times the per-stock allocation; for a
                     // short it stays the bare price.
                     double position = trade.Price;
-                    if (trade.Type == Trade.TradeType.OpenLong)
+                    if (trade.Type == Trade.TradeType.PotentialBuyLong)
                     {
                         position *= App.Settings.InitialAllocationPerStock;
                     }
@@ -176,7 +176,7 @@ namespace MarketUpdater
 	                portfolioRows += portfolioRow;
                 }
 
-                if (trade.Type == Trade.TradeType.Stopped || trade.Type == Trade.TradeType.ClosePosition)
+                if (trade.Type == Trade.TradeType.SellLong)
                 {
 					string message = "<TR align=\"center\" bgcolor=\"{0}\"><TD>{1}</TD><TD>{2}</TD><TD>{3}</TD><TD>{4}</TD><TD><FONT color=\"{5}\">${6}</FONT></TD></TR>";
 					string recentTradesRow = string.Format(message, strategyRowColors, trade.Time.AddDays(1).ToShortDateString(), symbol, trade.Type, System.Math.Round(trade.Price, 2), trade.Profit >= 0 ? "limegreen" : "red", System.Math.Round(trade.Profit, 2));

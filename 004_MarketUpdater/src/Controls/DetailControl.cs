@@ -203,9 +203,9 @@ namespace MarketUpdater.Controls
 				}
 				else
 				{
-					// Dollar change is NextLatestClose minus LatestClose, rounded to cents, e.g.
-					// 10.50 - 10.00 = 0.5.
-					double d = Math.Round(symbol.NextLatestClose - symbol.LatestClose, 2);
+					// Dollar change is LatestClose minus NextLatestClose, rounded to cents, e.g.
+					// 10.00 - 10.50 = -0.5.
+					double d = Math.Round(symbol.LatestClose - symbol.NextLatestClose, 2);
 					subItems[3].Text = d.ToString();
 					subItems[3].ForeColor = GetColor(d);
 				}
@@ -215,9 +215,9 @@ namespace MarketUpdater.Controls
 				}
 				else
 				{
-					float f = symbol.NextLatestClose - symbol.LatestClose;
+					float f = symbol.LatestClose - symbol.NextLatestClose;
 					// Percent change is relative to NextLatestClose, to one decimal: 10.50 and
-					// 10.00 give 0.50 / 10.50 * 100 = 4.8. The guard above keeps the divisor from
+					// 10.00 give -0.50 / 10.50 * 100 = -4.8. The guard above keeps the divisor from
 					// being zero.
 					double d = Math.Round(f / symbol.NextLatestClose * 100, 1);
 					subItems[4].Text = d.ToString();
@@ -387,7 +387,7 @@ namespace MarketUpdater.Controls
 				foreach (Trade t in tr.Transactions)
 				{
 					// Only sells contribute, one profit value per sell.
-					if (t.Type == Trade.TradeType.Sell)
+					if (t.Type == Trade.TradeType.SellLong)
 					{
 						transactions.Add(t);
 					}
@@ -496,7 +496,7 @@ namespace MarketUpdater.Controls
 				ArrayList transactions = new ArrayList();
 				foreach (Trade t in results.Trades.Transactions)
 				{
-					if (t.Type == Trade.TradeType.Sell)
+					if (t.Type == Trade.TradeType.SellLong)
 					{
 						transactions.Add(t);
 					}
@@ -759,7 +759,7 @@ namespace MarketUpdater.Controls
 			if ((System.Windows.Forms.Control.ModifierKeys & System.Windows.Forms.Keys.Control) > 0)
 			{
 				MarketUpdater.Forms.TestForm form = new MarketUpdater.Forms.TestForm();
-				form.Chart.Format.ChartStyle = Visualization.ChartStyles.LinesWithDates;
+				form.Chart.Format.ChartStyle = Visualization.ChartStyles.Line;
 				form.Chart.Text = "<alt>-click any quote to begin";
 				form.Show();
 			}

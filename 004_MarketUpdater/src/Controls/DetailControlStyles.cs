@@ -7,6 +7,7 @@ namespace MarketUpdater.Controls
 	{
 		Chart = 0, 
 		Tabular, 
-		Histogram
+		Histogram, 
+		Overview
 	}
 }
