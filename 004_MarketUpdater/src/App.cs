@@ -11,9 +11,9 @@ using MarketUpdater.Forms;
 namespace MarketUpdater
 {
 	/// <summary>
-	/// The program's start, and the settings every part reads. The settings and the symbol folders
-	/// are loaded from the last run's files when the class is first touched and saved when the
-	/// main window closes.
+	/// The program's start, and the settings every part reads. The settings, the symbol folders and
+	/// the strategy folders are loaded from the last run's files when the class is first touched
+	/// and saved when the main window closes.
 	/// </summary>
 	public class App
 	{
@@ -36,6 +36,17 @@ namespace MarketUpdater
 			set { m_symbolFolderList = value; }
 		}
 
+		private static StrategyFolderList m_strategyFolderList;
+		/// <summary>
+		/// The strategy folders, with their results and distribution settings; the main window
+		/// shows them in its strategy tree and puts the tree's folders back here when it closes.
+		/// </summary>
+		public static StrategyFolderList StrategyFolderList
+		{
+			get { return m_strategyFolderList; }
+			set { m_strategyFolderList = value; }
+		}
+
 		/// <summary>
 		/// The folder that holds what one run saves for the next.
 		/// </summary>
@@ -52,6 +63,11 @@ namespace MarketUpdater
 		private static string SymbolFoldersPath
 		{
 			get { return Path.Combine(DataFolder, "symbolfolders.xml"); }
+		}
+
+		private static string StrategyFoldersPath
+		{
+			get { return Path.Combine(DataFolder, "strategyfolders.xml"); }
 		}
 
 		#endregion
@@ -115,6 +131,18 @@ namespace MarketUpdater
 			{
 				m_symbolFolderList = CreateDefaultSymbolFolders();
 			}
+
+			if (File.Exists(StrategyFoldersPath))
+			{
+				using (FileStream stream = File.OpenRead(StrategyFoldersPath))
+				{
+					m_strategyFolderList = (StrategyFolderList)new XmlSerializer(typeof(StrategyFolderList)).Deserialize(stream);
+				}
+			}
+			else
+			{
+				m_strategyFolderList = new StrategyFolderList();
+			}
 		}
 
 		public static void Save()
@@ -127,6 +155,10 @@ namespace MarketUpdater
 			using (FileStream stream = File.Create(SymbolFoldersPath))
 			{
 				new XmlSerializer(typeof(SymbolFolderList)).Serialize(stream, m_symbolFolderList);
+			}
+			using (FileStream stream = File.Create(StrategyFoldersPath))
+			{
+				new XmlSerializer(typeof(StrategyFolderList)).Serialize(stream, m_strategyFolderList);
 			}
 		}
 

@@ -12,8 +12,8 @@ using MarketUpdater.Forms;
 namespace MarketUpdater
 {
 	/// <summary>
-	/// The main window: the menu, the symbol tree, the test queue and the status bar that the
-	/// actions report to.
+	/// The main window: the menu, the symbol tree, beside it the strategy and distribution trees, the
+	/// test queue and the status bar that the actions report to.
 	/// </summary>
 	public class MainForm : System.Windows.Forms.Form
 	{
@@ -32,6 +32,11 @@ namespace MarketUpdater
 		private System.Windows.Forms.StatusBar m_statusBar;
 		private MarketUpdater.Controls.TestQueueControl m_testQueue;
 		private MarketUpdater.Controls.SymbolTree m_symbolTree;
+		private System.Windows.Forms.TabControl m_strategyTabControl;
+		private System.Windows.Forms.TabPage m_strategiesTabPage;
+		private System.Windows.Forms.TabPage m_distributionTabPage;
+		private MarketUpdater.Controls.StrategyTree m_strategyTree;
+		private MarketUpdater.Controls.DistributionTree m_distributionTree;
 		private System.Windows.Forms.Timer m_nightlyTimer;
 		private System.ComponentModel.IContainer components;
 
@@ -66,6 +71,9 @@ namespace MarketUpdater
 			m_theStatusBar = m_statusBar;
 			m_theTestQueue = m_testQueue;
 			m_symbolTree.SymbolFolderList = App.SymbolFolderList;
+			m_strategyTree.SymbolFolderList = m_symbolTree.SymbolFolderList;
+			m_strategyTree.StrategyFolderList = App.StrategyFolderList;
+			m_distributionTree.Strategies = m_strategyTree.StrategyFolderList;
 			// Folder nodes have no image index of their own. Mono's TreeView then draws none,
 			// where Windows draws the tree's first image, the folder.
 			m_symbolTree.TreeView.ImageIndex = 0;
@@ -103,7 +111,15 @@ namespace MarketUpdater
 			this.m_statusBar = new System.Windows.Forms.StatusBar();
 			this.m_testQueue = new MarketUpdater.Controls.TestQueueControl();
 			this.m_symbolTree = new MarketUpdater.Controls.SymbolTree();
+			this.m_strategyTabControl = new System.Windows.Forms.TabControl();
+			this.m_strategiesTabPage = new System.Windows.Forms.TabPage();
+			this.m_distributionTabPage = new System.Windows.Forms.TabPage();
+			this.m_strategyTree = new MarketUpdater.Controls.StrategyTree();
+			this.m_distributionTree = new MarketUpdater.Controls.DistributionTree();
 			this.m_nightlyTimer = new System.Windows.Forms.Timer(this.components);
+			this.m_strategyTabControl.SuspendLayout();
+			this.m_strategiesTabPage.SuspendLayout();
+			this.m_distributionTabPage.SuspendLayout();
 			this.SuspendLayout();
 			// 
 			// m_mainMenu
@@ -211,6 +227,53 @@ namespace MarketUpdater
 			this.m_symbolTree.TabIndex = 2;
 			this.m_symbolTree.RegistrationFailed += new System.EventHandler(this.m_symbolTree_RegistrationFailed);
 			// 
+			// m_strategyTabControl
+			// 
+			this.m_strategyTabControl.Controls.Add(this.m_strategiesTabPage);
+			this.m_strategyTabControl.Controls.Add(this.m_distributionTabPage);
+			this.m_strategyTabControl.Dock = System.Windows.Forms.DockStyle.Left;
+			this.m_strategyTabControl.Location = new System.Drawing.Point(232, 0);
+			this.m_strategyTabControl.Name = "m_strategyTabControl";
+			this.m_strategyTabControl.SelectedIndex = 0;
+			this.m_strategyTabControl.Size = new System.Drawing.Size(256, 503);
+			this.m_strategyTabControl.TabIndex = 3;
+			this.m_strategyTabControl.SelectedIndexChanged += new System.EventHandler(this.m_strategyTabControl_SelectedIndexChanged);
+			// 
+			// m_strategiesTabPage
+			// 
+			this.m_strategiesTabPage.Controls.Add(this.m_strategyTree);
+			this.m_strategiesTabPage.Location = new System.Drawing.Point(4, 22);
+			this.m_strategiesTabPage.Name = "m_strategiesTabPage";
+			this.m_strategiesTabPage.Size = new System.Drawing.Size(248, 477);
+			this.m_strategiesTabPage.TabIndex = 0;
+			this.m_strategiesTabPage.Text = "Strategies";
+			// 
+			// m_distributionTabPage
+			// 
+			this.m_distributionTabPage.Controls.Add(this.m_distributionTree);
+			this.m_distributionTabPage.Location = new System.Drawing.Point(4, 22);
+			this.m_distributionTabPage.Name = "m_distributionTabPage";
+			this.m_distributionTabPage.Size = new System.Drawing.Size(248, 477);
+			this.m_distributionTabPage.TabIndex = 1;
+			this.m_distributionTabPage.Text = "Distribution";
+			// 
+			// m_strategyTree
+			// 
+			this.m_strategyTree.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.m_strategyTree.Location = new System.Drawing.Point(0, 0);
+			this.m_strategyTree.Name = "m_strategyTree";
+			this.m_strategyTree.Size = new System.Drawing.Size(248, 477);
+			this.m_strategyTree.TabIndex = 0;
+			this.m_strategyTree.Enter += new System.EventHandler(this.m_strategyTree_Enter);
+			// 
+			// m_distributionTree
+			// 
+			this.m_distributionTree.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.m_distributionTree.Location = new System.Drawing.Point(0, 0);
+			this.m_distributionTree.Name = "m_distributionTree";
+			this.m_distributionTree.Size = new System.Drawing.Size(248, 477);
+			this.m_distributionTree.TabIndex = 0;
+			// 
 			// m_nightlyTimer
 			// 
 			this.m_nightlyTimer.Enabled = true;
@@ -221,6 +284,7 @@ namespace MarketUpdater
 			// 
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
 			this.ClientSize = new System.Drawing.Size(792, 573);
+			this.Controls.Add(this.m_strategyTabControl);
 			this.Controls.Add(this.m_symbolTree);
 			this.Controls.Add(this.m_testQueue);
 			this.Controls.Add(this.m_statusBar);
@@ -229,6 +293,9 @@ namespace MarketUpdater
 			this.Text = "Market Updater";
 			this.Load += new System.EventHandler(this.MainForm_Load);
 			this.Closed += new System.EventHandler(this.MainForm_Closed);
+			this.m_strategyTabControl.ResumeLayout(false);
+			this.m_strategiesTabPage.ResumeLayout(false);
+			this.m_distributionTabPage.ResumeLayout(false);
 			this.ResumeLayout(false);
 		}
 		#endregion
@@ -253,6 +320,7 @@ namespace MarketUpdater
 			if (dlg.ShowDialog(this) == DialogResult.OK)
 			{
 				m_symbolTree.AddSymbolFolder(dlg.SymbolFolder);
+				m_strategyTree.SymbolFolderList = m_symbolTree.SymbolFolderList;
 			}
 		}
 
@@ -292,6 +360,7 @@ namespace MarketUpdater
 			if (dlg.ShowDialog(this) == DialogResult.OK)
 			{
 				m_symbolTree.AddSymbolFolder(dlg.SymbolFolder);
+				m_strategyTree.SymbolFolderList = m_symbolTree.SymbolFolderList;
 			}
 		}
 
@@ -312,7 +381,7 @@ namespace MarketUpdater
 
 		#endregion
 
-		#region symbol tree and nightly update
+		#region trees and nightly update
 
 		private void m_symbolTree_RegistrationFailed(object sender, System.EventArgs e)
 		{
@@ -335,9 +404,31 @@ namespace MarketUpdater
 		}
 
 		/// <summary>
+		/// The strategy tree tests on the symbol folders; it is given them as the symbol tree holds
+		/// them whenever it is entered, so folders added, edited or deleted there count.
+		/// </summary>
+		private void m_strategyTree_Enter(object sender, System.EventArgs e)
+		{
+			m_strategyTree.SymbolFolderList = m_symbolTree.SymbolFolderList;
+		}
+
+		/// <summary>
+		/// The distribution tree is built again from the strategy tree's folders whenever its tab
+		/// is shown.
+		/// </summary>
+		private void m_strategyTabControl_SelectedIndexChanged(object sender, System.EventArgs e)
+		{
+			if (m_strategyTabControl.SelectedTab == m_distributionTabPage)
+			{
+				m_distributionTree.Strategies = m_strategyTree.StrategyFolderList;
+			}
+		}
+
+		/// <summary>
 		/// Once a day, on weekdays after m_nightlyUpdateHour, while UpdateNightly is set: the
-		/// calendar is read again, since the program may have run since an earlier day, and every
-		/// folder is updated.
+		/// calendar is read again, since the program may have run since an earlier day, every
+		/// folder is updated, and then every strategy is tested, reported and improved on the
+		/// updated histories.
 		/// </summary>
 		private void m_nightlyTimer_Tick(object sender, System.EventArgs e)
 		{
@@ -352,6 +443,8 @@ namespace MarketUpdater
 			App.Settings.LastNightlyUpdate = now;
 			MarketCalendar.UpdateCalendar();
 			m_symbolTree.PerformDailyUpdate();
+			m_strategyTree.SymbolFolderList = m_symbolTree.SymbolFolderList;
+			m_strategyTree.PerformDailyUpdate();
 		}
 
 		/// <summary>
@@ -366,11 +459,12 @@ namespace MarketUpdater
 		}
 
 		/// <summary>
-		/// Runs before App saves, so the folders as the tree holds them are saved.
+		/// Runs before App saves, so the folders as the trees hold them are saved.
 		/// </summary>
 		private void MainForm_Closed(object sender, System.EventArgs e)
 		{
 			App.SymbolFolderList = m_symbolTree.SymbolFolderList;
+			App.StrategyFolderList = m_strategyTree.StrategyFolderList;
 		}
 
 		#endregion

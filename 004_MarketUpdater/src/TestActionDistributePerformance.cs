@@ -89,7 +89,7 @@ namespace MarketUpdater
 	        {
 		        foreach (Trade trade in results.Transactions)
 		        {
-			        if (trade.Type == Trade.TradeType.ClosePosition)
+			        if (trade.Type == Trade.TradeType.SellLong)
 			        {
 				        trades.Add(trade);
 			        }
@@ -121,7 +121,7 @@ namespace MarketUpdater
             string strategyRowColors = "beige";
             string portfolioHeaderColor = "azure";
 
-            string performance = string.Format("<TR><TD colspan=\"4\" align=\"right\">Annual performance to date:</TD><TD align=\"left\" bgcolor=\"{0}\">{1}%</TD></TR>", strategyRowColors, System.Math.Round(m_harness.AnnualizedReturn, 1));
+            string performance = string.Format("<TR><TD colspan=\"4\" align=\"right\">Annual performance to date:</TD><TD align=\"left\" bgcolor=\"{0}\">{1}%</TD></TR>", strategyRowColors, System.Math.Round(m_harness.AnnualizedReturn*100, 1));
             string averageProfit = string.Format("<TR><TD colspan=\"4\" align=\"right\">Average trade profit:</TD><TD align=\"left\" bgcolor=\"{0}\">${1}</TD></TR>", strategyRowColors, System.Math.Round(m_harness.AverageTradeProfit, 2));
             string averageVariance = string.Format("<TR><TD colspan=\"4\" align=\"right\">Average trade variance:</TD><TD align=\"left\" bgcolor=\"{0}\">${1}</TD></TR>", strategyRowColors, System.Math.Round(m_harness.VarianceTradeProfit, 2));
             string numberOfTradesPerStockPerYear = string.Format("<TR><TD colspan=\"4\" align=\"right\">Number of trades per stock per year:</TD><TD align=\"left\" bgcolor=\"{0}\">{1}</TD></TR>", strategyRowColors, System.Math.Round(m_harness.Results.AnnualizedNumberOfTradesPerStock, 1));
@@ -142,18 +142,14 @@ namespace MarketUpdater
                 string symbol = string.Format("<a href=\"http://finance.yahoo.com/q?s={0}\">{0}</a>", trade.Symbol);
 
                 // calculate portfolio column entries
-                if (trade.Type == Trade.TradeType.OpenLong || trade.Type == Trade.TradeType.OpenShort)
+                if (trade.Type == Trade.TradeType.PotentialBuyLong || trade.Type == Trade.TradeType.PotentialSellLong)
                 {
                     // open action column
-                    string action = (trade.Type == Trade.TradeType.OpenLong ? "Buy" : "Sell");
+                    string action = (trade.Type == Trade.TradeType.PotentialBuyLong ? "Buy" : "Sell");
 
-                    // For a long open the position is price times the per-stock allocation; for a
-                    // short it stays the bare price.
+                    // The position is the gearing change times the per-stock allocation.
                     double position = trade.Price;
-                    if (trade.Type == Trade.TradeType.OpenLong)
-                    {
-                        position *= App.Settings.InitialAllocationPerStock;
-                    }
+                    position *= App.Settings.InitialAllocationPerStock;
 
                     // Non-full users see a purchase link in place of amounts and symbols.
                     string positionForRegisteredClients = Registration.RegistrationLevel == Registration.RegistrationLevels.FullUser ? string.Format("${0}", System.Math.Round(position, 2)) : purchasePrice;
@@ -176,7 +172,7 @@ namespace MarketUpdater
 	                portfolioRows += portfolioRow;
                 }
 
-                if (trade.Type == Trade.TradeType.Stopped || trade.Type == Trade.TradeType.ClosePosition)
+                if (trade.Type == Trade.TradeType.SellLong)
                 {
 					string message = "<TR align=\"center\" bgcolor=\"{0}\"><TD>{1}</TD><TD>{2}</TD><TD>{3}</TD><TD>{4}</TD><TD><FONT color=\"{5}\">${6}</FONT></TD></TR>";
 					string recentTradesRow = string.Format(message, strategyRowColors, trade.Time.AddDays(1).ToShortDateString(), symbol, trade.Type, System.Math.Round(trade.Price, 2), trade.Profit >= 0 ? "limegreen" : "red", System.Math.Round(trade.Profit, 2));

@@ -26,7 +26,7 @@ namespace MarketUpdater
 		public void Execute()
 		{
 			m_history.Read();
-			m_strategyTree.Refresh();
+			m_strategyTree.BeginInvoke(new MethodInvoker(m_strategyTree.Refresh));
 		}
 
 		public string GetDescription()

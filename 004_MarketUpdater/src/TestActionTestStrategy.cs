@@ -37,7 +37,7 @@ namespace MarketUpdater
 				if (harness.Results == null 
 					|| harness.Results.TradeResults.Count<30
 					|| (
-							harness.Results.AnnualizedProfitPercent > App.Settings.MinimumPercentUsable 
+							harness.Results.AnnualizedProfitPercent > App.Settings.MinimumPercentUsable/100 
 						&&	harness.Results.AnnualizedNumberOfTradesPerStock > App.Settings.MinimumAnnualTrades
 						)
 					)

@@ -34,7 +34,7 @@ namespace MarketUpdater
 		{
 			TestHarness harness = m_strategyNode.Tag as TestHarness;
 			// Assumes Results is set by the test actions queued before this one.
-			if 	(	harness.Results.AnnualizedProfitPercent > App.Settings.MinimumPercentUsable 
+			if 	(	harness.Results.AnnualizedProfitPercent > App.Settings.MinimumPercentUsable/100 
 				&&	harness.Results.AnnualizedNumberOfTradesPerStock > App.Settings.MinimumAnnualTrades
 				)
 			{

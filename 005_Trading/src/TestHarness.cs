@@ -352,7 +352,7 @@ public class TestHarness : System.ICloneable
 
 	public string GetStrategyText()
 	{
-		if (Results != null)
+		if (Results != null && Results.TradeResults.Count > 0)
 			return "profit: " + Math.Round(Results.AnnualizedProfitPercent*100,1) +
 				"% / yr ± " + Math.Round(ReturnVariance*100,1) + "%";
 		else

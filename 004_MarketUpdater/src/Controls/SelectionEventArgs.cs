@@ -3,8 +3,6 @@ using System.Web;
 
 using Markets;
 using Utilities;
-using Utilities.Diagnostics;
-using Utilities.XmlConfig;
 using System.Windows.Forms;
 
 namespace MarketUpdater.Controls

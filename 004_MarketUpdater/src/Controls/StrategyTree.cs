@@ -811,6 +811,11 @@ namespace MarketUpdater.Controls
 				try
 				{
 					newStrategy.Strategy = Strategy.FromTokens(strategyFormula);
+					// FromTokens gives null, not an exception, for a string that is not six parts.
+					if (newStrategy.Strategy == null)
+					{
+						throw new FormatException();
+					}
 					TreeNode newNode = new TreeNode();
 					newNode.Text = newStrategy.GetStrategyText();
 					newNode.Tag = newStrategy;
@@ -921,6 +926,9 @@ namespace MarketUpdater.Controls
 				// The new generation is appended as a new root folder, and the source folder is
 				// kept.
 				StrategyFolder newFolder = oldFolder.MakeNewGeneration();
+				// That sorted the source and replaced its duplicates; its nodes follow.
+				m_treeView.SelectedNode.Nodes.Clear();
+				RepopulateFolder(m_treeView.SelectedNode);
 				TreeNode newNode = CreateTreeNode(newFolder);
 				m_treeView.Nodes.Add(newNode);
 				newNode.Expand();
@@ -978,9 +986,9 @@ namespace MarketUpdater.Controls
 			if (m_treeView.SelectedNode.Tag.GetType() == typeof(TestHarness))
 			{
 				TestHarness strategy = m_treeView.SelectedNode.Tag as TestHarness;
-				// test to see if we need to update view below
-				if (strategy.Results != null 
-					&& m_treeView.SelectedNode.Nodes.Count != strategy.Results.TradeResults.Count)
+				// The results are listed afresh, since a test since the last selection may have
+				// replaced them with as many new ones.
+				if (strategy.Results != null)
 				{
 					// The same lock object is passed to every TestActionTestStrategy. The result
 					// child nodes are rebuilt while holding it.
@@ -1099,8 +1107,8 @@ namespace MarketUpdater.Controls
 						"Node Label Edit");
 					e.Node.BeginEdit(); 
 				}
-				m_treeView.LabelEdit = false;
 			}
+			m_treeView.LabelEdit = false;
 		}
 
 		private void m_treeView_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
@@ -1207,7 +1215,7 @@ namespace MarketUpdater.Controls
 			TestHarness strategy = improveAction.m_strategyNode.Tag as TestHarness;
 
 			// don't let it in if it isn't up to par
-			if (strategy.Results.AnnualizedProfitPercent < App.Settings.MinimumPercentUsable ||
+			if (strategy.Results.AnnualizedProfitPercent < App.Settings.MinimumPercentUsable/100 ||
 				strategy.Results.AnnualizedNumberOfTradesPerStock == 0 ||
 				strategy.Results.AnnualizedNumberOfTradesPerStock < App.Settings.MinimumAnnualTrades)
 			{
@@ -1227,6 +1235,8 @@ namespace MarketUpdater.Controls
 							folder.Tests[i] = improveAction.m_strategyNode.Tag as TestHarness;
 						}
 					}
+					improveAction.m_folderNode.Nodes.Clear();
+					RepopulateFolder(improveAction.m_folderNode);
 				}
 				return;
 			}
@@ -1260,13 +1270,13 @@ namespace MarketUpdater.Controls
 					Array.Copy(folder.Tests, newTests, folderSize);
 					folder.Tests = newTests;
 				}
-				// The tree is rebuilt from folder.Tests so the node order matches the new sorted
-				// and truncated array.
-				treeView.BeginUpdate();
-				improveAction.m_folderNode.Nodes.Clear();
-				RepopulateFolder(improveAction.m_folderNode);
-				treeView.EndUpdate();
 			}
+			// The tree is rebuilt from folder.Tests so the node order matches the new sorted
+			// and truncated array.
+			treeView.BeginUpdate();
+			improveAction.m_folderNode.Nodes.Clear();
+			RepopulateFolder(improveAction.m_folderNode);
+			treeView.EndUpdate();
 		}
 
 		/// <summary>
@@ -1284,6 +1294,7 @@ namespace MarketUpdater.Controls
 
 			if (newFitness > oldFitness)
 			{
+				(improveAction.m_oldStrategyNode.Parent.Tag as StrategyFolder).Tests[improveAction.m_oldStrategyNode.Index] = newStrategy;
 				improveAction.m_oldStrategyNode.Text = newStrategy.GetStrategyText();
 				improveAction.m_oldStrategyNode.Tag = newStrategy;
 			}
@@ -1356,6 +1367,7 @@ namespace MarketUpdater.Controls
 			else
 			{
 				node.Nodes.Clear();
+				newFolder.Name = folder.Name;
 				node.Tag = newFolder;
 				foreach(TestHarness strategy in newFolder.Tests)
 				{

@@ -131,35 +131,56 @@ namespace MarketUpdater.Controls
 					// The lock stays held while the action runs, so StartProcessing, Clear and
 					// Stop wait on the UI thread until the current action finishes.
 					ITestAction action = (ITestAction)m_testQueue.Dequeue();
-					MainForm.StatusBar.Text = action.GetDescription();
+					BeginInvoke(new ShowDescriptionDelegate(ShowDescription), new object[] { action.GetDescription() });
 					action.Execute();
-
-					// Actions added mid-run can push the count above Maximum. Raising Maximum
-					// keeps Value from going negative, which the ProgressBar rejects with an
-					// exception.
-					if (m_testQueue.Count > m_progressBar.Maximum) 
-					{
-						m_progressBar.Maximum = m_testQueue.Count;
-					}
-					// Progress counts finished actions. For example, with Maximum 5 and 4 left
-					// after this dequeue, Value becomes 1.
-					m_progressBar.Value = m_progressBar.Maximum - m_testQueue.Count;
-					// repaint the progress bar
-					m_progressBar.Refresh();
+					BeginInvoke(new MethodInvoker(ShowProgress));
 				} 
 				if (m_testQueue.Count == 0) 
 				{
-					m_progressBar.Value = 0;
-					// hide the progress bar
-					m_progressBar.Visible = false;
-					MainForm.StatusBar.Text = "Ready";
-					m_stopButton.Enabled = false;
-					m_pauseResumeButton.Enabled = false;
 					// False means the queue is empty.
 					bRetVal = false;
 				}
 			}
 			return bRetVal; // false when nothing is left to do
+		}
+
+		/// <summary>
+		/// The worker thread posts what it shows to the control's thread: under Mono a control
+		/// that two threads paint at once throws.
+		/// </summary>
+		private delegate void ShowDescriptionDelegate(string description);
+
+		private void ShowDescription(string description)
+		{
+			MainForm.StatusBar.Text = description;
+		}
+
+		/// <summary>
+		/// Shows how much of the queue is done, as it stands when this runs.
+		/// </summary>
+		private void ShowProgress()
+		{
+			// Actions added mid-run can push the count above Maximum. Raising Maximum
+			// keeps Value from going negative, which the ProgressBar rejects with an
+			// exception.
+			if (m_testQueue.Count > m_progressBar.Maximum) 
+			{
+				m_progressBar.Maximum = m_testQueue.Count;
+			}
+			// Progress counts finished actions. For example, with Maximum 5 and 4 left
+			// after this dequeue, Value becomes 1.
+			m_progressBar.Value = m_progressBar.Maximum - m_testQueue.Count;
+			// repaint the progress bar
+			m_progressBar.Refresh();
+			if (m_testQueue.Count == 0) 
+			{
+				m_progressBar.Value = 0;
+				// hide the progress bar
+				m_progressBar.Visible = false;
+				MainForm.StatusBar.Text = "Ready";
+				m_stopButton.Enabled = false;
+				m_pauseResumeButton.Enabled = false;
+			}
 		}
 
 		public void StartProcessing(Queue testQueue)
@@ -173,6 +194,20 @@ namespace MarketUpdater.Controls
 					m_testQueue.Enqueue(testQueue.Dequeue());
 				}
 			}
+			// Actions that queue more run on the worker thread, which posts the display.
+			if (InvokeRequired)
+			{
+				BeginInvoke(new MethodInvoker(ShowStart));
+			}
+			else
+			{
+				ShowStart();
+			}
+			this.StartThread();
+		}
+
+		private void ShowStart()
+		{
 			m_progressBar.Minimum = 0;
 			// Maximum counts every queued action, including ones left over from an earlier run.
 			m_progressBar.Maximum = m_testQueue.Count;
@@ -181,7 +216,6 @@ namespace MarketUpdater.Controls
 			m_pauseResumeButton.Text = "Pause";
 			m_stopButton.Enabled = true;
 			m_pauseResumeButton.Enabled = true;
-			this.StartThread();
 		}
 
 		private void StartThread() 
