@@ -1,24 +1,18 @@
 using System;
-using System.Collections;
 
 using Trading;
 
 namespace MarketUpdater
 {
 	/// <summary>
-	/// Orders test harnesses best first by their risk-adjusted return per trade: the average profit
-	/// of their sells over the standard deviation of those profits.
+	/// The default order: the average profit of the closed trades over their spread
+	/// (VarianceTradeProfit, a standard deviation).
 	/// </summary>
-	public class CompareRiskAdjustedReturnsByTrade : IComparer
+	public class CompareRiskAdjustedReturnsByTrade : TestHarnessComparer
 	{
-		public int Compare(object x, object y)
+		public override double GetFitness(TestHarness harness)
 		{
-			return GetFitness((TestHarness)y).CompareTo(GetFitness((TestHarness)x));
-		}
-
-		private double GetFitness(TestHarness harness)
-		{
-			return harness.AverageTradeProfit / Math.Sqrt(harness.VarianceTradeProfit);
+			return harness.AverageTradeProfit / harness.VarianceTradeProfit;
 		}
 	}
 }

@@ -13,8 +13,9 @@ using MarketUpdater.Forms;
 namespace MarketUpdater
 {
 	/// <summary>
-	/// The main window: the menu, the symbol tree, the detail pane that shows what is selected,
-	/// the test queue and the status bar that the actions report to.
+	/// The main window: the menu, the symbol tree, beside it the strategy and distribution trees,
+	/// the detail pane that shows what is selected, the test queue and the status bar that the
+	/// actions report to.
 	/// </summary>
 	public class MainForm : System.Windows.Forms.Form
 	{
@@ -39,6 +40,11 @@ namespace MarketUpdater
 		private MarketUpdater.Controls.TestQueueControl m_testQueue;
 		private MarketUpdater.Controls.SymbolTree m_symbolTree;
 		private MarketUpdater.Controls.DetailControl m_detailControl;
+		private System.Windows.Forms.TabControl m_strategyTabControl;
+		private System.Windows.Forms.TabPage m_strategiesTabPage;
+		private System.Windows.Forms.TabPage m_distributionTabPage;
+		private MarketUpdater.Controls.StrategyTree m_strategyTree;
+		private MarketUpdater.Controls.DistributionTree m_distributionTree;
 		private System.Windows.Forms.Timer m_nightlyTimer;
 		private System.ComponentModel.IContainer components;
 
@@ -73,6 +79,9 @@ namespace MarketUpdater
 			m_theStatusBar = m_statusBar;
 			m_theTestQueue = m_testQueue;
 			m_symbolTree.SymbolFolderList = App.SymbolFolderList;
+			m_strategyTree.SymbolFolderList = m_symbolTree.SymbolFolderList;
+			m_strategyTree.StrategyFolderList = App.StrategyFolderList;
+			m_distributionTree.Strategies = m_strategyTree.StrategyFolderList;
 			// Folder nodes have no image index of their own. Mono's TreeView then draws none,
 			// where Windows draws the tree's first image, the folder.
 			m_symbolTree.TreeView.ImageIndex = 0;
@@ -116,7 +125,15 @@ namespace MarketUpdater
 			this.m_testQueue = new MarketUpdater.Controls.TestQueueControl();
 			this.m_symbolTree = new MarketUpdater.Controls.SymbolTree();
 			this.m_detailControl = new MarketUpdater.Controls.DetailControl();
+			this.m_strategyTabControl = new System.Windows.Forms.TabControl();
+			this.m_strategiesTabPage = new System.Windows.Forms.TabPage();
+			this.m_distributionTabPage = new System.Windows.Forms.TabPage();
+			this.m_strategyTree = new MarketUpdater.Controls.StrategyTree();
+			this.m_distributionTree = new MarketUpdater.Controls.DistributionTree();
 			this.m_nightlyTimer = new System.Windows.Forms.Timer(this.components);
+			this.m_strategyTabControl.SuspendLayout();
+			this.m_strategiesTabPage.SuspendLayout();
+			this.m_distributionTabPage.SuspendLayout();
 			this.SuspendLayout();
 			// 
 			// m_mainMenu
@@ -264,10 +281,61 @@ namespace MarketUpdater
 			// m_detailControl
 			// 
 			this.m_detailControl.Dock = System.Windows.Forms.DockStyle.Fill;
-			this.m_detailControl.Location = new System.Drawing.Point(232, 0);
+			this.m_detailControl.Location = new System.Drawing.Point(488, 0);
 			this.m_detailControl.Name = "m_detailControl";
-			this.m_detailControl.Size = new System.Drawing.Size(560, 503);
+			this.m_detailControl.Size = new System.Drawing.Size(304, 503);
 			this.m_detailControl.TabIndex = 3;
+			// 
+			// m_strategyTabControl
+			// 
+			this.m_strategyTabControl.Controls.Add(this.m_strategiesTabPage);
+			this.m_strategyTabControl.Controls.Add(this.m_distributionTabPage);
+			this.m_strategyTabControl.Dock = System.Windows.Forms.DockStyle.Left;
+			this.m_strategyTabControl.Location = new System.Drawing.Point(232, 0);
+			this.m_strategyTabControl.Name = "m_strategyTabControl";
+			this.m_strategyTabControl.SelectedIndex = 0;
+			this.m_strategyTabControl.Size = new System.Drawing.Size(256, 503);
+			this.m_strategyTabControl.TabIndex = 3;
+			this.m_strategyTabControl.SelectedIndexChanged += new System.EventHandler(this.m_strategyTabControl_SelectedIndexChanged);
+			// 
+			// m_strategiesTabPage
+			// 
+			this.m_strategiesTabPage.Controls.Add(this.m_strategyTree);
+			this.m_strategiesTabPage.Location = new System.Drawing.Point(4, 22);
+			this.m_strategiesTabPage.Name = "m_strategiesTabPage";
+			this.m_strategiesTabPage.Size = new System.Drawing.Size(248, 477);
+			this.m_strategiesTabPage.TabIndex = 0;
+			this.m_strategiesTabPage.Text = "Strategies";
+			// 
+			// m_distributionTabPage
+			// 
+			this.m_distributionTabPage.Controls.Add(this.m_distributionTree);
+			this.m_distributionTabPage.Location = new System.Drawing.Point(4, 22);
+			this.m_distributionTabPage.Name = "m_distributionTabPage";
+			this.m_distributionTabPage.Size = new System.Drawing.Size(248, 477);
+			this.m_distributionTabPage.TabIndex = 1;
+			this.m_distributionTabPage.Text = "Distribution";
+			// 
+			// m_strategyTree
+			// 
+			this.m_strategyTree.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.m_strategyTree.Location = new System.Drawing.Point(0, 0);
+			this.m_strategyTree.Name = "m_strategyTree";
+			this.m_strategyTree.Size = new System.Drawing.Size(248, 477);
+			this.m_strategyTree.TabIndex = 0;
+			this.m_strategyTree.Enter += new System.EventHandler(this.m_strategyTree_Enter);
+			this.m_strategyTree.FolderSelected += new System.EventHandler(this.m_strategyTree_FolderSelected);
+			this.m_strategyTree.StrategySelected += new System.EventHandler(this.m_strategyTree_StrategySelected);
+			this.m_strategyTree.TransactionsSelected += new System.EventHandler(this.m_strategyTree_TransactionsSelected);
+			// 
+			// m_distributionTree
+			// 
+			this.m_distributionTree.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.m_distributionTree.Location = new System.Drawing.Point(0, 0);
+			this.m_distributionTree.Name = "m_distributionTree";
+			this.m_distributionTree.Size = new System.Drawing.Size(248, 477);
+			this.m_distributionTree.TabIndex = 0;
+			this.m_distributionTree.SelectedDistribution += new MarketUpdater.Controls.SelectedDistributionEventHandler(this.m_distributionTree_SelectedDistribution);
 			// 
 			// m_nightlyTimer
 			// 
@@ -280,6 +348,7 @@ namespace MarketUpdater
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
 			this.ClientSize = new System.Drawing.Size(792, 573);
 			this.Controls.Add(this.m_detailControl);
+			this.Controls.Add(this.m_strategyTabControl);
 			this.Controls.Add(this.m_symbolTree);
 			this.Controls.Add(this.m_testQueue);
 			this.Controls.Add(this.m_statusBar);
@@ -288,6 +357,9 @@ namespace MarketUpdater
 			this.Text = "Market Updater";
 			this.Load += new System.EventHandler(this.MainForm_Load);
 			this.Closed += new System.EventHandler(this.MainForm_Closed);
+			this.m_strategyTabControl.ResumeLayout(false);
+			this.m_strategiesTabPage.ResumeLayout(false);
+			this.m_distributionTabPage.ResumeLayout(false);
 			this.ResumeLayout(false);
 		}
 		#endregion
@@ -312,6 +384,7 @@ namespace MarketUpdater
 			if (dlg.ShowDialog(this) == DialogResult.OK)
 			{
 				m_symbolTree.AddSymbolFolder(dlg.SymbolFolder);
+				m_strategyTree.SymbolFolderList = m_symbolTree.SymbolFolderList;
 			}
 		}
 
@@ -351,6 +424,7 @@ namespace MarketUpdater
 			if (dlg.ShowDialog(this) == DialogResult.OK)
 			{
 				m_symbolTree.AddSymbolFolder(dlg.SymbolFolder);
+				m_strategyTree.SymbolFolderList = m_symbolTree.SymbolFolderList;
 			}
 		}
 
@@ -420,6 +494,26 @@ namespace MarketUpdater
 			m_detailControl.Object = m_symbolTree.SelectedFolder;
 		}
 
+		private void m_strategyTree_FolderSelected(object sender, System.EventArgs e)
+		{
+			ShowStrategyFolder(m_strategyTree.SelectedFolder);
+		}
+
+		private void m_strategyTree_StrategySelected(object sender, System.EventArgs e)
+		{
+			ShowStrategy(m_strategyTree.SelectedStrategy);
+		}
+
+		private void m_strategyTree_TransactionsSelected(object sender, System.EventArgs e)
+		{
+			ShowTransactions(m_strategyTree.SelectedTransactions);
+		}
+
+		private void m_distributionTree_SelectedDistribution(object sender, SelectedDistributionEventArgs args)
+		{
+			ShowDistribution(args.StrategyDistribution);
+		}
+
 		private void ShowStrategyFolder(StrategyFolder folder)
 		{
 			m_detailControl.Object = folder;
@@ -448,7 +542,7 @@ namespace MarketUpdater
 
 		#endregion
 
-		#region symbol tree and nightly update
+		#region trees and nightly update
 
 		private void m_symbolTree_RegistrationFailed(object sender, System.EventArgs e)
 		{
@@ -471,9 +565,31 @@ namespace MarketUpdater
 		}
 
 		/// <summary>
+		/// The strategy tree tests on the symbol folders; it is given them as the symbol tree holds
+		/// them whenever it is entered, so folders added, edited or deleted there count.
+		/// </summary>
+		private void m_strategyTree_Enter(object sender, System.EventArgs e)
+		{
+			m_strategyTree.SymbolFolderList = m_symbolTree.SymbolFolderList;
+		}
+
+		/// <summary>
+		/// The distribution tree is built again from the strategy tree's folders whenever its tab
+		/// is shown.
+		/// </summary>
+		private void m_strategyTabControl_SelectedIndexChanged(object sender, System.EventArgs e)
+		{
+			if (m_strategyTabControl.SelectedTab == m_distributionTabPage)
+			{
+				m_distributionTree.Strategies = m_strategyTree.StrategyFolderList;
+			}
+		}
+
+		/// <summary>
 		/// Once a day, on weekdays after m_nightlyUpdateHour, while UpdateNightly is set: the
-		/// calendar is read again, since the program may have run since an earlier day, and every
-		/// folder is updated.
+		/// calendar is read again, since the program may have run since an earlier day, every
+		/// folder is updated, and then every strategy is tested, reported and improved on the
+		/// updated histories.
 		/// </summary>
 		private void m_nightlyTimer_Tick(object sender, System.EventArgs e)
 		{
@@ -488,6 +604,8 @@ namespace MarketUpdater
 			App.Settings.LastNightlyUpdate = now;
 			MarketCalendar.UpdateCalendar();
 			m_symbolTree.PerformDailyUpdate();
+			m_strategyTree.SymbolFolderList = m_symbolTree.SymbolFolderList;
+			m_strategyTree.PerformDailyUpdate();
 		}
 
 		/// <summary>
@@ -502,11 +620,12 @@ namespace MarketUpdater
 		}
 
 		/// <summary>
-		/// Runs before App saves, so the folders as the tree holds them are saved.
+		/// Runs before App saves, so the folders as the trees hold them are saved.
 		/// </summary>
 		private void MainForm_Closed(object sender, System.EventArgs e)
 		{
 			App.SymbolFolderList = m_symbolTree.SymbolFolderList;
+			App.StrategyFolderList = m_strategyTree.StrategyFolderList;
 		}
 
 		#endregion

@@ -121,7 +121,7 @@ namespace MarketUpdater
             string strategyRowColors = "beige";
             string portfolioHeaderColor = "azure";
 
-            string performance = string.Format("<TR><TD colspan=\"4\" align=\"right\">Annual performance to date:</TD><TD align=\"left\" bgcolor=\"{0}\">{1}%</TD></TR>", strategyRowColors, System.Math.Round(m_harness.AnnualizedReturn, 1));
+            string performance = string.Format("<TR><TD colspan=\"4\" align=\"right\">Annual performance to date:</TD><TD align=\"left\" bgcolor=\"{0}\">{1}%</TD></TR>", strategyRowColors, System.Math.Round(m_harness.AnnualizedReturn*100, 1));
             string averageProfit = string.Format("<TR><TD colspan=\"4\" align=\"right\">Average trade profit:</TD><TD align=\"left\" bgcolor=\"{0}\">${1}</TD></TR>", strategyRowColors, System.Math.Round(m_harness.AverageTradeProfit, 2));
             string averageVariance = string.Format("<TR><TD colspan=\"4\" align=\"right\">Average trade variance:</TD><TD align=\"left\" bgcolor=\"{0}\">${1}</TD></TR>", strategyRowColors, System.Math.Round(m_harness.VarianceTradeProfit, 2));
             string numberOfTradesPerStockPerYear = string.Format("<TR><TD colspan=\"4\" align=\"right\">Number of trades per stock per year:</TD><TD align=\"left\" bgcolor=\"{0}\">{1}</TD></TR>", strategyRowColors, System.Math.Round(m_harness.Results.AnnualizedNumberOfTradesPerStock, 1));
@@ -147,13 +147,9 @@ namespace MarketUpdater
                     // open action column
                     string action = (trade.Type == Trade.TradeType.PotentialBuyLong ? "Buy" : "Sell");
 
-                    // For a long open the position is price times the per-stock allocation; for a
-                    // short it stays the bare price.
+                    // The position is the gearing change times the per-stock allocation.
                     double position = trade.Price;
-                    if (trade.Type == Trade.TradeType.PotentialBuyLong)
-                    {
-                        position *= App.Settings.InitialAllocationPerStock;
-                    }
+                    position *= App.Settings.InitialAllocationPerStock;
 
                     // Non-full users see a purchase link in place of amounts and symbols.
                     string positionForRegisteredClients = Registration.RegistrationLevel == Registration.RegistrationLevels.FullUser ? string.Format("${0}", System.Math.Round(position, 2)) : purchasePrice;
