@@ -114,10 +114,7 @@ namespace MarketUpdater
 
 			if (File.Exists(SymbolFoldersPath))
 			{
-				using (FileStream stream = File.OpenRead(SymbolFoldersPath))
-				{
-					m_symbolFolderList = (SymbolFolderList)new XmlSerializer(typeof(SymbolFolderList)).Deserialize(stream);
-				}
+				m_symbolFolderList = (SymbolFolderList)ReadXml(SymbolFoldersPath, typeof(SymbolFolderList));
 				// Parent is not serialized, so each symbol is given its folder again.
 				foreach (SymbolFolder folder in m_symbolFolderList.Folders)
 				{
@@ -134,10 +131,7 @@ namespace MarketUpdater
 
 			if (File.Exists(StrategyFoldersPath))
 			{
-				using (FileStream stream = File.OpenRead(StrategyFoldersPath))
-				{
-					m_strategyFolderList = (StrategyFolderList)new XmlSerializer(typeof(StrategyFolderList)).Deserialize(stream);
-				}
+				m_strategyFolderList = (StrategyFolderList)ReadXml(StrategyFoldersPath, typeof(StrategyFolderList));
 			}
 			else
 			{
@@ -152,18 +146,28 @@ namespace MarketUpdater
 			{
 				new BinaryFormatter().Serialize(stream, m_settings);
 			}
-			using (FileStream stream = File.Create(SymbolFoldersPath))
+			WriteXml(SymbolFoldersPath, m_symbolFolderList);
+			WriteXml(StrategyFoldersPath, m_strategyFolderList);
+		}
+
+		private static object ReadXml(string path, Type type)
+		{
+			using (FileStream stream = File.OpenRead(path))
 			{
-				new XmlSerializer(typeof(SymbolFolderList)).Serialize(stream, m_symbolFolderList);
+				return new XmlSerializer(type).Deserialize(stream);
 			}
-			using (FileStream stream = File.Create(StrategyFoldersPath))
+		}
+
+		private static void WriteXml(string path, object value)
+		{
+			using (FileStream stream = File.Create(path))
 			{
-				new XmlSerializer(typeof(StrategyFolderList)).Serialize(stream, m_strategyFolderList);
+				new XmlSerializer(value.GetType()).Serialize(stream, value);
 			}
 		}
 
 		/// <summary>
-		/// The settings dialog's own starting values, with dates taken from the data.
+		/// The settings dialog's own starting values; the update takes the whole history.
 		/// </summary>
 		private static OptimizationSettings CreateDefaultSettings()
 		{
