@@ -121,7 +121,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void BadTokens_GiveNullOrRandomStrategy()
+		public void BadTokens_GiveNull()
 		{
 			Assert.Null(ExpressionGenerator.FromTokens("bogus"));
 			Assert.Null(ExpressionGenerator.FromTokens("+ x"));  // operand missing
@@ -129,9 +129,8 @@ namespace Tests
 			Assert.Null(ExpressionGenerator.FromTokens("const abc"));
 
 			Assert.Null(Strategy.FromTokens("0.2|1|x|x|x"));  // five parts
-			Strategy random = Strategy.FromTokens("abc|1|x|x|x|+ x dx"); // bad number: a fresh random strategy
-			Assert.NotNull(random);
-			Assert.Equal(6, random.ToTokens().Split('|').Length);
+			Assert.Null(Strategy.FromTokens("abc|1|x|x|x|+ x dx"));  // bad number
+			Assert.Null(Strategy.FromTokens("0|0|bogus|x|x|x"));  // a part that does not read
 		}
 
 	}

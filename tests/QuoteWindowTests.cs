@@ -203,12 +203,24 @@ namespace Tests
 			form.Dispose();
 		}
 
+		const string MinutesOfMsft = "MSFT - OneMinute (INet), SMA(5), SMA(15), EMA(0.1), EMA(0.2)";
+
 		[Fact]
-		public void CtrlSelectingAnEquity_ChartsItWithFourAverages_AndAPairThenReplacesIt()
+		public void CtrlSelectingAnEquity_ChartsItsDayByTheMinuteWithFourAverages_AndAPairThenReplacesIt()
 		{
+			StoreDay day = Store.LastDay("MSFT");
 			TestForm form = Charting("msft", QuoteSources.INet);
-			Assert.Equal("Loading data for MSFT", form.Chart.Text);  // Island has no daily bars
-			Assert.Equal(5, Ui.Field<ArrayList>(form.Chart, "m_subgraphElements").Count);
+			Until(() => form.Chart.Text == MinutesOfMsft);
+			List<Bar> minutes = Bars(form.Chart);
+			Assert.Equal(390, minutes.Count);  // the whole day, 9:30 to 15:59
+			Assert.Equal(day.Volume, minutes.Sum(b => b.Volume));
+			// the averages' first bars, which have no value yet, stay off the price scale
+			using (Bitmap bitmap = new Bitmap(form.Chart.Width, form.Chart.Height))
+			using (Graphics g = Graphics.FromImage(bitmap))
+				Call(form.Chart, "OnPaint", new PaintEventArgs(g, form.Chart.ClientRectangle));
+			Bounds prices = (Bounds)typeof(BarChart).GetMethod("ComputePriceBounds", BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(int) }, null)
+				.Invoke(form.Chart, new object[] { 0 });
+			StandInHost.Near(day.Low - 0.05 * (day.High - day.Low), prices.Minimum, 0.01);  // padded by 5%
 
 			Charting("usd/jpy", QuoteSources.Forex, form);
 			Until(() => form.Chart.Text == "USD/JPY - OneDay (Forex)");
@@ -228,17 +240,23 @@ namespace Tests
 			Assert.Equal("INET", Cells(Row(Ui.Field<QuoteList>(form, "m_quotes"), "adbe"))[6]);
 
 			Charting("msft", QuoteSources.INet, form);
-			ChooseInterval(form, "1 Minute");
-			Until(() => form.Chart.Text == "MSFT - OneMinute (INet), SMA(5), SMA(15), EMA(0.1), EMA(0.2)");
+			Until(() => form.Chart.Text == MinutesOfMsft);
 			List<StoreMatch> m = Store.Matches("MSFT", Store.LastDay("MSFT"));
-			List<Bar> minutes = Bars(form.Chart);
-			Assert.Equal(100, minutes.Count);  // the last 100 trades, one a minute
-			for (int i = 0; i < 100; i++)
-			{
-				StoreMatch match = m[m.Count - 100 + i];
-				Assert.Equal(new TimeSpan(match.Time.Hour, match.Time.Minute, 0), minutes[i].Time.TimeOfDay);
-				StandInHost.Near(match.Price, minutes[i].Close);
-			}
+			// the bars are built again from the whole day
+			ChooseInterval(form, "60 Minutes");
+			Until(() => form.Chart.Text.StartsWith("MSFT - OneHour"));
+			List<Bar> hours = Bars(form.Chart);
+			Assert.Equal(7, hours.Count);
+			for (int i = 0; i < 7; i++)
+				StandInHost.Near(m.Last(x => x.Time.Hour <= 9 + i).Price, hours[i].Close);
+			// one trade a minute: a ten-second bar with none carries the last close
+			ChooseInterval(form, "10 Seconds");
+			Until(() => form.Chart.Text.StartsWith("MSFT - TenSeconds"));
+			List<Bar> tens = Bars(form.Chart);
+			Assert.Equal(m.Count, tens.Count(b => b.Volume > 0));
+			for (int i = 1; i < tens.Count; i++)
+				if (tens[i].Volume == 0)
+					Assert.Equal(new[] { tens[i - 1].Close, tens[i - 1].Close, tens[i - 1].Close, tens[i - 1].Close }, new[] { tens[i].Open, tens[i].High, tens[i].Low, tens[i].Close });
 			Close(form);
 		}
 

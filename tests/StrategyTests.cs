@@ -206,11 +206,15 @@ namespace Tests
 				Key(Keys.Control | Keys.C);
 				string copied = OnUi(() => (string)Clipboard.GetDataObject().GetData(DataFormats.Text));
 				Assert.Equal("Please purchase license for actual formula", copied);
-				// not six parts: FromTokens gives no strategy, and nothing is added
-				Select(Node(0));
-				Key(Keys.Control | Keys.V);
-				Assert.Equal(2, Folder(0).Tests.Length);
-				Assert.Contains("Bad strategy string: " + copied, m_dialogs.ToArray());
+				// not six parts, or a part that does not read: FromTokens gives no strategy, and nothing is added
+				foreach (string bad in new[] { copied, "0|0|bogus|x|x|x" })
+				{
+					OnUi(() => Clipboard.SetDataObject(bad, true));
+					Select(Node(0));
+					Key(Keys.Control | Keys.V);
+					Assert.Equal(2, Folder(0).Tests.Length);
+					Assert.Contains("Bad strategy string: " + bad, m_dialogs.ToArray());
+				}
 			});
 		}
 
@@ -466,6 +470,8 @@ namespace Tests
 				Select(Node(0));
 				Call("m_treeView_KeyPress", m_tree.TreeView, new KeyPressEventArgs('s'));
 				Assert.Equal(new object[] { "optimized generation", 10 }, new object[] { Folder(1).Name, Folder(1).Tests.Length });
+				// the elite copied over keeps its mail settings
+				Assert.Same(Folder(0).Tests[0].Distribution, Folder(1).Tests[0].Distribution);
 				// the source is sorted and its duplicate replaced by a new strategy
 				Assert.Single(Folder(0).Tests, t => t.Results.TradeResults.Count == 0);
 				InStep(0);
@@ -494,6 +500,19 @@ namespace Tests
 			Assert.Contains("<TD>Buy</TD>", mail);
 			Assert.Equal(3, mail.Split(new[] { "<TD>SellLong</TD>" }, StringSplitOptions.None).Length);
 			Assert.Matches("Content-Disposition: attachment; filename=\"trades\\d+.png\"", mail);
+		}
+
+		[Fact]
+		public void ABackTestStillHoldingShares_IsWorthThemInTheReport()
+		{
+			// closes 10, 9, 10, 11, 12: sign dx arms the trader, which buys on the fourth day and holds
+			DiskHistory history = new DiskHistory("p", "TEST", DiskFormat.GetDefaultFormat());
+			foreach (float close in new float[] { 10, 9, 10, 11, 12 })
+				history.Days.Days.Add(new Day { Date = new DateTime(2004, 1, 5 + history.Days.Count), Open = close, High = close + 0.5f, Low = close - 0.5f, Close = close, Volume = 1e6f });
+			TestHarness h = Harness("0|0|x|x|x|sign dx");
+			TradeResults r = (TradeResults)Tester.ExecuteTest(history, h, "TEST", "p").TradeResults[0];
+			Assert.Equal("BuyLong", string.Join(" ", r.Transactions.Cast<Trade>().Select(t => t.Type).Where(t => t == Trade.TradeType.BuyLong || t == Trade.TradeType.SellLong)));
+			Assert.InRange(r.FinalValue, r.InitialValue - 5, r.InitialValue);  // less the commission only
 		}
 
 		[Fact]

@@ -231,6 +231,12 @@ namespace Tests
 				Assert.True(Near(bitmap, 230, 146, White));  // average 40
 				Assert.True(Near(bitmap, 150, 50, White));  // zero line
 			}
+			// every value falls in a bin, the middle one too: bars of 50 and 100 at half and full height
+			using (var bitmap = (Bitmap)Histogram.RenderOffscreenHistogram(new float[] { 0, 50, 100 }))
+			{
+				Assert.True(Is(bitmap, 200, 200, HistogramGreen));
+				Assert.True(Is(bitmap, 200, 100, Black));
+			}
 			using (var bitmap = (Bitmap)Histogram.RenderOffscreenHistogram(new float[] { 5 }))  // "no trades"
 			{
 				Assert.True(Light(bitmap) > 20);

@@ -252,13 +252,15 @@ namespace Evolution
 				strategy.m_expressionB = ExpressionGenerator.FromTokens(lines[3]);
 				strategy.m_expressionC = ExpressionGenerator.FromTokens(lines[4]);
 				strategy.m_primaryExpression = ExpressionGenerator.FromTokens(lines[5]);
+				if (strategy.m_expressionA == null || strategy.m_expressionB == null || strategy.m_expressionC == null || strategy.m_primaryExpression == null)
+					return null;
 				return strategy;
 			}
 			catch (Exception e)
 			{
 				Utilities.Log.Msg(e.ToString());
-				// A parse failure gives a new random strategy, but a wrong part count gives null.
-				return new Strategy();
+				// A parse failure gives null, as do a wrong part count and a part that does not read.
+				return null;
 			}
 		}
 

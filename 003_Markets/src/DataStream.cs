@@ -39,6 +39,12 @@ namespace Markets
 			}
 		}
 
+		/// <summary>
+		/// The whole INet history loaded at construction, from which bars are built while there
+		/// are none.
+		/// </summary>
+		private INetHistory m_inetHistory						= null;
+
 		private DateTime m_expiration							= DateTime.MinValue;
 		public DateTime Expiration
 		{
@@ -97,8 +103,6 @@ namespace Markets
 				m_barHistory.DecimalsPrecision = 3;
 			}
 			m_expiration = DateTime.Now;
-			// Registers with UpdateEngine; Dispose must be called to remove it again.
-			UpdateEngine.AddDataStream(this);
 			UpdateDescription();
 
 			if(quoteItem.Source == QuoteSources.INet)
@@ -110,7 +114,11 @@ namespace Markets
 				while(hist.ExtendHistory())
 				{
 				}
+				m_inetHistory = hist;
 			}
+			// Registers with UpdateEngine once the history is loaded; Dispose must be called to
+			// remove it again.
+			UpdateEngine.AddDataStream(this);
 		}
 
 		#endregion construction
@@ -145,7 +153,7 @@ namespace Markets
 
 		private bool UpdateDataINet()
 		{	// fetch new bars from an INet cache:
-			INetHistory hist = INetHistory.GetHistory(this.QuoteItem.Symbol);
+			INetHistory hist = m_barHistory.Bars.Count == 0 ? m_inetHistory : INetHistory.GetHistory(this.QuoteItem.Symbol);
 			BarHistory newBars = hist.GetBarHistory(m_barHistory.TimePeriod);
 			int numBars = 0;
 			foreach(Bar bar in newBars.Bars)

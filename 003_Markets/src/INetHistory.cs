@@ -216,6 +216,8 @@ namespace Markets
 						{
 							ret.Bars.Add( add );
 							add = new Bar();
+							// A bar with no trade carries the previous close, with volume 0.
+							add.Open = add.High = add.Low = add.Close = ((Bar)ret.Bars[ret.Bars.Count-1]).Close;
 							add.Time = base_time.Date.AddSeconds( barSizeInSeconds * (currentBarBySeconds + 1) );
 							currentBarBySeconds++;
 						}

@@ -39,7 +39,7 @@ public class Account
 
 	public double Value
 	{
-		get { return m_cash; }
+		get { return m_cash + m_shares * m_currentSharePrice; }
 	}
 
 	public double GrossProfit

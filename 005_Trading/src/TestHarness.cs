@@ -360,11 +360,13 @@ public class TestHarness : System.ICloneable
 	}
 
 	/// <summary>
-	/// Duplicates the strategy but doesn't duplicate the results
+	/// Duplicates the strategy and keeps its distribution but doesn't duplicate the results
 	/// </summary>
 	public TestHarness GetDuplicateStrategyClone()
 	{
-		return new TestHarness((Strategy)m_strategy.Clone());
+		TestHarness result = new TestHarness((Strategy)m_strategy.Clone());
+		result.m_distribution = m_distribution;
+		return result;
 	}
 	public object Clone()
 	{

@@ -172,10 +172,10 @@ namespace Visualization
 				{
 					bins[i] = new HistogramBin();
 					// Bin centers come from Interpolate over indexes 0 to Length - 1 between the
-					// data minimum and maximum, and every bin has the same width. For example, a
-					// range of 200 over 5 bins gives a width of 40.
+					// data minimum and maximum, and every bin is as wide as the step between centers.
+					// For example, a range of 200 over 5 bins gives a width of 50.
 					float center = (float)Utilities.Interpolation.Interpolate(0, i, bins.Length - 1, bounds.Minimum, bounds.Maximum);
-					float width = (bounds.Maximum - bounds.Minimum) / bins.Length;
+					float width = (bounds.Maximum - bounds.Minimum) / (bins.Length - 1);
 					bins[i].Min = center - width / 2;
 					bins[i].Max = center + width / 2;
 				}

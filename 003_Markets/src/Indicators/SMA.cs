@@ -92,7 +92,7 @@ namespace Markets.Indicators
 
 		public bool AlwaysVisible(int index)
 		{
-			return true;
+			return index >= m_period;
 		}
 
 		public string GetPointDetails(int index)

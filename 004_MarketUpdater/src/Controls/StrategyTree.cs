@@ -811,7 +811,7 @@ namespace MarketUpdater.Controls
 				try
 				{
 					newStrategy.Strategy = Strategy.FromTokens(strategyFormula);
-					// FromTokens gives null, not an exception, for a string that is not six parts.
+					// FromTokens gives null, not an exception, for a string it cannot read.
 					if (newStrategy.Strategy == null)
 					{
 						throw new FormatException();

@@ -123,9 +123,9 @@ namespace MarketUpdater.Forms
                 QuoteItem quote = new QuoteItem(args.SelectedItem.Symbol);
                 quote.Source = QuoteSources.INet;
 
-                DataStream ds = new DataStream(quote, TimePeriods.OneDay);
+                DataStream ds = new DataStream(quote, TimePeriods.OneMinute);
 
-                // Drops the previous symbol's series, then draws the daily bars with two simple
+                // Drops the previous symbol's series, then draws one-minute bars with two simple
                 // averages (5 and 15 bars) and two EMAs.
                 m_chart.ClearElements();
                 m_chart.AddElement(new SubGraphElementDataStream(ds, 0));
