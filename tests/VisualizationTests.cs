@@ -1,8 +1,10 @@
 using System;
+using System.Collections;
 using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
 using Markets;
+using Markets.Indicators;
 using Trading;
 using Visualization;
 using Day = Markets.Day;
@@ -193,6 +195,20 @@ namespace Tests
 				Assert.True(Near(bitmap, (BarX(3) + BarX(4)) / 2, BarY(13.5f), Green));
 				Assert.False(Is(bitmap, 30, (int)BarY(13.6f), Green));  // no high-low bars
 				Assert.True(Is(bitmap, 304 - 45, 5, Red));  // price axis
+			}
+		}
+
+		[Fact]
+		public void BarChart_AnAverageIsScaledAndDrawnFromItsFirstValue()
+		{
+			BarChart chart = BarChartOf(10, ChartStyles.Line);
+			BarHistory history = ((SubGraphElementDataStream)Ui.Field<ArrayList>(chart, "m_subgraphElements")[0]).DataStream.BarHistory;
+			chart.AddElement(new SubGraphElementIndicator(new SMA(history, 3), 0));
+			using (Bitmap bitmap = RenderAndDispose(chart))
+			{
+				// from bar 3 the mean of the last three closes, 9 + i; no line toward the corner
+				Assert.True(Near(bitmap, BarX(5), BarY(14), Red));
+				Assert.False(Near(bitmap, BarX(3) / 2, BarY(12) / 2, Red));
 			}
 		}
 

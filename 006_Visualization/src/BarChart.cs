@@ -450,9 +450,9 @@ namespace Visualization
 							{
 								float x = i * Format.BarSpacing  + wingSize;
 								float y = (Size.Height - 1) * (1 - (float) m_bounds.GetPercentage(value));
-								// A segment is drawn whenever i is above zero; after a hidden
-								// point it joins the last visible point.
-								if (i > 0)
+								// A segment joins the last visible point, across any hidden
+								// ones; the first visible point only starts the line.
+								if (lastX > 0)
 								{
 									m_graphics.DrawLine(pen, lastX, lastY, x, y);
 								}
