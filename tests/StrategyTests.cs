@@ -476,6 +476,8 @@ namespace Tests
 				Assert.Single(Folder(0).Tests, t => t.Results.TradeResults.Count == 0);
 				InStep(0);
 			});
+			// too few for an elite: the best is the mutations' parent
+			Assert.Equal(5, new StrategyFolder("small") { Tests = tests.Take(5).ToArray() }.MakeNewGeneration().Tests.Length);
 		}
 
 		[Fact]

@@ -97,9 +97,9 @@ namespace MarketUpdater
 				newTests[newTestIndex++] = m_tests[i].GetDuplicateStrategyClone();
 			for (int i=0; i<numMutations; i++)
 			{
-				// Mutation parents are drawn from the elite slice. numElites must be at least 1,
-				// or Random.Next throws.
-				TestHarness mutationSource = m_tests[m_random.Next(numElites-1)];
+				// Mutation parents are drawn from the elite slice; with no elites, the best is the
+				// parent.
+				TestHarness mutationSource = m_tests[m_random.Next(numElites)];
 				newTests[newTestIndex++] = mutationSource.GenerateMutation();
 			}
 			for (int i=0; i<numNew; i++)
