@@ -551,11 +551,11 @@ namespace MarketUpdater
 		}
 
 		/// <summary>
-		/// Serves the symbol and strategy trees. Runs after the tree's own handler, whose context
-		/// menu has closed by then. Mono's TreeView takes a right click on a node that had not the
-		/// focus for the start of a selection by dragging, which the menu's mouse-up never ends;
-		/// when the menu removed that node, the next mouse move over the tree throws. Elsewhere
-		/// the field does not exist.
+		/// Serves the symbol and strategy trees.
+		/// Runs after the tree's own handler, whose context menu has closed by then. Mono's
+		/// TreeView takes a right click on a node that had not the focus for the start of a
+		/// selection by dragging, which the menu's mouse-up never ends; when the menu removed that
+		/// node, the next mouse move over the tree throws. Elsewhere the field does not exist.
 		/// </summary>
 		private void m_symbolTreeView_MouseDown(object sender, MouseEventArgs e)
 		{
