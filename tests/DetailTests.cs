@@ -31,31 +31,9 @@ namespace Tests
 		MainForm m_main;
 		DetailControl m_detail;
 
-		void RunMainWindow(SymbolFolderList folders, Action script)
-		{
-			App.SymbolFolderList = folders;
-			Exception failure = null;
-			Ui.Run(() => { m_main = new MainForm(); Application.Run(m_main); }, form =>
-			{
-				if (form is MainForm)
-				{
-					m_detail = Ui.Field<DetailControl>(form, "m_detailControl");
-					form.BeginInvoke((MethodInvoker)(() =>
-					{
-						try { script(); }
-						catch (Exception e) { failure = e; }
-						form.Close();
-					}));
-				}
-				else
-				{
-					m_others.Add(form);
-					form.Close();
-				}
-			});
-			if (failure != null)
-				throw new Exception("script failed", failure);
-		}
+		void RunMainWindow(SymbolFolderList folders, Action script) =>
+			Ui.RunMainWindow(folders, main => { m_main = main; m_detail = Ui.Field<DetailControl>(main, "m_detailControl"); }, script,
+				form => { m_others.Add(form); form.Close(); });
 
 		void Show(string method, object selection) =>
 			typeof(MainForm).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(m_main, new[] { selection });
@@ -65,12 +43,7 @@ namespace Tests
 			.Select(i => i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text).ToArray()).ToArray();
 		float[] Bars() => Ui.Field<float[]>(Pane<Histogram>("m_histogram"), "m_data");
 
-		static string NewDirectory()
-		{
-			string path = Path.Combine(Path.GetTempPath(), "detail-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(path);
-			return path;
-		}
+		static string NewDirectory() => Ui.NewDirectory("detail-");
 
 		/// <summary>Closes rise four days and fall four, from 20 to 24; 34 days end on a rise after a fall.</summary>
 		static void WriteHistory(string folder, string symbol, int days = 34)

@@ -49,6 +49,40 @@ namespace Tests
 				throw new Exception("UI failure", failure);
 		}
 
+		/// <summary>
+		/// Opens the main window on the given folders and hands it to onMain, runs the script on its
+		/// thread, then closes it; every other form goes to onOther.
+		/// </summary>
+		public static void RunMainWindow(SymbolFolderList folders, Action<MainForm> onMain, Action script, Action<Form> onOther)
+		{
+			App.SymbolFolderList = folders;
+			Exception failure = null;
+			Run(() => Application.Run(new MainForm()), form =>
+			{
+				if (form is MainForm)
+				{
+					onMain((MainForm)form);
+					form.BeginInvoke((MethodInvoker)(() =>
+					{
+						try { script(); }
+						catch (Exception e) { failure = e; }
+						form.Close();
+					}));
+				}
+				else
+					onOther(form);
+			});
+			if (failure != null)
+				throw new Exception("script failed", failure);
+		}
+
+		public static string NewDirectory(string prefix)
+		{
+			string path = Path.Combine(Path.GetTempPath(), prefix + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(path);
+			return path;
+		}
+
 		public static T Field<T>(object owner, string name)
 		{
 			return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);

@@ -29,31 +29,12 @@ namespace Tests
 		MainForm m_main;
 		SymbolTree m_tree;
 
-		static string NewDirectory()
-		{
-			string path = Path.Combine(Path.GetTempPath(), "folder-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(path);
-			return path;
-		}
+		static string NewDirectory() => Ui.NewDirectory("folder-");
 
-		/// <summary>Opens the main window on the given folders, runs the script on its thread, then closes it.</summary>
-		void RunMainWindow(SymbolFolderList folders, Action script)
-		{
-			App.SymbolFolderList = folders;
-			Exception failure = null;
-			Ui.Run(() => { m_main = new MainForm(); Application.Run(m_main); }, form =>
+		void RunMainWindow(SymbolFolderList folders, Action script) =>
+			Ui.RunMainWindow(folders, main => { m_main = main; m_tree = Ui.Field<SymbolTree>(main, "m_symbolTree"); }, script, form =>
 			{
-				if (form is MainForm)
-				{
-					m_tree = Ui.Field<SymbolTree>(form, "m_symbolTree");
-					form.BeginInvoke((MethodInvoker)(() =>
-					{
-						try { script(); }
-						catch (Exception e) { failure = e; }
-						form.Close();
-					}));
-				}
-				else if (form.GetType().Name == "MessageBoxForm")
+				if (form.GetType().Name == "MessageBoxForm")
 				{
 					m_boxes.Add(Ui.Field<string>(form, "msgbox_text"));
 					form.Close();
@@ -63,9 +44,6 @@ namespace Tests
 				else
 					form.Close();
 			});
-			if (failure != null)
-				throw new Exception("script failed", failure);
-		}
 
 		static void Click(object owner, string item) => Ui.Field<MenuItem>(owner, item).PerformClick();
 
