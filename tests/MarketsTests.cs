@@ -197,6 +197,8 @@ namespace Tests
 
 				File.WriteAllText(endOfDay + "day1.csv", Header + "AAA,03-Jan-2005,10,11,9,10.5,1000\nBBB,03-Jan-2005,20,21,19,20.5,2000\n");
 				HistoryCacheUpdater.UpdateAll();
+				GC.Collect();  // the first pass's caches write themselves when finalized: not over the second's
+				GC.WaitForPendingFinalizers();
 				File.WriteAllText(endOfDay + "day2.csv", Header + "AAA,04-Jan-2005,10.5,12,10,11.5,1500\nAAA,03-Jan-2005,99,99,99,99,99\n");
 				HistoryCacheUpdater.UpdateAll();
 
