@@ -171,6 +171,32 @@ namespace Tests
 		}
 
 		[Fact]
+		public void Refresh_FillsTheRowsOfAShownListOnItsOwnThread()
+		{
+			QuoteList list = null;
+			Thread ui = null;
+			List<Thread> painters = new List<Thread>();
+			Ui.Run(() =>
+			{
+				ui = Thread.CurrentThread;
+				Form form = new Form();
+				list = new QuoteList { Dock = DockStyle.Fill };
+				form.Controls.Add(list);
+				Application.Run(form);
+			}, form =>
+			{
+				foreach (Control c in list.Controls.Cast<Control>().Concat(new[] { list }))
+					c.Invalidated += (s, e) => { lock (painters) painters.Add(Thread.CurrentThread); };
+				list.RefreshQuotes();
+				System.Windows.Forms.Timer poll = new System.Windows.Forms.Timer { Interval = 100 };
+				poll.Tick += (s, e) => { if (Cells(Row(list, "msft"))[6] == "INET") form.Close(); };
+				poll.Start();
+			});
+			Assert.NotEmpty(painters);
+			Assert.All(painters, t => Assert.Same(ui, t));
+		}
+
+		[Fact]
 		public void F5_RefreshesAtOnce()
 		{
 			using (QuoteList list = new QuoteList())

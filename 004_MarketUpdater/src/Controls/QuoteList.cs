@@ -27,6 +27,7 @@ namespace MarketUpdater.Controls
 		private ArrayList				m_columnActions		= new ArrayList();
 		private object					m_sychronizationObject	= string.Empty;
 		private ProtectedRegionCollection	m_protectedRegions	= new ProtectedRegionCollection();
+		private volatile bool			m_disposed			= false;
 
 		#endregion
 
@@ -134,7 +135,8 @@ static string readLine(TcpClient socket)
 				}
 
 				// Holding the timer lock waits for a running UpdateInformation to finish before
-				// the timer is disposed.
+				// the timer is disposed; a refresh waiting on this thread sees the flag and ends.
+				m_disposed = true;
 				lock(m_updateTimer)
 				{
 					m_updateTimer.Dispose();
@@ -305,20 +307,28 @@ static string readLine(TcpClient socket)
 		}
 
 		/// <summary>
-		/// Runs on a thread-pool thread from the timer, not the UI thread. The timer is stopped
-		/// first so a slow fetch cannot overlap the next tick, and it is re-armed only at the end;
-		/// an exception before that leaves it stopped.
+		/// Runs on a thread-pool thread from the timer, not the UI thread, so the rows are read and
+		/// written through OnListThread. The timer is stopped first so a slow fetch cannot overlap
+		/// the next tick, and it is re-armed only at the end; an exception before that leaves it
+		/// stopped.
 		/// </summary>
 		private void UpdateInformation(object synchronizationObject)
 		{
 			lock(m_updateTimer)
 			{
+				// A tick already queued when the list was disposed ends here.
+				if(m_disposed)
+				{
+					return;
+				}
 				m_updateTimer.Change(-1, -1);
 
 				ArrayList	quoteItems = new ArrayList();
 
 				// The argument is the same object as m_sychronizationObject, so this lock excludes
 				// the menu handlers while the rows are copied.
+				if(!OnListThread(new MethodInvoker(delegate
+				{
 				lock(synchronizationObject)
 				{
 					foreach(ListViewItem item in Items)
@@ -332,6 +342,10 @@ static string readLine(TcpClient socket)
 							quoteItems.Add(quote);
 						}
 					}
+				}
+				}), true))
+				{
+					return;
 				}
 
 				ArrayList	quoteCacheQuotes	= new ArrayList();
@@ -406,6 +420,8 @@ static string readLine(TcpClient socket)
 
 				// Rows may have been inserted or deleted since the copy above; each row's Tag is
 				// read again here rather than reusing that copy.
+				OnListThread(new MethodInvoker(delegate
+				{
 				lock(m_sychronizationObject)
 				{
 					BeginUpdate();
@@ -464,11 +480,41 @@ static string readLine(TcpClient socket)
 
 					EndUpdate();
 				}
+				}), false);
 
 				// Re-reads the interval, so a changed UpdateIntervalSeconds applies from the next
 				// cycle.
 				m_updateTimer.Change(Format.UpdateIntervalSeconds * 1000, Format.UpdateIntervalSeconds * 1000);
 			}
+		}
+
+		/// <summary>
+		/// Runs part of a refresh on the list's own thread, the only one that may touch it; a list
+		/// with no window yet runs it here. With wait set, returns once it has run, or false once
+		/// the list is being disposed, as Dispose waits on that thread for the refresh to end.
+		/// </summary>
+		private bool OnListThread(MethodInvoker rows, bool wait)
+		{
+			if(!InvokeRequired)
+			{
+				rows();
+				return true;
+			}
+			IAsyncResult result = BeginInvoke(new MethodInvoker(delegate
+			{
+				if(!m_disposed)
+				{
+					rows();
+				}
+			}));
+			while(wait && !result.AsyncWaitHandle.WaitOne(100, false))
+			{
+				if(m_disposed)
+				{
+					return false;
+				}
+			}
+			return true;
 		}
 
 		public void OnInsertSymbol(object sender, EventArgs args)
