@@ -82,6 +82,8 @@ namespace MarketUpdater.Controls
 		{
 			string strReturn = string.Empty;
 			TcpClient c = new TcpClient("datafeed.dukascopy.com", 9999);
+			try
+			{
 			strReturn += readLine(c); 
 			string message = "$connect|EUR/USD:1";
 			strReturn += (">>> " + message) + "|";
@@ -96,7 +98,11 @@ namespace MarketUpdater.Controls
 			strReturn += (">>> " + message) + "|";
 			outputBuffer = Encoding.ASCII.GetBytes(message + '\0');
 			c.GetStream().Write(outputBuffer, 0, outputBuffer.Length);
+			}
+			finally
+			{
 			c.Close();
+			}
 			return strReturn;
 		}
 /// <summary>
