@@ -99,6 +99,7 @@ namespace MarketUpdater.Forms
 					return;	
 			}
 
+			TcpClient client = null;
 			try
 			{
 				// send the message
@@ -106,7 +107,7 @@ namespace MarketUpdater.Forms
 				string feedback = m_feedbackTextBox.Text + "\r\n" +
 					"(software version " + System.Windows.Forms.Application.ProductVersion.ToString() + ")";
 			
-				TcpClient client = Registration.ConnectToServer();
+				client = Registration.ConnectToServer();
 
 				// send the user info			
 				NetworkStream stream = client.GetStream();
@@ -121,7 +122,8 @@ namespace MarketUpdater.Forms
 			
 				// wait for response that the server got this message
 				string response = ReadSerializedString(stream);
-				response.CompareTo("ok");
+				if( response.CompareTo("ok") != 0 )
+					throw new Exception( "The server did not take the feedback: " + response );
 
 				// Ends the session before the socket is closed.
 				serializer.Serialize(stream, "exit");
@@ -135,6 +137,11 @@ namespace MarketUpdater.Forms
 				// Any failure, including a reply that is not a single serialized string, lands
 				// here; the form closes either way.
 				MessageBox.Show( "Unable to send message: " + ex.ToString() );	
+			}
+			finally
+			{
+				if( client != null )
+					client.Close();
 			}
 
 			this.Close();
