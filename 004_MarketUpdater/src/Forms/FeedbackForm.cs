@@ -18,8 +18,9 @@ namespace MarketUpdater.Forms
 		public FeedbackForm()
 		{
 			InitializeComponent();
-			// Selecting the placeholder text lets the first keystroke replace it.
-			m_feedbackTextBox.Focus();
+			// Selecting the placeholder text lets the first keystroke replace it; the box is the
+			// form's active control, as Focus does nothing before the form is shown.
+			this.ActiveControl = m_feedbackTextBox;
 			m_feedbackTextBox.SelectAll();
 		}
 
