@@ -282,7 +282,7 @@ namespace MarketUpdater.Controls
 			{
 				this.StartThread();
 			}
-			MainForm.StatusBar.Text = "Paused";
+			MainForm.StatusBar.Text = m_myWorkerThreadHandler.KeepWorking ? "Resumed" : "Paused";
 		}
 
 	}
