@@ -33,7 +33,10 @@ namespace MarketUpdater
                     System.Threading.Thread.Sleep(2000);
                 }
 
-                // Image indexes: 3 invalid, 4 complete, 1 incomplete or unknown.
+                // Image indexes: 3 invalid, 4 complete, 1 incomplete or unknown. Set on the tree's
+                // thread, as Execute runs on the queue's worker thread.
+                MethodInvoker showState = delegate
+                {
                 switch (element.State)
                 {
                     case DataElement.States.Invalid:
@@ -46,6 +49,15 @@ namespace MarketUpdater
                     case DataElement.States.Unknown:
                         m_treeNode.ImageIndex = 1;
                         break;
+                }
+                };
+                if (m_treeNode.TreeView != null && m_treeNode.TreeView.InvokeRequired)
+                {
+                    m_treeNode.TreeView.BeginInvoke(showState);
+                }
+                else
+                {
+                    showState();
                 }
             }
         }

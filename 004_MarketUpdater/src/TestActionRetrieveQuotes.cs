@@ -33,7 +33,9 @@ namespace MarketUpdater
 				symbols.Add(element.Name);
 			}
 
-			MainForm.StatusBar.Text = "Downloading bulk quotes";
+			// Execute runs on the queue's worker thread, so the status bar and the nodes are set on
+			// their own thread.
+			MainForm.StatusBar.BeginInvoke(new MethodInvoker(delegate { MainForm.StatusBar.Text = "Downloading bulk quotes"; }));
 
 			// fetch the stocks
 			Hashtable quotes = YahooQuotes.GetQuotes(symbols);
@@ -44,7 +46,7 @@ namespace MarketUpdater
 			{
 				DataElement element = treeNode.Tag as DataElement;
 
-				MainForm.StatusBar.Text = "Processing " + element.Name.ToUpper();
+				MainForm.StatusBar.BeginInvoke(new MethodInvoker(delegate { MainForm.StatusBar.Text = "Processing " + element.Name.ToUpper(); }));
 
 				// Quote keys are looked up upper-cased, so element names match whatever their case
 				// on disk.
@@ -79,6 +81,8 @@ namespace MarketUpdater
 					}
 
 					// Image indexes: 3 invalid, 4 complete, 1 incomplete or unknown.
+					MethodInvoker showState = delegate
+					{
 					switch (element.State)
 					{
 						case DataElement.States.Invalid:
@@ -91,6 +95,15 @@ namespace MarketUpdater
 						case DataElement.States.Unknown:
 							treeNode.ImageIndex = 1;
 							break;
+					}
+					};
+					if (treeNode.TreeView != null && treeNode.TreeView.InvokeRequired)
+					{
+						treeNode.TreeView.BeginInvoke(showState);
+					}
+					else
+					{
+						showState();
 					}
 				}
 				else
