@@ -18,8 +18,9 @@ namespace MarketUpdater.Forms
 		public FeedbackForm()
 		{
 			InitializeComponent();
-			// Selecting the placeholder text lets the first keystroke replace it.
-			m_feedbackTextBox.Focus();
+			// Selecting the placeholder text lets the first keystroke replace it; the box is the
+			// form's active control, as Focus does nothing before the form is shown.
+			this.ActiveControl = m_feedbackTextBox;
 			m_feedbackTextBox.SelectAll();
 		}
 
@@ -99,6 +100,7 @@ namespace MarketUpdater.Forms
 					return;	
 			}
 
+			TcpClient client = null;
 			try
 			{
 				// send the message
@@ -106,7 +108,7 @@ namespace MarketUpdater.Forms
 				string feedback = m_feedbackTextBox.Text + "\r\n" +
 					"(software version " + System.Windows.Forms.Application.ProductVersion.ToString() + ")";
 			
-				TcpClient client = Registration.ConnectToServer();
+				client = Registration.ConnectToServer();
 
 				// send the user info			
 				NetworkStream stream = client.GetStream();
@@ -121,7 +123,8 @@ namespace MarketUpdater.Forms
 			
 				// wait for response that the server got this message
 				string response = ReadSerializedString(stream);
-				response.CompareTo("ok");
+				if( response.CompareTo("ok") != 0 )
+					throw new Exception( "The server did not take the feedback: " + response );
 
 				// Ends the session before the socket is closed.
 				serializer.Serialize(stream, "exit");
@@ -135,6 +138,11 @@ namespace MarketUpdater.Forms
 				// Any failure, including a reply that is not a single serialized string, lands
 				// here; the form closes either way.
 				MessageBox.Show( "Unable to send message: " + ex.ToString() );	
+			}
+			finally
+			{
+				if( client != null )
+					client.Close();
 			}
 
 			this.Close();
