@@ -1,6 +1,8 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Collections;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows.Forms;
 
@@ -17,6 +19,7 @@ namespace Markets
 				client.Connect(address, 11000);
 				NetworkStream stream = client.GetStream(); 
 				BinaryFormatter formatter = new BinaryFormatter();
+				formatter.Binder = new ResponseTypes();
 
 				if (stream.CanWrite && stream.CanRead)
 				{
@@ -48,6 +51,29 @@ namespace Markets
 			catch (Exception e)
 			{
 				MessageBox.Show("exception: " + e.ToString());
+			}
+			finally
+			{
+				client.Close();
+			}
+		}
+
+		/// <summary>
+		/// Only the types a response list is made of may be read from the server.
+		/// </summary>
+		private class ResponseTypes : SerializationBinder
+		{
+			public override Type BindToType(string assemblyName, string typeName)
+			{
+				Type[] allowed = { typeof(RecentResponseList), typeof(RecentResponse), typeof(RecentResponse.Status), typeof(Day), typeof(ArrayList), typeof(DateTime) };
+				foreach (Type type in allowed)
+				{
+					if (type.FullName == typeName)
+					{
+						return type;
+					}
+				}
+				throw new SerializationException("Unexpected type " + typeName);
 			}
 		}
 
