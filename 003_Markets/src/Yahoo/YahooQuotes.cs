@@ -41,59 +41,65 @@ namespace Markets.Yahoo
 			HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(url);
 			HttpWebResponse webResponse = (HttpWebResponse)webRequest.GetResponse();
 			Stream stream = webResponse.GetResponseStream();
-			foreach(string line in Conversion.ConvertToStrings(stream))
+			try
 			{
-				string newLine = line.Replace("\"", String.Empty);
-				string[] splitString = newLine.Split(',');
-				// Fields after the symbol follow the f= string: price, date, time, change, open,
-				// high, low, volume, so index 8 must exist.
-				if(splitString.Length < 9)
+				foreach(string line in Conversion.ConvertToStrings(stream))
 				{
-					throw new ApplicationException("unable to parse yahoo quote stream");
-				}
+					string newLine = line.Replace("\"", String.Empty);
+					string[] splitString = newLine.Split(',');
+					// Fields after the symbol follow the f= string: price, date, time, change, open,
+					// high, low, volume, so index 8 must exist.
+					if(splitString.Length < 9)
+					{
+						throw new ApplicationException("unable to parse yahoo quote stream");
+					}
 
-				Day day = new Day();
-				day.AdjustedClose = day.Close = float.Parse(splitString[1]);
-				string unknownValue = "N/A";
-				// Rows with no date are skipped and never enter the result. Missing open, high or
-				// low fall back to the last price.
-				if(splitString[2] != unknownValue)
-				{	// date is given
-					day.Date = DateTime.ParseExact(splitString[2], "M/d/yyyy", new CultureInfo("en-US", true));
-					day.Dividend = 0;
-					if(splitString[6] == unknownValue)
-					{	// high is unknown:
-						day.High = day.Close;
-					}
-					else
-					{
-						day.High = float.Parse(splitString[6]);
-					}
-					if(splitString[7] == unknownValue)
-					{	// low is unknown:
-						day.Low = day.Close;
-					}
-					else
-					{
-						day.Low = float.Parse(splitString[7]);
-					}
-					if(splitString[5] == unknownValue)
-					{	// open is unknown:
-						day.Open = day.Close;
-					}
-					else
-					{
-						day.Open = float.Parse(splitString[5]);
-					}
-					day.Volume = long.Parse(splitString[8]);
+					Day day = new Day();
+					day.AdjustedClose = day.Close = float.Parse(splitString[1], CultureInfo.InvariantCulture);
+					string unknownValue = "N/A";
+					// Rows with no date are skipped and never enter the result. Missing open, high or
+					// low fall back to the last price.
+					if(splitString[2] != unknownValue)
+					{	// date is given
+						day.Date = DateTime.ParseExact(splitString[2], "M/d/yyyy", new CultureInfo("en-US", true));
+						day.Dividend = 0;
+						if(splitString[6] == unknownValue)
+						{	// high is unknown:
+							day.High = day.Close;
+						}
+						else
+						{
+							day.High = float.Parse(splitString[6], CultureInfo.InvariantCulture);
+						}
+						if(splitString[7] == unknownValue)
+						{	// low is unknown:
+							day.Low = day.Close;
+						}
+						else
+						{
+							day.Low = float.Parse(splitString[7], CultureInfo.InvariantCulture);
+						}
+						if(splitString[5] == unknownValue)
+						{	// open is unknown:
+							day.Open = day.Close;
+						}
+						else
+						{
+							day.Open = float.Parse(splitString[5], CultureInfo.InvariantCulture);
+						}
+						day.Volume = long.Parse(splitString[8], CultureInfo.InvariantCulture);
 
-					string symbol = (string) splitString[0];
-					// Hashtable.Add throws if the same symbol comes back twice in one reply.
-					result.Add(symbol, day);
+						string symbol = (string) splitString[0];
+						// Hashtable.Add throws if the same symbol comes back twice in one reply.
+						result.Add(symbol, day);
+					}
 				}
 			}
-			// The response is closed only on success; a parse exception leaves it open.
-			webResponse.Close();
+			finally
+			{
+				// The response is closed also when a line fails to parse.
+				webResponse.Close();
+			}
 
 			return result;
 		}
