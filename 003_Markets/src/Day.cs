@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace Markets
 {
@@ -132,12 +133,12 @@ namespace Markets
 			string[] tok = csv.Split(',');
 			Day day = new Day();
 			day.m_date = GetDateTimeFromString(tok[0]);
-			day.m_open = float.Parse(tok[1]);
-			day.m_high = float.Parse(tok[2]);
-			day.m_low = float.Parse(tok[3]);
-			day.m_close = float.Parse(tok[4]);
-			day.m_volume = float.Parse(tok[5]);
-			day.m_adjustedClose = float.Parse(tok[6]);
+			day.m_open = float.Parse(tok[1], CultureInfo.InvariantCulture);
+			day.m_high = float.Parse(tok[2], CultureInfo.InvariantCulture);
+			day.m_low = float.Parse(tok[3], CultureInfo.InvariantCulture);
+			day.m_close = float.Parse(tok[4], CultureInfo.InvariantCulture);
+			day.m_volume = float.Parse(tok[5], CultureInfo.InvariantCulture);
+			day.m_adjustedClose = float.Parse(tok[6], CultureInfo.InvariantCulture);
 			return day;
 		}
 
@@ -149,7 +150,7 @@ namespace Markets
 			string[] tok = csv.Split(',');
 			Day day = new Day();
 			day.m_date = GetDateTimeFromString(tok[0]);
-			day.m_dividend = float.Parse(tok[1]);
+			day.m_dividend = float.Parse(tok[1], CultureInfo.InvariantCulture);
 			return day;
 		}
 

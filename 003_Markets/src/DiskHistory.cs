@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using Utilities;
@@ -131,28 +132,29 @@ namespace Markets
 								switch((DiskFormat.Fields)m_format.Columns[i])
 								{
 									case DiskFormat.Fields.Date:
-										// Date and float parsing use the current culture, the same
-										// culture Write uses, so files written on one culture may
-										// not read on another.
+										// Date parsing uses the current culture, the same culture
+										// Write uses, so files written on one culture may not read
+										// on another. Numbers are read and written with a dot, which
+										// a comma culture would otherwise take for a column break.
 										day.Date = DateTime.Parse(column);
 										break;
 									case DiskFormat.Fields.Open:
-										day.Open = float.Parse(column);
+										day.Open = float.Parse(column, CultureInfo.InvariantCulture);
 										break;
 									case DiskFormat.Fields.High:
-										day.High = float.Parse(column);
+										day.High = float.Parse(column, CultureInfo.InvariantCulture);
 										break;
 									case DiskFormat.Fields.Low:
-										day.Low = float.Parse(column);
+										day.Low = float.Parse(column, CultureInfo.InvariantCulture);
 										break;
 									case DiskFormat.Fields.Close:
-										day.Close = float.Parse(column);
+										day.Close = float.Parse(column, CultureInfo.InvariantCulture);
 										break;
 									case DiskFormat.Fields.Volume:
-										day.Volume = float.Parse(column);
+										day.Volume = float.Parse(column, CultureInfo.InvariantCulture);
 										break;
 									case DiskFormat.Fields.Dividend:
-										day.Dividend = float.Parse(column);
+										day.Dividend = float.Parse(column, CultureInfo.InvariantCulture);
 										break;
 								}
 							}
@@ -189,22 +191,22 @@ namespace Markets
 							info.Append(day.Date.ToString("d"));
 							break;
 						case DiskFormat.Fields.Open:
-							info.Append(day.Open.ToString());
+							info.Append(day.Open.ToString(CultureInfo.InvariantCulture));
 							break;
 						case DiskFormat.Fields.High:
-							info.Append(day.High.ToString());
+							info.Append(day.High.ToString(CultureInfo.InvariantCulture));
 							break;
 						case DiskFormat.Fields.Low:
-							info.Append(day.Low.ToString());
+							info.Append(day.Low.ToString(CultureInfo.InvariantCulture));
 							break;
 						case DiskFormat.Fields.Close:
-							info.Append(day.Close.ToString());
+							info.Append(day.Close.ToString(CultureInfo.InvariantCulture));
 							break;
 						case DiskFormat.Fields.Volume:
-							info.Append(day.Volume.ToString());
+							info.Append(day.Volume.ToString(CultureInfo.InvariantCulture));
 							break;
 						case DiskFormat.Fields.Dividend:
-							info.Append(day.Dividend.ToString());
+							info.Append(day.Dividend.ToString(CultureInfo.InvariantCulture));
 							break;
 					}
 					info.Append(",");

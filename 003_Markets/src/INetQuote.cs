@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.Xml;
 
 namespace Markets
@@ -87,7 +88,7 @@ namespace Markets
 				return null;
 			}
 			// handle the case when last match is N/A
-			double matchPrice = matchPriceNode.InnerText == "N/A"? 0: Double.Parse( matchPriceNode.InnerText );
+			double matchPrice = matchPriceNode.InnerText == "N/A"? 0: Double.Parse( matchPriceNode.InnerText, CultureInfo.InvariantCulture );
 			
 			XmlNode matchedSharesNode = node.SelectSingleNode( "matched/matchedShares" );
 			if( matchedSharesNode == null )
