@@ -29,9 +29,12 @@ namespace Markets
 
 			foreach( INetQuote quote in newQuotes )
 			{
-				// Later quotes replace earlier ones per symbol. Symbols missing from the reply
-				// keep their old entry.
-				m_quotes[quote.Symbol] = quote;
+				// Later quotes replace earlier ones per symbol. Symbols missing from the reply,
+				// or whose stock node lacked a part (a null entry), keep their old entry.
+				if( quote != null )
+				{
+					m_quotes[quote.Symbol] = quote;
+				}
 			}
 		}
 	}
