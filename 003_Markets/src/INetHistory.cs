@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.Xml;
 
 namespace Markets
@@ -62,7 +63,12 @@ namespace Markets
 			ret.Symbol = symbol;
 			foreach( XmlNode node in nl )
 			{
-				ret.Matches.Add( INetMatch.FromXml( node ) );
+				// A match node missing a part gives null, and is left out.
+				INetMatch match = INetMatch.FromXml( node );
+				if( match != null )
+				{
+					ret.Matches.Add( match );
+				}
 			}
 
 			return ret;
@@ -98,8 +104,9 @@ namespace Markets
 				INetMatch match = INetMatch.FromXml( node );
 
 				// Only matches older than the anchor are added, which drops any overlap with what
-				// is already held. Returns true only if at least one match was added.
-				if( match.ReferenceNumber < refNumb )
+				// is already held, and a node missing a part (null) is left out. Returns true only
+				// if at least one match was added.
+				if( match != null && match.ReferenceNumber < refNumb )
 				{
 					Matches.Add( match );
 					flag = true;
@@ -152,7 +159,8 @@ namespace Markets
 						{
 							add.Open = add.Low = add.High = match.Price;
 						}
-						if( j == barSize - 1 )
+						// The last match of a bar, or of the list for a short last bar, closes it.
+						if( j == barSize - 1 || i + j == matchList.Count - 1 )
 						{
 							add.Close = match.Price;
 							add.Time = match.Time;
@@ -322,13 +330,13 @@ namespace Markets
 			string[] pieces = s_time.Split(':');
 			int hour =  Int32.Parse( pieces[0] );
 			int minute = Int32.Parse( pieces[1] );
-			double seconds = Double.Parse( pieces[2] );
+			double seconds = Double.Parse( pieces[2], CultureInfo.InvariantCulture );
 			int second = (int)seconds;
 			// The fraction is rounded to whole milliseconds, so 5.2504 seconds gives 5 s and 250
-			// ms.
+			// ms, and 5.9996 seconds gives 6 s.
 			int millisecond = (int)(1000*( seconds - second ) + 0.5);
 			DateTime now = DateTime.Now;
-			return new DateTime( now.Year, now.Month, now.Day, hour, minute, second, millisecond );
+			return new DateTime( now.Year, now.Month, now.Day, hour, minute, second ).AddMilliseconds( millisecond );
 		}
 
 		public static INetMatch FromXml( XmlNode node )
@@ -347,7 +355,7 @@ namespace Markets
 			{
 				return null;
 			}
-			float matchPrice = Single.Parse( matchPriceNode.InnerText );
+			float matchPrice = Single.Parse( matchPriceNode.InnerText, CultureInfo.InvariantCulture );
 			
 			XmlNode matchedSharesNode = node.SelectSingleNode( "matchedShares" );
 			if( matchedSharesNode == null )
