@@ -61,12 +61,16 @@ namespace Markets
         /// Private member functions.
         private static string GetRequest(string symbol, DateTime startDate)
         {
-			string commandString = "http://table.finance.yahoo.com/table.csv?a={0}&b={1}&c={2}&d=1&e=1&f=2005&s={3}&g=d&ignore=.csv";
+			// The history runs up to today; months are zero-based.
+			string commandString = "http://table.finance.yahoo.com/table.csv?a={0}&b={1}&c={2}&d={4}&e={5}&f={6}&s={3}&g=d&ignore=.csv";
 			string request = string.Format(commandString, 
 				startDate.Month - 1,
                 startDate.Day,
                 startDate.Year,
-                symbol);
+                symbol,
+                DateTime.Today.Month - 1,
+                DateTime.Today.Day,
+                DateTime.Today.Year);
 
             return request;
         }
