@@ -55,22 +55,28 @@ namespace Markets
 				m_instruments.Clear();
 				XmlTextReader reader = new XmlTextReader(stream);
 				reader.XmlResolver = null;
-				reader.Read();
-				while (reader.Read())
+				try
 				{
-					reader.MoveToElement();
-					if (reader.LocalName == "instrument")
+					reader.Read();
+					while (reader.Read())
 					{
-						reader.Read();
 						reader.MoveToElement();
-						if (reader.NodeType == XmlNodeType.Text)
+						if (reader.LocalName == "instrument")
 						{
-							Instrument instrument = new Instrument(reader.Value.ToString());
-							m_instruments.Add(instrument);
+							reader.Read();
+							reader.MoveToElement();
+							if (reader.NodeType == XmlNodeType.Text)
+							{
+								Instrument instrument = new Instrument(reader.Value.ToString());
+								m_instruments.Add(instrument);
+							}
 						}
 					}
 				}
-				stream.Close();
+				finally
+				{
+					stream.Close();
+				}
 			}
 		}
 
@@ -81,7 +87,15 @@ namespace Markets
 
 		public void OnChanged(object source, FileSystemEventArgs e)
 		{
-			RefreshList();
+			try
+			{
+				RefreshList();
+			}
+			catch (XmlException)
+			{
+				// A list still being written is read again at the change that ends the writing.
+				return;
+			}
 			if (Modified != null)
 			{
 				Modified(this, EventArgs.Empty);
