@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Collections;
@@ -69,6 +70,8 @@ namespace Markets
 			else
 			{
 				System.Windows.Forms.MessageBox.Show(string.Format("Invalid header! {0}", lines[0] as string));
+				// Nothing was imported, so the file stays.
+				return;
 			}
 			File.Delete(path);
 		}
@@ -110,11 +113,11 @@ namespace Markets
 
 			Day day = new Day();
 			day.Date = GetDateTimeFromEoddataString(values[1]);
-			day.Open = float.Parse(values[2]);
-			day.High = float.Parse(values[3]);
-			day.Low = float.Parse(values[4]);
-			day.Close = float.Parse(values[5]);
-			day.Volume = float.Parse(values[6]);
+			day.Open = float.Parse(values[2], CultureInfo.InvariantCulture);
+			day.High = float.Parse(values[3], CultureInfo.InvariantCulture);
+			day.Low = float.Parse(values[4], CultureInfo.InvariantCulture);
+			day.Close = float.Parse(values[5], CultureInfo.InvariantCulture);
+			day.Volume = float.Parse(values[6], CultureInfo.InvariantCulture);
 
 			return day;
 		}
