@@ -46,21 +46,28 @@ namespace Markets
 			bool foundBreak = false;
 			// Reading stops at the first line whose first token is "---"; lines after it are
 			// ignored.
-			while(reader.Peek() != -1 && ! foundBreak)
+			try
 			{
-				string line = reader.ReadLine();
-				// Split() with no arguments splits on whitespace, so only the leading symbol is
-				// kept.
-				string[] tokens = line.Split();
-				string symbol = tokens[0];
-				if(symbol == "---")
-				{	// at the end of the valid symbols.
-					foundBreak = true;
-				}
-				else
+				while(reader.Peek() != -1 && ! foundBreak)
 				{
-					symbols.Add(symbol);
+					string line = reader.ReadLine();
+					// Split() with no arguments splits on whitespace, so only the leading symbol is
+					// kept.
+					string[] tokens = line.Split();
+					string symbol = tokens[0];
+					if(symbol == "---")
+					{	// at the end of the valid symbols.
+						foundBreak = true;
+					}
+					else
+					{
+						symbols.Add(symbol);
+					}
 				}
+			}
+			finally
+			{
+				reader.Close();
 			}
 			return symbols;
 		}

@@ -33,11 +33,18 @@ namespace Markets
       // parsing only runs on a successful response.
       HttpWebResponse response = (HttpWebResponse)request.GetResponse();
       Stream stream = response.GetResponseStream();
-      ArrayList arrComponents = ParseYahooStream(stream, index);
-      // Parsing has consumed the whole response stream by this point, since ParseYahooStream
-      // builds the full list before returning. The response can therefore be closed here without
-      // losing data. Closing it earlier would cut off the rows not yet read.
-      response.Close();
+      ArrayList arrComponents;
+      try
+      {
+        arrComponents = ParseYahooStream(stream, index);
+      }
+      finally
+      {
+        // Parsing has consumed the whole response stream by this point, since ParseYahooStream
+        // builds the full list before returning, or has failed. The response can therefore be
+        // closed here without losing data. Closing it earlier would cut off the rows not yet read.
+        response.Close();
+      }
       return arrComponents;
     }
 
