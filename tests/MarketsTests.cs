@@ -1,6 +1,9 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Xml;
 using Markets;
 using Markets.Indicators;
 using Xunit;
@@ -97,6 +100,69 @@ namespace Tests
 			Assert.Equal(1901 + thisYear, Year(thisYear + 1));
 			Assert.Throws<ApplicationException>(() => Day.CreatePriceFromYahoo("5-Jnu-04,1,1,1,1,1,1"));
 			Assert.ThrowsAny<Exception>(() => Day.CreatePriceFromYahoo("5-Jan-04,1,1,1"));
+		}
+
+		static void InCommaCulture(Action action)
+		{
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try { action(); }
+			finally { Thread.CurrentThread.CurrentCulture = culture; }
+		}
+
+		static INetMatch Match(string price, string time)
+		{
+			XmlDocument xml = new XmlDocument();
+			xml.LoadXml($"<match refNumb=\"7\"><matchPrice>{price}</matchPrice><matchedShares>300</matchedShares><matchTime>{time}</matchTime></match>");
+			return INetMatch.FromXml(xml.DocumentElement);
+		}
+
+		[Fact]
+		public void DotDecimalYahooAndIslandData_ReadsTheSameUnderACommaCulture()
+		{
+			InCommaCulture(() =>
+			{
+				Day price = Day.CreatePriceFromYahoo("5-Jan-04,10.5,11,10,10.75,12345,10.2");
+				Assert.Equal(new float[] { 10.5f, 11, 10, 10.75f, 12345, 10.2f },
+					new[] { price.Open, price.High, price.Low, price.Close, price.Volume, price.AdjustedClose });
+				Assert.Equal(0.25f, Day.CreateDividendFromYahoo("17-Dec-15,0.25").Dividend);
+				INetMatch match = Match("10.25", "10:30:05.250-05:00");
+				Assert.Equal(10.25f, match.Price);
+				Assert.Equal(new TimeSpan(0, 10, 30, 5, 250), match.Time.TimeOfDay);
+			});
+		}
+
+		[Fact]
+		public void DiskHistory_KeepsItsDaysUnderACommaCulture()
+		{
+			InCommaCulture(() =>
+			{
+				var written = new DiskHistory(m_folder, "ABC", DiskFormat.GetDefaultFormat());
+				written.Days.Days.Add(NewDay(new DateTime(2005, 1, 4), 11.25f, 2500, 0.3f));
+				written.Write();
+				var read = new DiskHistory(m_folder, "ABC", DiskFormat.GetDefaultFormat());
+				read.Read();
+				Day day = read.Days[new DateTime(2005, 1, 4)];
+				Assert.Equal(new float[] { 10.75f, 12.25f, 10.25f, 11.25f, 2500, 0.3f }, new[] { day.Open, day.High, day.Low, day.Close, day.Volume, day.Dividend });
+			});
+		}
+
+		[Fact]
+		public void INetMatch_TimeRoundsUpToTheNextSecond()
+		{
+			Assert.Equal(new TimeSpan(10, 30, 6), Match("10.25", "10:30:05.9996-05:00").Time.TimeOfDay);
+		}
+
+		[Fact]
+		public void INetHistory_AShortLastTickBarClosesOnItsLastMatch()
+		{
+			INetHistory history = new INetHistory();
+			for (int i = 23; i >= 1; i--)  // newest first
+				history.Matches.Add(new INetMatch(i, 100, i, new DateTime(2005, 1, 3, 10, 0, i)));
+			Bar[] bars = history.GetBarHistory(TimePeriods.TenTicks).Bars.Cast<Bar>().ToArray();
+			Assert.Equal(3, bars.Length);
+			Assert.Equal(new float[] { 21, 23, 21, 23, 300 }, new[] { bars[2].Open, bars[2].Close, bars[2].Low, bars[2].High, bars[2].Volume });
+			Assert.Equal(new DateTime(2005, 1, 3, 10, 0, 23), bars[2].Time);
 		}
 
 		[Fact]
@@ -215,6 +281,19 @@ namespace Tests
 		}
 
 		[Fact]
+		public void HistoryCacheUpdater_KeepsAFileWithAnotherHeader()
+		{
+			InTempDirectory(() =>
+			{
+				string file = "G:/Documents and Settings/Jordan/My Documents/Finance/EndOfDay/day1.csv";
+				Directory.CreateDirectory(Path.GetDirectoryName(file));
+				File.WriteAllText(file, "Ticker,Date,Open,High,Low,Close,Volume\nAAA,03-Jan-2005,10,11,9,10.5,1000\n");
+				Assert.StartsWith("Invalid header!", Assert.Single(StandInHost.MessageBoxes(HistoryCacheUpdater.UpdateAll)));
+				Assert.True(File.Exists(file));
+			});
+		}
+
+		[Fact]
 		public void AllSymbols_ReadsEachExchangeUpToTheBreak()
 		{
 			InTempDirectory(() =>
@@ -246,6 +325,25 @@ namespace Tests
 
 				var list = new InstrumentList();
 				Assert.Equal(new[] { "MSFT", "IBM" }, list.Instruments.Cast<Instrument>().Select(i => i.Symbol));
+			});
+		}
+
+		[Fact]
+		public void InstrumentList_AHalfWrittenListIsReadAgainAtItsNextChange()
+		{
+			InTempDirectory(() =>
+			{
+				Directory.CreateDirectory(InstrumentFolder);
+				string file = InstrumentFolder + "InstrumentList.xml", whole = "<?xml version=\"1.0\"?>\n<instruments>\n  <instrument>AAPL</instrument>\n</instruments>\n";
+				File.WriteAllText(file, whole);
+				var list = new InstrumentList();
+				Ui.Field<FileSystemWatcher>(list, "m_watcher").EnableRaisingEvents = false;  // its changes are raised below
+
+				File.WriteAllText(file, whole.Substring(0, 40));
+				list.OnChanged(null, null);
+				File.WriteAllText(file, whole.Replace("AAPL", "IBM"));
+				list.OnChanged(null, null);
+				Assert.Equal(new[] { "IBM" }, list.Instruments.Cast<Instrument>().Select(i => i.Symbol));
 			});
 		}
 
