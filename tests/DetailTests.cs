@@ -155,6 +155,23 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ASymbolsDaysListedBeforeAnyOtherListShowTheirColumns()
+		{
+			SymbolFolder folder = new SymbolFolder("Days", NewDirectory());
+			folder.SymbolsAsStrings = new[] { "ZIG" };
+			WriteHistory(folder.Destination, "ZIG");
+			SymbolFolderList folders = new SymbolFolderList();
+			folders.AddFolder(folder);
+			RunMainWindow(folders, () =>
+			{
+				View("m_tabularMenuItem");
+				SymbolTree tree = Ui.Field<SymbolTree>(m_main, "m_symbolTree");
+				tree.TreeView.SelectedNode = tree.TreeView.Nodes[0].Nodes[0];
+				Assert.Equal(System.Windows.Forms.View.Details, Pane<ListView>("m_listView").View);
+			});
+		}
+
+		[Fact]
 		public void AStrategyFolderIsSummedUpListedByTradeAndHistogrammedByAverageTrade()
 		{
 			string folder = NewDirectory();

@@ -712,6 +712,7 @@ namespace MarketUpdater.Controls
 			HideAll();
 			m_listView.Visible = true;
 			m_listView.Items.Clear();
+			m_listView.View = System.Windows.Forms.View.Details;
 
 			m_listView.BeginUpdate();
 			m_listView.Columns.Clear();
