@@ -295,6 +295,27 @@ namespace Tests
 		}
 
 		[Fact]
+		public void AddingWhileTheBoxStillShowsItsPlaceholderAddsNoAddress()
+		{
+			TestHarness harness = new TestHarness();
+			harness.Distribution.Enabled = true;
+			try
+			{
+				RunMainWindow(new SymbolFolderList(), () =>
+				{
+					Show("ShowDistribution", new StrategyDistribution(harness));
+					DistributionControl control = Pane<DistributionControl>("m_distribution");
+					Ui.Field<Button>(control, "m_addRecipientButton").PerformClick();
+					Assert.DoesNotContain("<enter email address>", Ui.Field<CheckedListBox>(control, "m_recipientListBox").Items.Cast<string>());
+				});
+			}
+			finally
+			{
+				App.Settings.KnownEmails.Remove("<enter email address>");
+			}
+		}
+
+		[Fact]
 		public void HoldingCtrlWhileASymbolIsChartedOpensTheQuoteWindow()
 		{
 			SymbolFolder folder = new SymbolFolder("Quotes", NewDirectory());

@@ -188,7 +188,8 @@ namespace MarketUpdater.Controls
 
 		private void m_addRecipientButton_Click(object sender, System.EventArgs args)
 		{
-			if (!App.Settings.KnownEmails.Contains(m_newRecipientTextBox.Text))
+			// The placeholder is no address, so Add leaves the list as it is.
+			if (m_newRecipientTextBox.Text != "<enter email address>" && !App.Settings.KnownEmails.Contains(m_newRecipientTextBox.Text))
 				App.Settings.KnownEmails.Add(m_newRecipientTextBox.Text);
 
 			m_newRecipientTextBox.Text = "<enter email address>";
