@@ -282,6 +282,25 @@ namespace Tests
 		}
 
 		[Fact]
+		public void DroppingOntoAStrategy_OrDraggingTextIn_ChangesNothing()
+		{
+			Drive(Folders(Fresh(2)), () =>
+			{
+				OnUi(() => Node(0).Expand());
+				Point target = OnUi(() => m_tree.TreeView.PointToScreen(Node(0, 1).Bounds.Location + new Size(2, 2)));
+				DragEventArgs drag = new DragEventArgs(new DataObject(Node(0, 0)), 0, target.X, target.Y, DragDropEffects.Copy, DragDropEffects.Copy);
+				Call("m_treeView_DragOver", m_tree.TreeView, drag);
+				Call("m_treeView_DragDrop", m_tree.TreeView, drag);
+				Assert.Equal(2, Folder(0).Tests.Length);
+				Assert.Empty(OnUi(() => Node(0, 1).Nodes.Cast<TreeNode>().ToArray()));
+
+				DragEventArgs text = new DragEventArgs(new DataObject(DataFormats.Text, "0|0|x|x|x|sign dx"), 0, target.X, target.Y, DragDropEffects.All, DragDropEffects.None);
+				Call("m_treeView_DragEnter", m_tree.TreeView, text);
+				Assert.Equal(DragDropEffects.None, text.Effect);
+			});
+		}
+
+		[Fact]
 		public void TheFiveSortsOrderTheFittestFirst_EqualFitnessIsADuplicate()
 		{
 			// sells on two symbols; h2 also has five buys, which count as trades

@@ -1553,7 +1553,8 @@ namespace MarketUpdater.Controls
 
 		private void m_treeView_DragEnter(object sender, System.Windows.Forms.DragEventArgs args)
 		{
-			args.Effect = args.AllowedEffect;
+			// Only a node dragged within the tree can be dropped; text or files from outside cannot.
+			args.Effect = args.Data.GetDataPresent(typeof(TreeNode)) ? args.AllowedEffect : DragDropEffects.None;
 		}
 
 		private void m_treeView_DragDrop(object sender, System.Windows.Forms.DragEventArgs args)
@@ -1565,8 +1566,8 @@ namespace MarketUpdater.Controls
 
 			TreeNode draggedNode = (TreeNode) args.Data.GetData(typeof(TreeNode));
 
-			// no node at the drop location
-			if (destinationNode == null) return;
+			// no folder at the drop location
+			if (destinationNode == null || !(destinationNode.Tag is StrategyFolder)) return;
 
 			// if same node, don't drag
 			if (draggedNode.Equals(destinationNode) || ContainsNode(draggedNode, destinationNode)) return;
@@ -1579,7 +1580,7 @@ namespace MarketUpdater.Controls
 				newNode.Text = newStrategy.GetStrategyText();
 				newNode.Tag = newStrategy;
 				// SelectedNode is the node under the cursor, because DragOver keeps selecting it.
-				// The drop target is expected to be a folder node. A clone is added, so the
+				// The drop target is a folder node, as checked above. A clone is added, so the
 				// dragged strategy stays in its own folder.
 				m_treeView.SelectedNode.Nodes.Add(newNode);
 				(m_treeView.SelectedNode.Tag as StrategyFolder).AddStrategy(newStrategy);			
