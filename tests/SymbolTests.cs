@@ -3,7 +3,10 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Markets;
@@ -130,6 +133,38 @@ namespace Tests
 			});
 			Assert.Contains("cannot be blank", m_boxes[0]);
 			Assert.Contains("invalid characters", m_boxes[1]);
+		}
+
+		/// <summary>Through a proxy that passes the stand-in's prices on and fails the dividends.</summary>
+		[Fact]
+		public void ASymbolWhoseDividendsFailToDownloadIsDelisted()
+		{
+			_ = MarketCalendar.LatestDate; // the calendar reads IBM through the stand-in first
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			new Thread(() =>
+			{
+				for (int i = 0; i < 2; i++)
+					using (TcpClient client = listener.AcceptTcpClient())
+					{
+						NetworkStream stream = client.GetStream();
+						string url = new StreamReader(stream).ReadLine().Split(' ')[1];
+						string reply = url.Contains("g=v") ? "HTTP/1.0 404 Not Found\r\n\r\n"
+							: "HTTP/1.0 200 OK\r\n\r\n" + new WebClient { Proxy = new WebProxy(m_s.ProxyUrl) }.DownloadString(url);
+						stream.Write(Encoding.ASCII.GetBytes(reply), 0, reply.Length);
+					}
+			}).Start();
+			IWebProxy proxy = WebRequest.DefaultWebProxy;
+			WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/");
+			try
+			{
+				Assert.True(new YahooHistory("MSFT", DateTime.Today.AddDays(-30)).Delisted);
+			}
+			finally
+			{
+				WebRequest.DefaultWebProxy = proxy;
+				listener.Stop();
+			}
 		}
 
 		[Fact]

@@ -64,12 +64,13 @@ namespace MarketUpdater
 
         private void Read(String symbol, DateTime startDate)
         {
+            HttpWebResponse webResponse = null;
             try
             {
                 // this is the request for price data
                 string requestUri = GetPriceRequest(symbol, startDate, DateTime.Today);
                 HttpWebRequest webRequest = (HttpWebRequest)HttpWebRequest.Create(requestUri);
-                HttpWebResponse webResponse = (HttpWebResponse)webRequest.GetResponse();
+                webResponse = (HttpWebResponse)webRequest.GetResponse();
                 Stream inStream = webResponse.GetResponseStream();
                 ParseYahooPriceStream(inStream);
                 webResponse.Close();
@@ -90,9 +91,18 @@ namespace MarketUpdater
                 Log.Msg("Symbol \"" + symbol + "\" appears to be delisted or the symbol has recently changed. Please remove it from the database.");
                 m_bDelisted = true;
             }
+            finally
+            {
+                // A parse that throws leaves the last response open otherwise.
+                if (webResponse != null)
+                {
+                    webResponse.Close();
+                }
+            }
 
-			// The calendar's own symbol is exempt from the staleness check.
-			if(symbol != MarketCalendar.TestSymbol)
+			// The calendar's own symbol is exempt from the staleness check, and a failed read
+			// stays delisted whatever the days parsed before it show.
+			if(symbol != MarketCalendar.TestSymbol && !m_bDelisted)
 			{
 				if (m_days.LatestDate < MarketCalendar.LatestDate)
 				{
