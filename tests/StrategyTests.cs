@@ -301,6 +301,16 @@ namespace Tests
 		}
 
 		[Fact]
+		public void TheTreeAndItsButtonsStayInsideTheControlWhereverItSits()
+		{
+			StrategyTree tree = new StrategyTree();
+			tree.Location = new Point(40, 30);
+			tree.Size = new Size(300, 400);
+			Assert.Equal(Point.Empty, tree.TreeView.Location);
+			Assert.Equal(new Point(10, 400 - 43 + 10), Ui.Field<Button>(tree, "m_newStrategyButton").Location);
+		}
+
+		[Fact]
 		public void TheFiveSortsOrderTheFittestFirst_EqualFitnessIsADuplicate()
 		{
 			// sells on two symbols; h2 also has five buys, which count as trades

@@ -135,6 +135,16 @@ namespace Tests
 			Assert.Contains("invalid characters", m_boxes[1]);
 		}
 
+		[Fact]
+		public void TheTreeAndItsButtonsStayInsideTheControlWhereverItSits()
+		{
+			SymbolTree tree = new SymbolTree();
+			tree.Location = new System.Drawing.Point(40, 30);
+			tree.Size = new System.Drawing.Size(300, 400);
+			Assert.Equal(System.Drawing.Point.Empty, tree.TreeView.Location);
+			Assert.Equal(new System.Drawing.Point(300 - 56 - 10, 400 - 43 + 10), Ui.Field<Button>(tree, "m_updateButton").Location);
+		}
+
 		/// <summary>Through a proxy that passes the stand-in's prices on and fails the dividends.</summary>
 		[Fact]
 		public void ASymbolWhoseDividendsFailToDownloadIsDelisted()

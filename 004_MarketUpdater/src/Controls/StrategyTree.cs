@@ -761,9 +761,9 @@ namespace MarketUpdater.Controls
 			// gets the height minus 43.
 			int buttonHeight = 20 + m_improveButton.Height;
 			m_treeView.Size = new Size(Width, Height - buttonHeight);
-			m_treeView.Location = new Point(Location.X, Location.Y);
-			m_newStrategyButton.Location = new Point(Location.X+10, Location.Y+Height - buttonHeight + 10);
-			m_improveButton.Location = new Point(Location.X+Width-m_improveButton.Width-10, Location.Y+Height - buttonHeight + 10);
+			m_treeView.Location = new Point(0, 0);
+			m_newStrategyButton.Location = new Point(10, Height - buttonHeight + 10);
+			m_improveButton.Location = new Point(Width-m_improveButton.Width-10, Height - buttonHeight + 10);
 		}
 
 		private void m_treeView_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)

@@ -344,12 +344,12 @@ namespace MarketUpdater.Controls
         {
             int y = 20 + m_updateButton.Height;
             m_treeView.Size = new Size(Width, Height - y);
-            m_treeView.Location = new Point(Location.X, Location.Y);
+            m_treeView.Location = new Point(0, 0);
 
             // Bottom strip row: for a 216-high control with a 23-high button, y is 43 and the row
             // starts 183 below the top.
-            int yy = Location.Y + Height - y + 10;
-            m_updateButton.Location = new Point(Location.X + Width - m_updateButton.Width-10, yy);
+            int yy = Height - y + 10;
+            m_updateButton.Location = new Point(Width - m_updateButton.Width-10, yy);
             m_searchTextBox.Location = new Point(10, yy);
             m_findButton.Location = new Point(20 + m_searchTextBox.Width, yy);
         }
