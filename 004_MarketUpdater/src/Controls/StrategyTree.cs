@@ -893,9 +893,11 @@ namespace MarketUpdater.Controls
 		/// </summary>
 		private bool ConfirmSettings()
 		{
-			Forms.SettingsForm settingsForm = new MarketUpdater.Forms.SettingsForm();
-			settingsForm.Settings = App.Settings;				
-			return (settingsForm.ShowDialog() == DialogResult.OK);
+			using (Forms.SettingsForm settingsForm = new MarketUpdater.Forms.SettingsForm())
+			{
+				settingsForm.Settings = App.Settings;				
+				return (settingsForm.ShowDialog() == DialogResult.OK);
+			}
 		}
 
 		private void m_improveStrategiesMenuItem_Click(object sender, System.EventArgs e)
