@@ -36,9 +36,9 @@ namespace MarketUpdater
 			{
 				Day day = (Day)history.Days.Days[i];
 
-				// Dividend starts at 0 and this only runs while it is positive, so it stays 0 and
-				// the yield passed on is always 0.
-				if (dividend > 0)
+				// The last dividend paid carries on to the following days, so the yield passed on
+				// is that dividend over each day's close.
+				if (day.Dividend > 0)
 				{
 					dividend = day.Dividend;
 				}
