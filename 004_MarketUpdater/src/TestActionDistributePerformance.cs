@@ -35,13 +35,19 @@ namespace MarketUpdater
                 string filepath = Path.Combine(Path.GetTempPath(), string.Format("trades{0}.png", random.Next(1000, 9999)));
                 System.Drawing.Image image = CreateHistogram();
                 image.Save(filepath, ImageFormat.Png);
+                image.Dispose();
                 attachments.Add(new MailAttachment(filepath));
 
-                // create HTML report and send report
-                m_harness.Distribution.NotifyRecipientsHtml(PrepareHtmlReport(), App.Settings.SmtpServer, attachments);
-
-                // cleanup
-                File.Delete(filepath);
+                try
+                {
+                    // create HTML report and send report
+                    m_harness.Distribution.NotifyRecipientsHtml(PrepareHtmlReport(), App.Settings.SmtpServer, attachments);
+                }
+                finally
+                {
+                    // cleanup
+                    File.Delete(filepath);
+                }
             }
         }
 
