@@ -45,7 +45,7 @@ namespace MarketUpdater
 			// folder always starts fresh.
 			if (m_random.NextDouble()<App.Settings.PercentMutate && folder.Tests.Length>0)
 			{
-				mutationSourceStrategy = folder.Tests[m_random.Next(folder.Tests.Length-1)];
+				mutationSourceStrategy = folder.Tests[m_random.Next(folder.Tests.Length)];
 				newHarness = mutationSourceStrategy.GenerateMutation();
 			}
 			TreeNode newStrategyNode = new TreeNode();
