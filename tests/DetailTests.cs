@@ -155,6 +155,23 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ASymbolsDaysListedBeforeAnyOtherListShowTheirColumns()
+		{
+			SymbolFolder folder = new SymbolFolder("Days", NewDirectory());
+			folder.SymbolsAsStrings = new[] { "ZIG" };
+			WriteHistory(folder.Destination, "ZIG");
+			SymbolFolderList folders = new SymbolFolderList();
+			folders.AddFolder(folder);
+			RunMainWindow(folders, () =>
+			{
+				View("m_tabularMenuItem");
+				SymbolTree tree = Ui.Field<SymbolTree>(m_main, "m_symbolTree");
+				tree.TreeView.SelectedNode = tree.TreeView.Nodes[0].Nodes[0];
+				Assert.Equal(System.Windows.Forms.View.Details, Pane<ListView>("m_listView").View);
+			});
+		}
+
+		[Fact]
 		public void AStrategyFolderIsSummedUpListedByTradeAndHistogrammedByAverageTrade()
 		{
 			string folder = NewDirectory();
@@ -275,6 +292,27 @@ namespace Tests
 			Assert.NotEmpty(pending);
 			foreach (string part in new[] { "To: <" + address + ">", "Automated Strategy Report", "<TD>" + pending[0] + "</TD>", "<TD>Buy</TD>", "<TD>SellLong</TD>", "filename=\"trades" })
 				Assert.Contains(part, mail.Replace("=\r\n", ""));
+		}
+
+		[Fact]
+		public void AddingWhileTheBoxStillShowsItsPlaceholderAddsNoAddress()
+		{
+			TestHarness harness = new TestHarness();
+			harness.Distribution.Enabled = true;
+			try
+			{
+				RunMainWindow(new SymbolFolderList(), () =>
+				{
+					Show("ShowDistribution", new StrategyDistribution(harness));
+					DistributionControl control = Pane<DistributionControl>("m_distribution");
+					Ui.Field<Button>(control, "m_addRecipientButton").PerformClick();
+					Assert.DoesNotContain("<enter email address>", Ui.Field<CheckedListBox>(control, "m_recipientListBox").Items.Cast<string>());
+				});
+			}
+			finally
+			{
+				App.Settings.KnownEmails.Remove("<enter email address>");
+			}
 		}
 
 		[Fact]

@@ -761,9 +761,9 @@ namespace MarketUpdater.Controls
 			// gets the height minus 43.
 			int buttonHeight = 20 + m_improveButton.Height;
 			m_treeView.Size = new Size(Width, Height - buttonHeight);
-			m_treeView.Location = new Point(Location.X, Location.Y);
-			m_newStrategyButton.Location = new Point(Location.X+10, Location.Y+Height - buttonHeight + 10);
-			m_improveButton.Location = new Point(Location.X+Width-m_improveButton.Width-10, Location.Y+Height - buttonHeight + 10);
+			m_treeView.Location = new Point(0, 0);
+			m_newStrategyButton.Location = new Point(10, Height - buttonHeight + 10);
+			m_improveButton.Location = new Point(Width-m_improveButton.Width-10, Height - buttonHeight + 10);
 		}
 
 		private void m_treeView_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
@@ -893,9 +893,11 @@ namespace MarketUpdater.Controls
 		/// </summary>
 		private bool ConfirmSettings()
 		{
-			Forms.SettingsForm settingsForm = new MarketUpdater.Forms.SettingsForm();
-			settingsForm.Settings = App.Settings;				
-			return (settingsForm.ShowDialog() == DialogResult.OK);
+			using (Forms.SettingsForm settingsForm = new MarketUpdater.Forms.SettingsForm())
+			{
+				settingsForm.Settings = App.Settings;				
+				return (settingsForm.ShowDialog() == DialogResult.OK);
+			}
 		}
 
 		private void m_improveStrategiesMenuItem_Click(object sender, System.EventArgs e)
@@ -1553,7 +1555,8 @@ namespace MarketUpdater.Controls
 
 		private void m_treeView_DragEnter(object sender, System.Windows.Forms.DragEventArgs args)
 		{
-			args.Effect = args.AllowedEffect;
+			// Only a node dragged within the tree can be dropped; text or files from outside cannot.
+			args.Effect = args.Data.GetDataPresent(typeof(TreeNode)) ? args.AllowedEffect : DragDropEffects.None;
 		}
 
 		private void m_treeView_DragDrop(object sender, System.Windows.Forms.DragEventArgs args)
@@ -1565,8 +1568,8 @@ namespace MarketUpdater.Controls
 
 			TreeNode draggedNode = (TreeNode) args.Data.GetData(typeof(TreeNode));
 
-			// no node at the drop location
-			if (destinationNode == null) return;
+			// no folder at the drop location
+			if (destinationNode == null || !(destinationNode.Tag is StrategyFolder)) return;
 
 			// if same node, don't drag
 			if (draggedNode.Equals(destinationNode) || ContainsNode(draggedNode, destinationNode)) return;
@@ -1579,7 +1582,7 @@ namespace MarketUpdater.Controls
 				newNode.Text = newStrategy.GetStrategyText();
 				newNode.Tag = newStrategy;
 				// SelectedNode is the node under the cursor, because DragOver keeps selecting it.
-				// The drop target is expected to be a folder node. A clone is added, so the
+				// The drop target is a folder node, as checked above. A clone is added, so the
 				// dragged strategy stays in its own folder.
 				m_treeView.SelectedNode.Nodes.Add(newNode);
 				(m_treeView.SelectedNode.Tag as StrategyFolder).AddStrategy(newStrategy);			
