@@ -106,10 +106,12 @@ namespace Tests
 			Assert.Equal(0u, trailing.Account.Shares);
 			Assert.Equal(Trade.TradeType.SellLong, trailing.Trades.Last().Type);
 			Assert.Equal((7.9 + 27) / 4, trailing.Trades.Last().Price, 5);
+			Assert.False(trailing.Trades.Last().StrategyOrder);  // the stop sold, not the strategy
 
 			Trader profit = BoughtWithAllCash();
 			Step(profit, 1, NewDay(7, 19, 21, 18, 20));  // high above 10 * (1 + 1)
 			Assert.Equal(0u, profit.Account.Shares);
+			Assert.False(profit.Trades.Last().StrategyOrder);
 
 			Trader noStop = BoughtWithAllCash();
 			Step(noStop, 1, NewDay(7, 2, 2, 1, 1.5f), stopLoss: 0, stopProfit: 0);

@@ -127,6 +127,8 @@ namespace Trading
             // a null entry because "is" is false for null.
             orders.Add(m_nextStop);
             m_nextStop = null;
+			// Set when a stop places a sale, so the trade is recorded as no strategy order.
+			bool stopOrder = false;
 			
 			if (m_account.Shares > 0)
 			{
@@ -135,12 +137,14 @@ namespace Trading
 				if (stopLoss > 0 && todaysPrices.Low < highestSincePurchase * (1 - stopLoss))
 				{
 					orders.Add(new SellOrder(1.0));
+					stopOrder = true;
 				}
 
 				// Take-profit is measured from the purchase price, not the trailing high.
 				if (stopProfit > 0 && todaysPrices.High > purchasePrice * (1 + stopProfit))
 				{
 					orders.Add(new SellOrder(1.0));
+					stopOrder = true;
 				}
 			}
 			
@@ -192,7 +196,7 @@ namespace Trading
                             // sale.
                             double saleProfit = GrossProfit - grossProfit;
                             this.AddTrade(new Trade(symbol, Trade.TradeType.SellLong, todaysPrices.Date.Date,
-                                m_account.CurrentSharePrice, saleProfit, true));
+                                m_account.CurrentSharePrice, saleProfit, !stopOrder));
                         }
                     }
                     else if (percentOfAccountOfBuy > 0)
