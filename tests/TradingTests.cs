@@ -153,5 +153,24 @@ namespace Tests
 			Assert.Equal("Bad input gearing: NaN", ex.Message);
 		}
 
+		// A result for one symbol: 10000 grown by the profit over the given number of sales.
+		static TradeResults ResultOf(string symbol, double profit, int sales)
+		{
+			var r = new TradeResults(symbol, "p", DiskFormat.GetDefaultFormat(), new DateTime(2004, 1, 1), new DateTime(2005, 1, 1), 10000, 10000 + profit, profit);
+			for (int i = 0; i < sales; i++)
+				r.Transactions.Add(new Trade(symbol, Trade.TradeType.SellLong, new DateTime(2004, 6, 1), 10, profit / sales, true));
+			return r;
+		}
+
+		[Fact]
+		public void Quality_IsScaledByTheShareOfSymbolsTraded()
+		{
+			var harness = new TestHarness();
+			harness.Results.TradeResults.Add(ResultOf("A", 1000, 2));  // 10%
+			harness.Results.TradeResults.Add(ResultOf("B", 0, 0));  // not traded
+			Assert.Equal(5, harness.Quality2, 9);  // 10% over half the symbols
+			Assert.Equal(5, harness.Quality3, 9);
+		}
+
 	}
 }

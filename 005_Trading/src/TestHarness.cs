@@ -147,9 +147,8 @@ public class TestHarness : System.ICloneable
 				return 0;
 			double averageStockProfit = aggregateStockProfit / stockCount;
 
-			// Dividing total symbols by traded symbols raises the average when fewer symbols
-			// traded.
-			double ratioOfTradedStocks = ((double)Results.TradeResults.Count / (double)stockCount);
+			// The share of symbols traded scales the average down when fewer symbols traded.
+			double ratioOfTradedStocks = ((double)stockCount / (double)Results.TradeResults.Count);
 
 			return averageStockProfit * ratioOfTradedStocks;
 		}
@@ -181,7 +180,7 @@ public class TestHarness : System.ICloneable
 				return 0;
 			double averageStockProfit = aggregateStockProfit / stockCount;
 
-			double ratioOfTradedStocks = ((double)Results.TradeResults.Count / (double)stockCount);
+			double ratioOfTradedStocks = ((double)stockCount / (double)Results.TradeResults.Count);
 
 			return averageStockProfit * ratioOfTradedStocks;
 		}
