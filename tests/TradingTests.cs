@@ -1,7 +1,9 @@
 using System;
 using System.Linq;
+using System.Windows.Forms;
 using Markets;
 using Trading;
+using Day = Markets.Day;
 using Xunit;
 
 namespace Tests
@@ -171,6 +173,29 @@ namespace Tests
 			Assert.Equal(5, harness.Quality2, 9);  // 10% over half the symbols
 			Assert.Equal(5, harness.Quality3, 9);
 		}
+
+		[Fact]
+		public void StrategyGrid_TheNewRowOfAShortDetailListSelectsNoTest()
+		{
+			using (var form = new Form())
+			{
+				var grid = new StrategyGrid { Dock = DockStyle.Fill };
+				form.Controls.Add(grid);
+				form.Show();
+				foreach (int symbols in new[] { 1, 3 })
+				{
+					var harness = new TestHarness();
+					for (int i = 0; i < symbols; i++)
+						harness.Results.TradeResults.Add(ResultOf("S" + i, 100, 2));
+					grid.AddStrategy(harness);
+				}
+				grid.NavigateTo(0, "DetailedResults");
+				grid.CurrentCell = new DataGridCell(0, 1);
+				grid.CurrentCell = new DataGridCell(1, 1);  // the empty add-row under the single detail row
+				Assert.Equal(0, grid.CurrentTest);
+			}
+		}
+
 
 	}
 }

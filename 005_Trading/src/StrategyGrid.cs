@@ -301,7 +301,10 @@ public class StrategyGrid : DataGrid
 			// check that we have a result
 			if (CurrentCell.RowNumber >= 0)
 			{
-				if (CurrentCell.RowNumber < m_set.Tables["ResultsTable"].Rows.Count)
+				// Only the current strategy's detail rows are shown, so the new-row placeholder's
+				// number equals their count, not the whole table's.
+				DataRowView parent = (DataRowView)BindingContext[DataSource, "ParentTable"].Current;
+				if (CurrentCell.RowNumber < parent.Row.GetChildRows("DetailedResults").Length)
 				{
 					// have a result, get the packed strategy
 					strategyIndex = (int)this[this.CurrentCell.RowNumber,5];
