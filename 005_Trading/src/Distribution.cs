@@ -53,12 +53,13 @@ public class Distribution
 	/// <param name="messageBody">The text of the email message</param>
 	public void NotifyRecipients(string messageBody, string smtpServer)
 	{
-		try
+		// create new message and set its properties
+		MailMessage newMessage;
+		// Each recipient gets a separate message, so no recipient sees the other addresses.
+		foreach(string recipient in m_recipients)
 		{
-			// create new message and set its properties
-			MailMessage newMessage;
-			// Each recipient gets a separate message, so no recipient sees the other addresses.
-			foreach(string recipient in m_recipients)
+			// A failed send is reported and the next recipient is still tried.
+			try
 			{
 				newMessage = new MailMessage();
 
@@ -75,20 +76,20 @@ public class Distribution
 				SmtpMail.SmtpServer = smtpServer;
 				SmtpMail.Send(newMessage);
 			}
-		}
-		catch (Exception except)
-		{
-			MessageBox.Show("Unable to send email message: " + except.ToString());
+			catch (Exception except)
+			{
+				MessageBox.Show("Unable to send email message: " + except.ToString());
+			}
 		}
 	}
 	public void NotifyRecipientsHtml(string htmlMessage, string smtpServer,
 		ArrayList attachments)
 	{
-		try
+		// create new message and set its properties
+		MailMessage newMessage;
+		foreach(string recipient in m_recipients)
 		{
-			// create new message and set its properties
-			MailMessage newMessage;
-			foreach(string recipient in m_recipients)
+			try
 			{
 				newMessage = new MailMessage();
 
@@ -109,10 +110,10 @@ public class Distribution
 				SmtpMail.SmtpServer = smtpServer;
 				SmtpMail.Send(newMessage);
 			}
-		}
-		catch (Exception except)
-		{
-			MessageBox.Show("Unable to send email message: " + except.ToString());
+			catch (Exception except)
+			{
+				MessageBox.Show("Unable to send email message: " + except.ToString());
+			}
 		}
 	}
 }
