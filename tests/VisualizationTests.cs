@@ -225,6 +225,22 @@ namespace Tests
 		}
 
 		[Fact]
+		public void Chart_DrawsTheSameOnEveryPaint()
+		{
+			using (var chart = new Chart { Size = new Size(281, 151) })
+			{
+				chart.DataPoints = new[] { new PointF(0, 10), new PointF(0.5f, 20), new PointF(1, 30) };
+				chart.TradePoints = new[] { new PointF(0.5f, 1) };
+				for (int paint = 0; paint < 2; paint++)
+					using (Bitmap bitmap = Render(chart))
+					{
+						Assert.True(Is(bitmap, 140, 20, HistogramGreen), "trade line, paint " + paint);  // Color.Green at x = 0.5 * 280
+						Assert.True(Near(bitmap, 70, 113.25f, White), "price line, paint " + paint);  // 151 (1 - 0.25)
+					}
+			}
+		}
+
+		[Fact]
 		public void FewerThanThreePoints_DrawBackgroundOnly()
 		{
 			foreach (ChartStyles style in Enum.GetValues(typeof(ChartStyles)))

@@ -97,13 +97,16 @@ namespace Visualization
 				float yTop = ClientRectangle.Top + 5;
 				StringFormat format = new StringFormat();
 				format.Alignment = StringAlignment.Center;
-				// DrawLine has already run, so these X values have been scaled to pixel positions.
+				// These X values are the data's own fractions of the width; DrawLine scales a copy.
 				// At least one data point is needed.
 				string str = String.Format("{0} {1} {2}", Symbol, m_dataPoints[0].X, m_dataPoints[m_dataPoints.Length - 1].X);
 				if (m_debug != String.Empty)
 					g.DrawString(m_debug, font, textBrush, xCenter, yTop, format);
 				else
 					g.DrawString(str, font, textBrush, xCenter, yTop, format);
+				font.Dispose();
+				textBrush.Dispose();
+				format.Dispose();
 			}
 		}
 
@@ -155,12 +158,15 @@ namespace Visualization
 					(int)(Size.Width * 1),
 					(int)(Size.Height * 1));
 
-				NormalizeXY(ref m_dataPoints, drawRect);
+				// A copy is scaled, so the data stays as set for the next paint.
+				PointF[] points = (PointF[])m_dataPoints.Clone();
+				NormalizeXY(ref points, drawRect);
 
 				Pen pen = new Pen(Color.White, 1);
 				// The price line is drawn only for more than two points.
-				if (m_dataPoints.Length > 2)
-					g.DrawLines(pen, m_dataPoints);
+				if (points.Length > 2)
+					g.DrawLines(pen, points);
+				pen.Dispose();
 			}
 			catch
 			{
@@ -173,16 +179,19 @@ namespace Visualization
 			{
 				// Trade X values are scaled like the price line. A positive Y draws a green
 				// full-height line, and zero or below draws a red one.
-				NormalizeX(ref m_tradePoints, ClientRectangle);
+				PointF[] trades = (PointF[])m_tradePoints.Clone();
+				NormalizeX(ref trades, ClientRectangle);
 				Pen grPen = new Pen(Color.Green, 3);
 				Pen rdPen = new Pen(Color.Red, 3);
-				foreach (PointF p in m_tradePoints)
+				foreach (PointF p in trades)
 				{
 					if (p.Y > 0)
 						g.DrawLine(grPen, p.X, ClientRectangle.Bottom, p.X, ClientRectangle.Top);
 					else
 						g.DrawLine(rdPen, p.X, ClientRectangle.Bottom, p.X, ClientRectangle.Top);
 				}
+				grPen.Dispose();
+				rdPen.Dispose();
 			}
 			catch
 			{
