@@ -241,6 +241,15 @@ namespace Tests
 		}
 
 		[Fact]
+		public void BarChart_KeysOnAnEmptyChartDoNothing()
+		{
+			using (var chart = new BarChart())
+				foreach (char key in "az.,")
+					typeof(Control).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance)
+						.Invoke(chart, new object[] { new KeyPressEventArgs(key) });
+		}
+
+		[Fact]
 		public void FewerThanThreePoints_DrawBackgroundOnly()
 		{
 			foreach (ChartStyles style in Enum.GetValues(typeof(ChartStyles)))

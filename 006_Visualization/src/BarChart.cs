@@ -682,6 +682,9 @@ namespace Visualization
 
 		private void BarChart_KeyPress(object sender, KeyPressEventArgs e)
 		{
+			// An empty chart has nothing to zoom or pan.
+			if (m_subgraphElements.Count == 0)
+				return;
 			int width = GetDrawingArea(0).Width;
 			IChartElement data = (IChartElement)GetPrimaryElement().ChartElement;
 
