@@ -351,6 +351,8 @@ namespace Visualization
                 // The second status line is drawn only when the title text is non-empty.
                 m_graphics.DrawString($"{INetUser.TodaysHits}/{INetUser.MaxAllowedHits} hits",
                     font, brush, x, y, format);
+				brush.Dispose();
+				format.Dispose();
             }
 		}
 
@@ -763,6 +765,7 @@ namespace Visualization
 			if (m_dataTip != null)
 			{
 				m_dataTip.Active = false;
+				m_dataTip.Dispose();
 				m_dataTip = null;
 			}
 
@@ -783,6 +786,7 @@ namespace Visualization
 			if (m_dataTip != null)
 			{
 				m_dataTip.Active = false;
+				m_dataTip.Dispose();
 				m_dataTip = null;
 			}
 			Invalidate();
