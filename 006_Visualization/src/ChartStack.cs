@@ -44,7 +44,11 @@ namespace Visualization
 						Controls.Add(volumeChart);
 					}
 					else if (!value && Controls.Count == 2)
+					{
+						Control volumeChart = Controls[1];
 						Controls.RemoveAt(1);
+						volumeChart.Dispose();
+					}
 
 					m_showVolume = value;
 					// Adding or removing a child does not raise SizeChanged, so the layout is

@@ -103,6 +103,8 @@ namespace Visualization
 				StringFormat format = new StringFormat();
 				format.Alignment = StringAlignment.Center;
 				m_graphics.DrawString(Text, font, brush, x, y, format);
+				brush.Dispose();
+				format.Dispose();
 			}
 		}
 
@@ -219,6 +221,10 @@ namespace Visualization
 					m_graphics.DrawRectangle(positivePen, xa1, day.Close, domainWidth, height);
 				}
 			}
+			positivePen.Dispose();
+			negativePen.Dispose();
+			positiveBrush.Dispose();
+			negativeBrush.Dispose();
 		}
 
 		private void DrawOpenHighLowCloseChart()
@@ -263,6 +269,7 @@ namespace Visualization
 				m_graphics.DrawLine(positivePen, x, day.Close,	x2, day.Close);
 				m_graphics.DrawLine(positivePen, x, day.High,	x, day.Low);
 			}
+			positivePen.Dispose();
 		}
 
 		protected override bool IsInputKey(Keys keyData)

@@ -85,7 +85,9 @@ namespace Visualization
 			hist.Data = data;
 			hist.AutoSelectBins();
 			Bitmap bmp = new Bitmap(hist.Width, hist.Height);
-			hist.RenderImage(Graphics.FromImage(bmp));
+			using (Graphics g = Graphics.FromImage(bmp))
+				hist.RenderImage(g);
+			hist.Dispose();
 			return bmp;
 		}
 
@@ -138,7 +140,8 @@ namespace Visualization
 				// The bitmap is built to match the screen's Graphics and then reused on every
 				// paint until Data or Bins is set again.
 				m_bitmap = new Bitmap(Width, Height, e.Graphics);
-				RenderImage(Graphics.FromImage(m_bitmap));
+				using (Graphics g = Graphics.FromImage(m_bitmap))
+					RenderImage(g);
 			}
 			e.Graphics.DrawImageUnscaled(m_bitmap, 0, 0);
 		}

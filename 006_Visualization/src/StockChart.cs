@@ -74,6 +74,7 @@ namespace Visualization
 				{
 					components.Dispose();
 				}
+				m_watcher.Dispose();
 			}
 			// The base control must always be disposed, even when not disposing managed
 			// components.
