@@ -38,8 +38,7 @@ namespace Visualization
             m_formatPeriod = new ToolBarButton();
             m_refresh = new ToolBarButton();
 
-            // Layout is suspended while buttons and size are set; it is never resumed in this
-            // constructor, so layout of the toolbar stays suspended after construction.
+            // Layout is suspended while buttons and size are set, and resumed once they are.
             SuspendLayout();
 
             m_formatPeriod.Style = ToolBarButtonStyle.DropDownButton;
@@ -61,6 +60,7 @@ namespace Visualization
             Name = "ChartToolBar";
             ShowToolTips = true;
             Size = new Size(300, 42);
+            ResumeLayout(false);
 
             ButtonClick += ChartToolBar_ButtonClick;
 
