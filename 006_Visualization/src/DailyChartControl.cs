@@ -20,10 +20,10 @@ namespace Visualization
 		{
 			set 
 			{
-				// The subset's NumDays is overwritten with the slider's current count before the
-				// chart receives it.
-				value.NumDays = NumDays;
+				// The subset's NumDays is overwritten with the slider's current count once the
+				// chart holds it, so the slider at its maximum counts the new days.
 				m_chart.Days = value;
+				value.NumDays = NumDays;
 			}
 		}
 		
