@@ -1,7 +1,9 @@
 using System;
 using System.Linq;
+using System.Windows.Forms;
 using Markets;
 using Trading;
+using Day = Markets.Day;
 using Xunit;
 
 namespace Tests
@@ -106,10 +108,12 @@ namespace Tests
 			Assert.Equal(0u, trailing.Account.Shares);
 			Assert.Equal(Trade.TradeType.SellLong, trailing.Trades.Last().Type);
 			Assert.Equal((7.9 + 27) / 4, trailing.Trades.Last().Price, 5);
+			Assert.False(trailing.Trades.Last().StrategyOrder);  // the stop sold, not the strategy
 
 			Trader profit = BoughtWithAllCash();
 			Step(profit, 1, NewDay(7, 19, 21, 18, 20));  // high above 10 * (1 + 1)
 			Assert.Equal(0u, profit.Account.Shares);
+			Assert.False(profit.Trades.Last().StrategyOrder);
 
 			Trader noStop = BoughtWithAllCash();
 			Step(noStop, 1, NewDay(7, 2, 2, 1, 1.5f), stopLoss: 0, stopProfit: 0);
@@ -150,6 +154,48 @@ namespace Tests
 			var ex = Assert.ThrowsAny<Exception>(() => Step(trader, double.NaN, Flat(10)));
 			Assert.Equal("Bad input gearing: NaN", ex.Message);
 		}
+
+		// A result for one symbol: 10000 grown by the profit over the given number of sales.
+		static TradeResults ResultOf(string symbol, double profit, int sales)
+		{
+			var r = new TradeResults(symbol, "p", DiskFormat.GetDefaultFormat(), new DateTime(2004, 1, 1), new DateTime(2005, 1, 1), 10000, 10000 + profit, profit);
+			for (int i = 0; i < sales; i++)
+				r.Transactions.Add(new Trade(symbol, Trade.TradeType.SellLong, new DateTime(2004, 6, 1), 10, profit / sales, true));
+			return r;
+		}
+
+		[Fact]
+		public void Quality_IsScaledByTheShareOfSymbolsTraded()
+		{
+			var harness = new TestHarness();
+			harness.Results.TradeResults.Add(ResultOf("A", 1000, 2));  // 10%
+			harness.Results.TradeResults.Add(ResultOf("B", 0, 0));  // not traded
+			Assert.Equal(5, harness.Quality2, 9);  // 10% over half the symbols
+			Assert.Equal(5, harness.Quality3, 9);
+		}
+
+		[Fact]
+		public void StrategyGrid_TheNewRowOfAShortDetailListSelectsNoTest()
+		{
+			using (var form = new Form())
+			{
+				var grid = new StrategyGrid { Dock = DockStyle.Fill };
+				form.Controls.Add(grid);
+				form.Show();
+				foreach (int symbols in new[] { 1, 3 })
+				{
+					var harness = new TestHarness();
+					for (int i = 0; i < symbols; i++)
+						harness.Results.TradeResults.Add(ResultOf("S" + i, 100, 2));
+					grid.AddStrategy(harness);
+				}
+				grid.NavigateTo(0, "DetailedResults");
+				grid.CurrentCell = new DataGridCell(0, 1);
+				grid.CurrentCell = new DataGridCell(1, 1);  // the empty add-row under the single detail row
+				Assert.Equal(0, grid.CurrentTest);
+			}
+		}
+
 
 	}
 }

@@ -351,6 +351,8 @@ namespace Visualization
                 // The second status line is drawn only when the title text is non-empty.
                 m_graphics.DrawString($"{INetUser.TodaysHits}/{INetUser.MaxAllowedHits} hits",
                     font, brush, x, y, format);
+				brush.Dispose();
+				format.Dispose();
             }
 		}
 
@@ -682,6 +684,9 @@ namespace Visualization
 
 		private void BarChart_KeyPress(object sender, KeyPressEventArgs e)
 		{
+			// An empty chart has nothing to zoom or pan.
+			if (m_subgraphElements.Count == 0)
+				return;
 			int width = GetDrawingArea(0).Width;
 			IChartElement data = (IChartElement)GetPrimaryElement().ChartElement;
 
@@ -760,6 +765,7 @@ namespace Visualization
 			if (m_dataTip != null)
 			{
 				m_dataTip.Active = false;
+				m_dataTip.Dispose();
 				m_dataTip = null;
 			}
 
@@ -780,6 +786,7 @@ namespace Visualization
 			if (m_dataTip != null)
 			{
 				m_dataTip.Active = false;
+				m_dataTip.Dispose();
 				m_dataTip = null;
 			}
 			Invalidate();
