@@ -75,6 +75,11 @@ namespace Tests
 			for (int i = 0; i < 2000; i++)
 				emv.AddTick(i * 100, i % 2 == 0 ? 10 : 20);  // 0.1 s apart, 10 ticks per tau
 			Assert.Equal(5, emv.Value, 0);  // spread of an alternating 10, 20 series
+
+			var steady = new ExponentialMovingVariance { Tau = 60 };
+			steady.AddTick(0, 100);
+			steady.AddTick(1000, 100);
+			Assert.Equal(0, steady.Value, 10);  // a constant series has no spread from its first tick
 		}
 
 		[Fact]

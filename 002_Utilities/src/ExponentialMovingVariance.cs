@@ -40,6 +40,8 @@ namespace Utilities
 		{ 
 			if (m_previousTimeMilliseconds==-1)
 			{
+				m_previousXprime = currentValue;
+				m_previousXXprime = currentValue*currentValue;
 				m_previousTimeMilliseconds=currentMilliseconds;
 				return;
 			}
