@@ -57,6 +57,12 @@ namespace Tests
 				stats.Add(v);
 			Assert.Equal(new double[] { -3, 5, 1, 3 }, new double[] { stats.Minimum, stats.Maximum, stats.Average, stats.Count });
 			Assert.Equal(0, new MinMaxAvg().Average);
+
+			var draws = new ArrayList();
+			for (int i = 0; i < 10000; i++)
+				draws.Add(Statistics.GetGaussDistributedRandomNumber());
+			Assert.InRange(Statistics.GetAverage(draws), -0.1, 0.1);  // standard normal: centred
+			Assert.InRange(Statistics.GetVariance(draws), 0.9, 1.1);  // and of deviation 1
 		}
 
 		[Fact]

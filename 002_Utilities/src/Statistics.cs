@@ -39,12 +39,9 @@ namespace Utilities
 
 		public static double GetGaussDistributedRandomNumber()
 		{
-			// product of two uniform samples, not normalized
-			const double k=2; // decay constant
-			double tmp=k*m_random.NextDouble();
-			tmp=2*tmp-1;
-			double z=k*m_random.NextDouble();
-			z=2*z-1;
+			// Box-Muller: two uniform samples give one standard normal draw (mean 0, deviation 1)
+			double tmp=Math.Sqrt(-2*Math.Log(1-m_random.NextDouble()));
+			double z=Math.Cos(2*Math.PI*m_random.NextDouble());
 			return tmp*z;
 		}
 	}
