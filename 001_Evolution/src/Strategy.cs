@@ -178,17 +178,16 @@ namespace Evolution
 			switch (m_random.Next(6))
 			{
 				case 0:
-					// The Gaussian draw is divided by 100 and its absolute value taken, so the
-					// level is multiplied by a small nonnegative factor; for example, a draw of 5
-					// turns 0.2 into 0.01.
+					// The Gaussian draw is divided by 100, so the level moves by about 1%; for
+					// example, a draw of 5 turns 0.2 into 0.21.
 					r = Utilities.Statistics.GetGaussDistributedRandomNumber() / 100;
-					newStrategy.m_stopLoss *= Math.Abs(r);
+					newStrategy.m_stopLoss *= Math.Abs(1 + r);
 					if (newStrategy.m_stopLoss > 1)
 						newStrategy.m_stopLoss = 1;
 					break;
 				case 1:
 					r = Utilities.Statistics.GetGaussDistributedRandomNumber() / 100;
-					newStrategy.m_stopProfit *= Math.Abs(r);
+					newStrategy.m_stopProfit *= Math.Abs(1 + r);
 					break;
 				case 2:
 					newStrategy.m_expressionA = ExpressionGenerator.GenerateGoodMutation(newStrategy.m_expressionA, false);
