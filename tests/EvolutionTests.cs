@@ -58,6 +58,18 @@ namespace Tests
 		}
 
 		[Fact]
+		public void Mutations_NudgeStopLevelsAndWrapALeaf()
+		{
+			Strategy strategy = Strategy.FromTokens("0.2|1|x|volume|dx|+ x dx");
+			for (int n = 0; n < 60; n++)
+			{
+				Strategy mutation = strategy.GetMutation();  // a leaf part is wrapped, not refused
+				Assert.InRange(mutation.StopLoss, 0.18, 0.22);  // moved by about 1%, not scaled away
+				Assert.InRange(mutation.StopProfit, 0.9, 1.1);
+			}
+		}
+
+		[Fact]
 		public void GuardedOperators_AvoidInfinityAndNaN()
 		{
 			Assert.Equal(6, Run("/ x const 0", 6)[0]);  // zero divisor counts as one

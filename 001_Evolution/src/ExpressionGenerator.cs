@@ -35,8 +35,9 @@ namespace Evolution
 		static public IExpression GenerateGoodMutation(IExpression initialExpression, bool allowReferences)
 		{
 			// About 70% of calls mutate one node of a copy; the rest wrap the unchanged copy in an
-			// if with a fresh condition and a constant 0 else branch.
-			if (m_random.NextDouble() < 0.7)
+			// if with a fresh condition and a constant 0 else branch. A lone leaf has no node below
+			// it to change, so it is always wrapped.
+			if (initialExpression.NodeCount > 1 && m_random.NextDouble() < 0.7)
 			{
 				IExpression newExpression = (IExpression) initialExpression.Clone();
 				newExpression.Reset();
@@ -66,7 +67,7 @@ namespace Evolution
 				IExpression clone = (IExpression) initialExpression.Clone();
 				clone.Reset();
 				return new ExpressionIf(
-					GenerateGoodExpression(initialExpression.Depth, allowReferences),
+					GenerateGoodExpression(Math.Max(2, initialExpression.Depth), allowReferences),
 					(IExpression) clone,
 					(IExpression) new ExpressionConstant(0));
 			}
