@@ -43,7 +43,7 @@ namespace Evolution
 				newExpression.Reset();
 				// The timer picks which node mutates: each node decrements it on the way down, and
 				// the node that brings it to zero is the one changed.
-				int timer = m_random.Next(1, newExpression.NodeCount);
+				int timer = m_random.Next(1, newExpression.NodeCount + 1);
 				newExpression.MutateExpression(ref timer, allowReferences);
 
 				// Retries until the tokens differ from the original and the class is still
@@ -54,7 +54,7 @@ namespace Evolution
 				{
 					newExpression = (IExpression) initialExpression.Clone();
 					newExpression.Reset();
-					timer = m_random.Next(1, newExpression.NodeCount);
+					timer = m_random.Next(1, newExpression.NodeCount + 1);
 					newExpression.MutateExpression(ref timer, allowReferences);
 					newExpression.Simplify();
 					SimplifyExpression(ref newExpression);
