@@ -62,7 +62,7 @@ namespace Evolution
 
 		public override string ToTokens()
 		{
-			return string.Format("const {0}", m_constant.ToString());
+			return string.Format("const {0}", m_constant.ToString(System.Globalization.CultureInfo.InvariantCulture));
 		}
 
 		#endregion
@@ -89,7 +89,7 @@ namespace Evolution
 				return new ExpressionConstant(double.NaN);
 			}
 
-			return new ExpressionConstant(double.Parse(representation));
+			return new ExpressionConstant(double.Parse(representation.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture));
 		}
 		public ExpressionClass ExpressionClass
 		{

@@ -220,10 +220,10 @@ namespace Evolution
 		public string ToTokens()
 		{
 			System.Text.StringBuilder sb = new System.Text.StringBuilder();
-			// ToString and double.Parse both use the current culture, so a string written under
-			// one culture may not parse under another.
-			sb.Append(m_stopLoss.ToString() + "|");
-			sb.Append(m_stopProfit.ToString() + "|");
+			// Numbers are written with the invariant culture's '.', so a string reads the same
+			// under any culture; FromTokens also takes the ',' of strings written before.
+			sb.Append(m_stopLoss.ToString(System.Globalization.CultureInfo.InvariantCulture) + "|");
+			sb.Append(m_stopProfit.ToString(System.Globalization.CultureInfo.InvariantCulture) + "|");
 			sb.Append(m_expressionA.ToTokens() + "|");
 			sb.Append(m_expressionB.ToTokens() + "|");
 			sb.Append(m_expressionC.ToTokens() + "|");
@@ -245,8 +245,8 @@ namespace Evolution
 				// The constructor builds four random expressions that are then replaced right
 				// away.
 				Strategy strategy = new Strategy();
-				strategy.m_stopLoss = double.Parse(lines[0]);
-				strategy.m_stopProfit = double.Parse(lines[1]);
+				strategy.m_stopLoss = double.Parse(lines[0].Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
+				strategy.m_stopProfit = double.Parse(lines[1].Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
 				strategy.m_expressionA = ExpressionGenerator.FromTokens(lines[2]);
 				strategy.m_expressionB = ExpressionGenerator.FromTokens(lines[3]);
 				strategy.m_expressionC = ExpressionGenerator.FromTokens(lines[4]);
