@@ -57,6 +57,12 @@ namespace Tests
 				stats.Add(v);
 			Assert.Equal(new double[] { -3, 5, 1, 3 }, new double[] { stats.Minimum, stats.Maximum, stats.Average, stats.Count });
 			Assert.Equal(0, new MinMaxAvg().Average);
+
+			var draws = new ArrayList();
+			for (int i = 0; i < 10000; i++)
+				draws.Add(Statistics.GetGaussDistributedRandomNumber());
+			Assert.InRange(Statistics.GetAverage(draws), -0.1, 0.1);  // standard normal: centred
+			Assert.InRange(Statistics.GetVariance(draws), 0.9, 1.1);  // and of deviation 1
 		}
 
 		[Fact]
@@ -75,6 +81,11 @@ namespace Tests
 			for (int i = 0; i < 2000; i++)
 				emv.AddTick(i * 100, i % 2 == 0 ? 10 : 20);  // 0.1 s apart, 10 ticks per tau
 			Assert.Equal(5, emv.Value, 0);  // spread of an alternating 10, 20 series
+
+			var steady = new ExponentialMovingVariance { Tau = 60 };
+			steady.AddTick(0, 100);
+			steady.AddTick(1000, 100);
+			Assert.Equal(0, steady.Value, 10);  // a constant series has no spread from its first tick
 		}
 
 		[Fact]

@@ -35,14 +35,15 @@ namespace Evolution
 		static public IExpression GenerateGoodMutation(IExpression initialExpression, bool allowReferences)
 		{
 			// About 70% of calls mutate one node of a copy; the rest wrap the unchanged copy in an
-			// if with a fresh condition and a constant 0 else branch.
-			if (m_random.NextDouble() < 0.7)
+			// if with a fresh condition and a constant 0 else branch. A lone leaf has no node below
+			// it to change, so it is always wrapped.
+			if (initialExpression.NodeCount > 1 && m_random.NextDouble() < 0.7)
 			{
 				IExpression newExpression = (IExpression) initialExpression.Clone();
 				newExpression.Reset();
 				// The timer picks which node mutates: each node decrements it on the way down, and
 				// the node that brings it to zero is the one changed.
-				int timer = m_random.Next(1, newExpression.NodeCount);
+				int timer = m_random.Next(1, newExpression.NodeCount + 1);
 				newExpression.MutateExpression(ref timer, allowReferences);
 
 				// Retries until the tokens differ from the original and the class is still
@@ -53,7 +54,7 @@ namespace Evolution
 				{
 					newExpression = (IExpression) initialExpression.Clone();
 					newExpression.Reset();
-					timer = m_random.Next(1, newExpression.NodeCount);
+					timer = m_random.Next(1, newExpression.NodeCount + 1);
 					newExpression.MutateExpression(ref timer, allowReferences);
 					newExpression.Simplify();
 					SimplifyExpression(ref newExpression);
@@ -66,7 +67,7 @@ namespace Evolution
 				IExpression clone = (IExpression) initialExpression.Clone();
 				clone.Reset();
 				return new ExpressionIf(
-					GenerateGoodExpression(initialExpression.Depth, allowReferences),
+					GenerateGoodExpression(Math.Max(2, initialExpression.Depth), allowReferences),
 					(IExpression) clone,
 					(IExpression) new ExpressionConstant(0));
 			}

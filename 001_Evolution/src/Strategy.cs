@@ -178,17 +178,16 @@ namespace Evolution
 			switch (m_random.Next(6))
 			{
 				case 0:
-					// The Gaussian draw is divided by 100 and its absolute value taken, so the
-					// level is multiplied by a small nonnegative factor; for example, a draw of 5
-					// turns 0.2 into 0.01.
+					// The Gaussian draw is divided by 100, so the level moves by about 1%; for
+					// example, a draw of 5 turns 0.2 into 0.21.
 					r = Utilities.Statistics.GetGaussDistributedRandomNumber() / 100;
-					newStrategy.m_stopLoss *= Math.Abs(r);
+					newStrategy.m_stopLoss *= Math.Abs(1 + r);
 					if (newStrategy.m_stopLoss > 1)
 						newStrategy.m_stopLoss = 1;
 					break;
 				case 1:
 					r = Utilities.Statistics.GetGaussDistributedRandomNumber() / 100;
-					newStrategy.m_stopProfit *= Math.Abs(r);
+					newStrategy.m_stopProfit *= Math.Abs(1 + r);
 					break;
 				case 2:
 					newStrategy.m_expressionA = ExpressionGenerator.GenerateGoodMutation(newStrategy.m_expressionA, false);
@@ -221,10 +220,10 @@ namespace Evolution
 		public string ToTokens()
 		{
 			System.Text.StringBuilder sb = new System.Text.StringBuilder();
-			// ToString and double.Parse both use the current culture, so a string written under
-			// one culture may not parse under another.
-			sb.Append(m_stopLoss.ToString() + "|");
-			sb.Append(m_stopProfit.ToString() + "|");
+			// Numbers are written with the invariant culture's '.', so a string reads the same
+			// under any culture; FromTokens also takes the ',' of strings written before.
+			sb.Append(m_stopLoss.ToString(System.Globalization.CultureInfo.InvariantCulture) + "|");
+			sb.Append(m_stopProfit.ToString(System.Globalization.CultureInfo.InvariantCulture) + "|");
 			sb.Append(m_expressionA.ToTokens() + "|");
 			sb.Append(m_expressionB.ToTokens() + "|");
 			sb.Append(m_expressionC.ToTokens() + "|");
@@ -246,8 +245,8 @@ namespace Evolution
 				// The constructor builds four random expressions that are then replaced right
 				// away.
 				Strategy strategy = new Strategy();
-				strategy.m_stopLoss = double.Parse(lines[0]);
-				strategy.m_stopProfit = double.Parse(lines[1]);
+				strategy.m_stopLoss = double.Parse(lines[0].Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
+				strategy.m_stopProfit = double.Parse(lines[1].Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
 				strategy.m_expressionA = ExpressionGenerator.FromTokens(lines[2]);
 				strategy.m_expressionB = ExpressionGenerator.FromTokens(lines[3]);
 				strategy.m_expressionC = ExpressionGenerator.FromTokens(lines[4]);
