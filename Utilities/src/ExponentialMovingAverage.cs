@@ -55,8 +55,7 @@ namespace Utilities
 			double mu = Math.Exp(-alpha);
 			if (Double.IsNaN(mu)) throw(new Exception("mu is NaN"));
 			
-			double mu_q=mu;
-			m_previousAverage = mu*m_previousAverage + (1-mu_q)*currentValue;
+			m_previousAverage = mu*m_previousAverage + (1-mu)*currentValue;
 			if (Double.IsNaN(m_previousAverage)) throw(new Exception("m_previousAverage is NaN"));
 
 			m_previousTimeMilliseconds=currentMilliseconds;
