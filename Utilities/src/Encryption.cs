@@ -60,7 +60,7 @@ namespace Utilities
 			// main loop reading and writing the data
 			while (bytestransfered < datacount) {
 				int count = fin.Read(data, 0, lenght);
-				encStream.Write(data, 0, (int)count);
+				encStream.Write(data, 0, count);
 				bytestransfered += count;
 			}
 
