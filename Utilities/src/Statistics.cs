@@ -31,8 +31,8 @@ namespace Utilities
 			if (values.Count==0)
 				return 0;
 			double total=0;
-			foreach (double of in values)
-				total+=of;
+			foreach (double value in values)
+				total+=value;
 			return total/(double)values.Count;
 		}
 
