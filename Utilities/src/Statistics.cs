@@ -40,9 +40,9 @@ namespace Utilities
 		public static double GetGaussDistributedRandomNumber()
 		{
 			// Box-Muller: two uniform samples give one standard normal draw (mean 0, deviation 1)
-			double tmp=Math.Sqrt(-2*Math.Log(1-m_random.NextDouble()));
-			double z=Math.Cos(2*Math.PI*m_random.NextDouble());
-			return tmp*z;
+			double radius=Math.Sqrt(-2*Math.Log(1-m_random.NextDouble()));
+			double cosine=Math.Cos(2*Math.PI*m_random.NextDouble());
+			return radius*cosine;
 		}
 	}
 }
