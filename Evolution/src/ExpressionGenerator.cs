@@ -68,8 +68,8 @@ namespace Evolution
 				clone.Reset();
 				return new ExpressionIf(
 					GenerateGoodExpression(Math.Max(2, initialExpression.Depth), allowReferences),
-					(IExpression) clone,
-					(IExpression) new ExpressionConstant(0));
+					clone,
+					new ExpressionConstant(0));
 			}
 		}
 
