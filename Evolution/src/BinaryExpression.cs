@@ -178,7 +178,7 @@ namespace Evolution
     // if a subexpression is constant, then evaluate it and replace it.
     public bool Simplify()
     {
-      bool ch = false;
+      bool simplified = false;
       // Each child is either folded into a literal constant, or else rewritten by the generator
       // and then simplified recursively; the result reports whether anything changed.
       for (int i = 0; i < 2; ++i)
@@ -192,16 +192,16 @@ namespace Evolution
           // empty data set gives its fixed value.
           m_subExpressions[i] = new ExpressionConstant(
             m_subExpressions[i].Evaluate(pricingData));
-          ch = true;
+          simplified = true;
         }
         else
         {
-          ch |= ExpressionGenerator.SimplifyExpression(ref(m_subExpressions[i]));
-          ch |= m_subExpressions[i].Simplify();
+          simplified |= ExpressionGenerator.SimplifyExpression(ref(m_subExpressions[i]));
+          simplified |= m_subExpressions[i].Simplify();
         }
       }
 
-      return(ch);
+      return(simplified);
     }
 
     public object Clone()
