@@ -13,11 +13,11 @@ namespace Evolution
 		/// The base call builds throwaway random children at depth 1; they are replaced straight
 		/// away by the given ones.
 		/// </summary>
-		public ExpressionIf(IExpression expressionA, IExpression expressionB, IExpression expressionC) : base(1,true)
+		public ExpressionIf(IExpression condition, IExpression thenExpression, IExpression elseExpression) : base(1,true)
 		{
-			m_subExpressions[0] = expressionA;
-			m_subExpressions[1] = expressionB;
-			m_subExpressions[2] = expressionC;
+			m_subExpressions[0] = condition;
+			m_subExpressions[1] = thenExpression;
+			m_subExpressions[2] = elseExpression;
 		}
 
 		public double Evaluate(PricingData pricingData)
