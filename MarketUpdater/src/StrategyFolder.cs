@@ -79,11 +79,11 @@ namespace MarketUpdater
 			IComparer comparer = new CompareRiskAdjustedReturnsByTrade();
 			for (int j=1; j<m_tests.Length; j++)
 			{
-				bool clone = true;
+				bool unique = true;
 				foreach (TestHarness harness in collapsedTests)
 					if (comparer.Compare(m_tests[j], harness)==0)
-						clone = false;
-				if (clone)
+						unique = false;
+				if (unique)
 					collapsedTests.Add(m_tests[j]);
 			}
 
