@@ -49,13 +49,13 @@ namespace MarketUpdater
 				PricingData pricingData = new PricingData((double)day.Close, day.Volume / 1e6, dividendYield, open);
 
 				// just trim off bad numbers	
-				double dataCollection = harness.Strategy.Evaluate(pricingData);
+				double gearing = harness.Strategy.Evaluate(pricingData);
 				
 				// Days whose evaluation is infinite or NaN are skipped for trading but still count
 				// as passed.
-				if (!(Double.IsInfinity(dataCollection) || Double.IsNaN(dataCollection)))
+				if (!(Double.IsInfinity(gearing) || Double.IsNaN(gearing)))
 				{
-					Purchase purchase = trader.Decide(symbol, dataCollection, day, open, last, harness.Strategy.StopLoss, harness.Strategy.StopProfit, App.Settings.MinimumSharePrice);
+					Purchase purchase = trader.Decide(symbol, gearing, day, open, last, harness.Strategy.StopLoss, harness.Strategy.StopProfit, App.Settings.MinimumSharePrice);
 					
 					if (purchase.Valid)
 					{
