@@ -46,7 +46,7 @@ namespace MarketUpdater
 				double dividendYield = day.Close != 0 ? (dividend / day.Close) : 0;
 
 				// Volume is passed in millions, for example 2,500,000 shares as 2.5.
-				PricingData pricingData = new PricingData((double)day.Close, day.Volume / 1e6, dividendYield, open);
+				PricingData pricingData = new PricingData(day.Close, day.Volume / 1e6, dividendYield, open);
 
 				// just trim off bad numbers	
 				double gearing = harness.Strategy.Evaluate(pricingData);
@@ -64,7 +64,7 @@ namespace MarketUpdater
                     else
                     {
                         // With no trade, last tracks the highest low seen since the last purchase.
-                        last = Math.Max(last, (double) day.Low);
+                        last = Math.Max(last, day.Low);
                     }
 				}
 			}
