@@ -20,10 +20,10 @@ namespace MarketUpdater
 		public ArrayList m_histories;
 		public StrategyTree m_strategyTree;
 
-		public TestActionThresholdStrategy(TreeNode folderNode, TreeNode strategynode, ArrayList histories, StrategyTree strategyTree)
+		public TestActionThresholdStrategy(TreeNode folderNode, TreeNode strategyNode, ArrayList histories, StrategyTree strategyTree)
 		{
 			m_folderNode = folderNode;
-			m_strategyNode = strategynode;
+			m_strategyNode = strategyNode;
 			m_histories = histories;
 			m_strategyTree = strategyTree;
 		}
