@@ -215,13 +215,13 @@ namespace MarketUpdater
                 Day dividendDay = Day.CreateDividendFromYahoo(line);
                 // Every dividend must match a price day already parsed, otherwise the whole read
                 // fails.
-                Day history = m_days[dividendDay.Date.Date];
-                if (history == null)
+                Day priceDay = m_days[dividendDay.Date.Date];
+                if (priceDay == null)
                 {
                     throw new Exception("Unable to match dividend date to existing price data: " + line);
                 }
 
-                history.Dividend = dividendDay.Dividend;
+                priceDay.Dividend = dividendDay.Dividend;
             }
         }
 
