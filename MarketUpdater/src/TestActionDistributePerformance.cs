@@ -112,9 +112,7 @@ namespace MarketUpdater
 		        values[index++] = (float)trade.Profit;
 	        }
 
-            System.Drawing.Image bitmap = Histogram.RenderOffscreenHistogram(values);
-   
-            return bitmap;
+            return Histogram.RenderOffscreenHistogram(values);
         }
 
         /// <summary>
@@ -220,9 +218,7 @@ namespace MarketUpdater
 
             string head = string.Format("<head><title>torvoRia Strategy Report for {0}</title></head>", System.DateTime.Now.ToShortDateString());
             string body = string.Format("<body>{0}</body>", table);
-            string html = string.Format("<html>{0}{1}</html>", head, body);
-
-            return html;
+            return string.Format("<html>{0}{1}</html>", head, body);
         }
 
         public string GetDescription()
