@@ -178,8 +178,8 @@ namespace MarketUpdater
 
                 if (trade.Type == Trade.TradeType.SellLong)
                 {
-					string message = "<TR align=\"center\" bgcolor=\"{0}\"><TD>{1}</TD><TD>{2}</TD><TD>{3}</TD><TD>{4}</TD><TD><FONT color=\"{5}\">${6}</FONT></TD></TR>";
-					string recentTradesRow = string.Format(message, strategyRowColors, trade.Time.AddDays(1).ToShortDateString(), symbol, trade.Type, System.Math.Round(trade.Price, 2), trade.Profit >= 0 ? "limegreen" : "red", System.Math.Round(trade.Profit, 2));
+					string recentTradesRowFormat = "<TR align=\"center\" bgcolor=\"{0}\"><TD>{1}</TD><TD>{2}</TD><TD>{3}</TD><TD>{4}</TD><TD><FONT color=\"{5}\">${6}</FONT></TD></TR>";
+					string recentTradesRow = string.Format(recentTradesRowFormat, strategyRowColors, trade.Time.AddDays(1).ToShortDateString(), symbol, trade.Type, System.Math.Round(trade.Price, 2), trade.Profit >= 0 ? "limegreen" : "red", System.Math.Round(trade.Profit, 2));
 
                     recentTradesRows += recentTradesRow;
                 }
