@@ -112,9 +112,7 @@ namespace MarketUpdater
 		        values[index++] = (float)trade.Profit;
 	        }
 
-            System.Drawing.Image bitmap = Histogram.RenderOffscreenHistogram(values);
-   
-            return bitmap;
+            return Histogram.RenderOffscreenHistogram(values);
         }
 
         /// <summary>
@@ -180,8 +178,8 @@ namespace MarketUpdater
 
                 if (trade.Type == Trade.TradeType.SellLong)
                 {
-					string message = "<TR align=\"center\" bgcolor=\"{0}\"><TD>{1}</TD><TD>{2}</TD><TD>{3}</TD><TD>{4}</TD><TD><FONT color=\"{5}\">${6}</FONT></TD></TR>";
-					string recentTradesRow = string.Format(message, strategyRowColors, trade.Time.AddDays(1).ToShortDateString(), symbol, trade.Type, System.Math.Round(trade.Price, 2), trade.Profit >= 0 ? "limegreen" : "red", System.Math.Round(trade.Profit, 2));
+					string recentTradesRowFormat = "<TR align=\"center\" bgcolor=\"{0}\"><TD>{1}</TD><TD>{2}</TD><TD>{3}</TD><TD>{4}</TD><TD><FONT color=\"{5}\">${6}</FONT></TD></TR>";
+					string recentTradesRow = string.Format(recentTradesRowFormat, strategyRowColors, trade.Time.AddDays(1).ToShortDateString(), symbol, trade.Type, System.Math.Round(trade.Price, 2), trade.Profit >= 0 ? "limegreen" : "red", System.Math.Round(trade.Profit, 2));
 
                     recentTradesRows += recentTradesRow;
                 }
@@ -220,9 +218,7 @@ namespace MarketUpdater
 
             string head = string.Format("<head><title>torvoRia Strategy Report for {0}</title></head>", System.DateTime.Now.ToShortDateString());
             string body = string.Format("<body>{0}</body>", table);
-            string html = string.Format("<html>{0}{1}</html>", head, body);
-
-            return html;
+            return string.Format("<html>{0}{1}</html>", head, body);
         }
 
         public string GetDescription()
