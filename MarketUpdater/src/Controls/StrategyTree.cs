@@ -456,7 +456,7 @@ namespace MarketUpdater.Controls
 
 			Queue testQueue = new Queue();
 			
-			testQueue.Enqueue(new TestActionCleanStrategy((TreeNode)strategyNode));
+			testQueue.Enqueue(new TestActionCleanStrategy(strategyNode));
 			
 			foreach (SymbolFolder symbolFolder in m_symbolFolderList.Folders)
 			{
