@@ -264,7 +264,7 @@ namespace MarketUpdater.Controls
 			// read in all histories
 			ArrayList histories = new ArrayList();
 			histories.Add(new ArrayList());
-			int strategiesRead = 0;
+			int symbolsRead = 0;
 			foreach (SymbolFolder symbolFolder in m_symbolFolderList.Folders)
 			{
 				foreach (string symbol in symbolFolder.SymbolsAsStrings)
@@ -272,7 +272,7 @@ namespace MarketUpdater.Controls
 					// The counter still increments on skipped symbols, so only the first
 					// NumberFinalTrials symbols across all folders are used. The remaining symbols
 					// are walked but never loaded.
-					if (strategiesRead++ >= App.Settings.NumberFinalTrials) 
+					if (symbolsRead++ >= App.Settings.NumberFinalTrials) 
 					{
 						continue;
 					}
@@ -329,12 +329,12 @@ namespace MarketUpdater.Controls
 
 			// read in all histories
 			ArrayList histories = new ArrayList();
-			int strategiesRead = 0;
+			int symbolsRead = 0;
 			foreach (SymbolFolder symbolFolder in m_symbolFolderList.Folders)
 			{
 				foreach (string symbol in symbolFolder.SymbolsAsStrings)
 				{
-					if (strategiesRead++ >= App.Settings.NumberInitialTrials) 
+					if (symbolsRead++ >= App.Settings.NumberInitialTrials) 
 					{
 						continue;
 					}
@@ -392,12 +392,12 @@ namespace MarketUpdater.Controls
 		{
 			// read in all histories
 			ArrayList histories = new ArrayList();
-			int strategiesRead = 0;
+			int symbolsRead = 0;
 			foreach (SymbolFolder symbolFolder in m_symbolFolderList.Folders)
 			{
 				foreach (string symbol in symbolFolder.SymbolsAsStrings)
 				{
-					if (strategiesRead++ >= App.Settings.NumberInitialTrials) 
+					if (symbolsRead++ >= App.Settings.NumberInitialTrials) 
 					{
 						continue;
 					}
