@@ -246,9 +246,9 @@ static string readLine(TcpClient socket)
 
 			Items.Add(CreateLabelRow("Foreign Exchange"));
 
-			string[] symbol;
+			string[] forexSymbols;
 
-			symbol = new string[]
+			forexSymbols = new string[]
 					{
 						"chf/usd",
 						"usd/jpy",
@@ -258,14 +258,14 @@ static string readLine(TcpClient socket)
 						"gbp/chf",
 					};
 
-			foreach(string value in symbol)
+			foreach(string value in forexSymbols)
 			{
 				Items.Add(CreateItem(value));
 			}
 
 			Items.Add(CreateLabelRow("Domestic Equities"));
 
-			string[] symList2 = new string[]
+			string[] equitySymbols = new string[]
 					{
 						"msft",
 						"klac",
@@ -279,9 +279,9 @@ static string readLine(TcpClient socket)
 						"onnn",
 					};
 
-			foreach(string value2 in symList2)
+			foreach(string value in equitySymbols)
 			{
-				Items.Add(CreateItem(value2));
+				Items.Add(CreateItem(value));
 			}
 		}
 
