@@ -342,16 +342,16 @@ namespace MarketUpdater.Controls
         /// </summary>
         private void SymbolTree_SizeChanged(object sender, System.EventArgs e)
         {
-            int y = 20 + m_updateButton.Height;
-            m_treeView.Size = new Size(Width, Height - y);
+            int buttonHeight = 20 + m_updateButton.Height;
+            m_treeView.Size = new Size(Width, Height - buttonHeight);
             m_treeView.Location = new Point(0, 0);
 
-            // Bottom strip row: for a 216-high control with a 23-high button, y is 43 and the row
-            // starts 183 below the top.
-            int yy = Height - y + 10;
-            m_updateButton.Location = new Point(Width - m_updateButton.Width-10, yy);
-            m_searchTextBox.Location = new Point(10, yy);
-            m_findButton.Location = new Point(20 + m_searchTextBox.Width, yy);
+            // Bottom strip row: for a 216-high control with a 23-high button, buttonHeight is 43
+            // and the row starts 183 below the top.
+            int buttonTop = Height - buttonHeight + 10;
+            m_updateButton.Location = new Point(Width - m_updateButton.Width-10, buttonTop);
+            m_searchTextBox.Location = new Point(10, buttonTop);
+            m_findButton.Location = new Point(20 + m_searchTextBox.Width, buttonTop);
         }
 		#region event SymbolSelected
 
