@@ -80,7 +80,7 @@ namespace MarketUpdater.Controls
             {
                 return 1;
             }
-            return 0; ;
+            return 0;
         }
 
         /// <summary>
