@@ -35,7 +35,6 @@ namespace MarketUpdater.Forms
 			}
 			set
 			{
-				value.ToString();
 				string str = value.ToString();
 				// Assumes ToString yields the same comma-separated column names that Parse reads.
 				System.Collections.ArrayList items = new ArrayList(str.Split(','));
