@@ -23,21 +23,21 @@ namespace MarketUpdater.Forms
 		{
 			get
 			{
-				string str = String.Empty;
-				foreach(string t in m_listBox.Items)
-					str += t + ",";
+				string columns = String.Empty;
+				foreach(string column in m_listBox.Items)
+					columns += column + ",";
 
 				// Substring drops the trailing comma, e.g. "Date,Close," becomes "Date,Close". An
 				// empty list gives a length of -1 and throws.
-				DiskFormat diskFormat = DiskFormat.Parse(str.Substring(0, str.Length-1));
+				DiskFormat diskFormat = DiskFormat.Parse(columns.Substring(0, columns.Length-1));
 				diskFormat.HeaderRow = m_includeHeaderCheckBox.Checked;
 				return diskFormat;
 			}
 			set
 			{
-				string str = value.ToString();
+				string columns = value.ToString();
 				// Assumes ToString yields the same comma-separated column names that Parse reads.
-				System.Collections.ArrayList items = new ArrayList(str.Split(','));
+				System.Collections.ArrayList items = new ArrayList(columns.Split(','));
 	
 				m_listBox.Items.Clear();
 				m_listBox.Items.AddRange(items.ToArray());
