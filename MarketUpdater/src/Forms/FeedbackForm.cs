@@ -106,7 +106,7 @@ namespace MarketUpdater.Forms
 				// send the message
 				string username  = MarketUpdater.Registration.GetUsername();
 				string feedback = m_feedbackTextBox.Text + "\r\n" +
-					"(software version " + System.Windows.Forms.Application.ProductVersion.ToString() + ")";
+					"(software version " + System.Windows.Forms.Application.ProductVersion + ")";
 			
 				client = Registration.ConnectToServer();
 
