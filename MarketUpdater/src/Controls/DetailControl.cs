@@ -815,13 +815,13 @@ namespace MarketUpdater.Controls
 			this.Controls.Add(this.m_distribution);
 			this.Name = "DetailControl";
 			this.Size = new System.Drawing.Size(600, 504);
-			this.SizeChanged += new System.EventHandler(this.MainForm_SizeChanged);
+			this.SizeChanged += new System.EventHandler(this.DetailControl_SizeChanged);
 			this.ResumeLayout(false);
 
 		}
 		#endregion
 
-		private void MainForm_SizeChanged(object sender, System.EventArgs e)
+		private void DetailControl_SizeChanged(object sender, System.EventArgs e)
 		{
 			// The list view fills the control; the other three views are 10 pixels narrower.
 			m_chart.Size = new System.Drawing.Size(this.Width - 10, this.Height);
