@@ -209,7 +209,7 @@ public class Account
 		// and 300 shares cost 3; from 500 shares it is 0.006 a share, so 500 shares cost 3.
 		if (numberShares < 500)
 		{
-			commissionValue = .01 * (uint)numberShares;
+			commissionValue = .01 * numberShares;
 			if (commissionValue < 1)
 				commissionValue = 1;
 		}

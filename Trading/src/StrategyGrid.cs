@@ -52,8 +52,8 @@ public class StrategyGrid : DataGrid
 		object[] overviewRow = new object[4];
 		// Left null so the Strategy column's AutoIncrement fills in the key when the row is added.
 		overviewRow[0] = null;
-		overviewRow[1] = Math.Round((double)(strategy.Results.ProfitDollars),2);
-		overviewRow[2] = Math.Round((double)(100*strategy.Results.ProfitPercent),1);
+		overviewRow[1] = Math.Round(strategy.Results.ProfitDollars,2);
+		overviewRow[2] = Math.Round(100*strategy.Results.ProfitPercent,1);
 		overviewRow[3] = strategy.Results.NumberOfTrades;
 		DataRow overviewRowWrapper = resultsTable.NewRow();
 		overviewRowWrapper.ItemArray = overviewRow;
@@ -75,8 +75,8 @@ public class StrategyGrid : DataGrid
 			// detail selection reports.
 			detailRow[0] = port++;
 			detailRow[1] = result.Symbol;
-			detailRow[2] = Math.Round((double)(result.ProfitDollars),2);
-			detailRow[3] = Math.Round((double)(100*result.ProfitPercent),1);
+			detailRow[2] = Math.Round(result.ProfitDollars,2);
+			detailRow[3] = Math.Round(100*result.ProfitPercent,1);
 			detailRow[4] = result.NumberOfTrades;
 			// Must equal the parent's Strategy key, or the detail row fails the relation's foreign
 			// key constraint.
@@ -269,7 +269,7 @@ public class StrategyGrid : DataGrid
 		{
 			// Column 0 holds the Strategy key, which is the index into m_strategyList.
 			int strategyIndex = (int)this[i,0];
-			result.Add((TestHarness)m_strategyList[strategyIndex]);
+			result.Add(m_strategyList[strategyIndex]);
 		}
 		return result;
 	}

@@ -203,7 +203,7 @@ public class StrategyResults : System.ICloneable
 		foreach(TradeResults trade in m_tradeResults)
 		{
 			// A deep copy, so changing the clone's trade results leaves this instance unchanged.
-			result.m_tradeResults.Add((TradeResults)trade.Clone());
+			result.m_tradeResults.Add(trade.Clone());
 		}
 
 		return result;

@@ -198,8 +198,8 @@ public class TestHarness : System.ICloneable
 			// Uses final over initial value instead of ProfitPercent; if AverageDays is 0 the
 			// exponent is infinite.
 			double timePeriod = m_results.AverageDays / 365.25;
-			double result = Math.Pow((double)m_results.FinalValue / 
-				(double)m_results.InitialValue, 1.0 / timePeriod) - 1;
+			double result = Math.Pow(m_results.FinalValue / 
+				m_results.InitialValue, 1.0 / timePeriod) - 1;
 			return result;
 		}
 	}

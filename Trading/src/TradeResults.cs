@@ -46,7 +46,7 @@ namespace Trading
 			results.m_transactions	= new ArrayList();
 			foreach (Trade trade in m_transactions)
 			{
-				results.m_transactions.Add( (Trade) trade.Clone() );
+				results.m_transactions.Add( trade.Clone() );
 			}
 			results.m_averageDaysFromMinimum	= m_averageDaysFromMinimum;
 

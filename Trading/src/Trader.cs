@@ -171,9 +171,9 @@ namespace Trading
             foreach (Order order in orders)
             {
                 if (order is BuyOrder)
-                    percentOfAccountOfBuy = Math.Max(percentOfAccountOfBuy, (order as BuyOrder).PercentOfAccount);
+                    percentOfAccountOfBuy = Math.Max(percentOfAccountOfBuy, order.PercentOfAccount);
                 if (order is SellOrder)
-                    percentOfAccountOfSell = Math.Max(percentOfAccountOfSell, (order as SellOrder).PercentOfAccount);
+                    percentOfAccountOfSell = Math.Max(percentOfAccountOfSell, order.PercentOfAccount);
             }
 
             {
