@@ -12,8 +12,7 @@ public class Population
 	{
 		get 
 		{
-			ArrayList distributions = new ArrayList();
-			return distributions;
+			return new ArrayList();
 		}
 	}
 	public Population()

@@ -198,9 +198,8 @@ public class TestHarness : System.ICloneable
 			// Uses final over initial value instead of ProfitPercent; if AverageDays is 0 the
 			// exponent is infinite.
 			double timePeriod = m_results.AverageDays / 365.25;
-			double result = Math.Pow(m_results.FinalValue / 
+			return Math.Pow(m_results.FinalValue / 
 				m_results.InitialValue, 1.0 / timePeriod) - 1;
-			return result;
 		}
 	}
 
@@ -337,8 +336,7 @@ public class TestHarness : System.ICloneable
 					// Only sells carry a realized profit, so buys are left out of the statistics.
 					if (trade.Type == Trade.TradeType.SellLong)
 					{
-						double profit = trade.Profit;
-						profits.Add(profit);
+						profits.Add(trade.Profit);
 					}
 				}
 			}
