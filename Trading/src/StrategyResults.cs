@@ -200,10 +200,10 @@ public class StrategyResults : System.ICloneable
 	{
 		StrategyResults result = new StrategyResults();
 
-		foreach(TradeResults trade in m_tradeResults)
+		foreach(TradeResults tradeResults in m_tradeResults)
 		{
 			// A deep copy, so changing the clone's trade results leaves this instance unchanged.
-			result.m_tradeResults.Add(trade.Clone());
+			result.m_tradeResults.Add(tradeResults.Clone());
 		}
 
 		return result;

@@ -261,8 +261,8 @@ public class TestHarness : System.ICloneable
 		get
 		{
 			ArrayList returns = new ArrayList();
-			foreach(TradeResults trade in m_results.TradeResults)
-				returns.Add(trade.ProfitPercent);
+			foreach(TradeResults tradeResults in m_results.TradeResults)
+				returns.Add(tradeResults.ProfitPercent);
 			return Statistics.GetVariance(returns);
 		}
 	}
