@@ -278,14 +278,14 @@ public class TestHarness : System.ICloneable
 			if (Results.TradeResults.Count == 0)
 				return 0;
 
-			double result = ReturnVariance;
+			double variance = ReturnVariance;
 
-			if (result == Double.PositiveInfinity)
+			if (variance == Double.PositiveInfinity)
 				return 0;
 
 			// Maps a variance of 0 to 1 and 5 to 0, then scales by QualityOfReturn, so high but
 			// erratic returns score lower.
-			double scalar = Interpolation.Interpolate(0, result, 5, 1, 0);
+			double scalar = Interpolation.Interpolate(0, variance, 5, 1, 0);
 
 			return scalar * QualityOfReturn;
 		}
