@@ -66,14 +66,14 @@ public class StrategyGrid : DataGrid
 		TradeResults result;
 
 		//get substrategy details
-		int port=0;
+		int resultIndex=0;
 		foreach(object trobj in strategy.Results.TradeResults)
 		{
 			result=(TradeResults)trobj;
 			object[] detailRow = new object[6];
 			// This per-strategy counter goes into resultID and becomes the test index that the
 			// detail selection reports.
-			detailRow[0] = port++;
+			detailRow[0] = resultIndex++;
 			detailRow[1] = result.Symbol;
 			detailRow[2] = Math.Round(result.ProfitDollars,2);
 			detailRow[3] = Math.Round(100*result.ProfitPercent,1);
