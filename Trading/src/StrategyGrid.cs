@@ -95,7 +95,7 @@ public class StrategyGrid : DataGrid
 		MakeParentTable()
 	{
 		// Create a new DataTable titled 'ParentTable'
-		DataTable customerTable = new DataTable("ParentTable");
+		DataTable parentTable = new DataTable("ParentTable");
 		
 		// Add strategy column
 		DataColumn strategyIndexColumn = new DataColumn();
@@ -106,7 +106,7 @@ public class StrategyGrid : DataGrid
 		strategyIndexColumn.AutoIncrement = true;
 		strategyIndexColumn.ReadOnly = true;
 		strategyIndexColumn.Unique = true;
-		customerTable.Columns.Add(strategyIndexColumn);
+		parentTable.Columns.Add(strategyIndexColumn);
 
 		//add profit dollar column
 		DataColumn profitDollarColumn = new DataColumn();
@@ -115,7 +115,7 @@ public class StrategyGrid : DataGrid
 		profitDollarColumn.AutoIncrement = false;
 		profitDollarColumn.ReadOnly = true;
 		profitDollarColumn.Unique = false;
-		customerTable.Columns.Add(profitDollarColumn);
+		parentTable.Columns.Add(profitDollarColumn);
 
 		//add profit percent column
 		DataColumn profitPercentColumn = new DataColumn();
@@ -124,7 +124,7 @@ public class StrategyGrid : DataGrid
 		profitPercentColumn.AutoIncrement = false;
 		profitPercentColumn.ReadOnly = true;
 		profitPercentColumn.Unique = false;
-		customerTable.Columns.Add(profitPercentColumn);
+		parentTable.Columns.Add(profitPercentColumn);
 
 		//add number of trades column
 		DataColumn tradesColumn = new DataColumn();
@@ -133,15 +133,15 @@ public class StrategyGrid : DataGrid
 		tradesColumn.AutoIncrement = false;
 		tradesColumn.ReadOnly = true;
 		tradesColumn.Unique = false;
-		customerTable.Columns.Add(tradesColumn);
+		parentTable.Columns.Add(tradesColumn);
 		
 		// Make the ID column the primary key column.
 		DataColumn[] PrimaryKeyColumns = new DataColumn[1];
-		PrimaryKeyColumns[0] = customerTable.Columns["Strategy"];
-		customerTable.PrimaryKey = PrimaryKeyColumns;
+		PrimaryKeyColumns[0] = parentTable.Columns["Strategy"];
+		parentTable.PrimaryKey = PrimaryKeyColumns;
 
 		// Add the new DataTable to the DataSet.
-		m_set.Tables.Add(customerTable);
+		m_set.Tables.Add(parentTable);
 	}
 	/// <summary>
 	/// Sets up a table representing the details of the strategy results
