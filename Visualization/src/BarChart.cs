@@ -364,7 +364,7 @@ namespace Visualization
 			{
 				if (subgraphElement.SubGraph == subgraph)
 				{
-					IChartElement data = (IChartElement)subgraphElement.ChartElement;
+					IChartElement data = subgraphElement.ChartElement;
 					for (int i = 0; i < data.Count; i++)
 					{
 						if (data.AlwaysVisible(i))
@@ -396,7 +396,7 @@ namespace Visualization
 			{
 				if (subgraphElement.SubGraph == subgraph)
 				{
-					IChartElement data = (IChartElement)subgraphElement.ChartElement;
+					IChartElement data = subgraphElement.ChartElement;
 					// Stops at the element's own count, so shorter series such as indicators stay
 					// in range.
 					for (int i = startIndex; i <= endIndex && i < data.Count; i++)
@@ -451,7 +451,7 @@ namespace Visualization
 							if (ind.AlwaysVisible(i + startIndex))
 							{
 								float x = i * Format.BarSpacing  + wingSize;
-								float y = (Size.Height - 1) * (1 - (float) m_bounds.GetPercentage(value));
+								float y = (Size.Height - 1) * (1 - m_bounds.GetPercentage(value));
 								// A segment joins the last visible point, across any hidden
 								// ones; the first visible point only starts the line.
 								if (lastX > 0)
@@ -530,7 +530,7 @@ namespace Visualization
 		private void GetDomain(int subgraph, out int startIndex, out int endIndex)
 		{
 			// Determine domain of this subgraph
-			IChartElement data = (IChartElement) GetPrimaryElement().ChartElement;
+			IChartElement data = GetPrimaryElement().ChartElement;
 
 			startIndex = m_firstBar;
 			Rectangle bounds = GetDrawingArea(subgraph);
@@ -688,7 +688,7 @@ namespace Visualization
 			if (m_subgraphElements.Count == 0)
 				return;
 			int width = GetDrawingArea(0).Width;
-			IChartElement data = (IChartElement)GetPrimaryElement().ChartElement;
+			IChartElement data = GetPrimaryElement().ChartElement;
 
 			// Zoom time scale in/out
 			if(e.KeyChar == 'a')
@@ -863,7 +863,7 @@ namespace Visualization
 		{
 			// Returns 0 at the minimum and 1 at the maximum; values outside the bounds fall
 			// outside 0..1.
-			return (float)(value - m_minimum) / (float)(m_maximum - m_minimum);
+			return (value - m_minimum) / (m_maximum - m_minimum);
 		}
 		public static double CalcStepSize(double range, double targetSteps)
 		{
@@ -962,7 +962,7 @@ namespace Visualization
 
 		public float GetPercentage(float value)
 		{
-			return (float)(value - m_minimum) / (float)(m_maximum - m_minimum);
+			return (value - m_minimum) / (m_maximum - m_minimum);
 		}
 
 	}

@@ -155,8 +155,8 @@ namespace Visualization
 					new RectangleF(
 					0,
 					0,
-					(int)(Size.Width * 1),
-					(int)(Size.Height * 1));
+					Size.Width,
+					Size.Height);
 
 				// A copy is scaled, so the data stays as set for the next paint.
 				PointF[] points = (PointF[])m_dataPoints.Clone();
