@@ -166,8 +166,7 @@ namespace Visualization
 				Utilities.MinMaxAvg stats = new Utilities.MinMaxAvg();
 				foreach (float datum in m_data)
 				{
-					float f = (float)datum;
-					stats.Add(f);
+					stats.Add(datum);
 				}
 				Bounds bounds = new Bounds((float)stats.Minimum, (float)stats.Maximum);
 				HistogramBin[] bins = new HistogramBin[m_bins];
@@ -184,13 +183,12 @@ namespace Visualization
 				}
 				foreach (float datum in m_data)
 				{
-					float f = (float)datum;
 					// A value goes into every bin where Min <= value < Max. Its absolute value is
 					// added, so Count is a dollar total, not a trade count. For example, -30 and
 					// -20 in one bin give a Count of 50.
 					for (int i = 0; i < bins.Length; i++)
-						if (f >= bins[i].Min && f < bins[i].Max)
-							bins[i].Count += Math.Abs(f);
+						if (datum >= bins[i].Min && datum < bins[i].Max)
+							bins[i].Count += Math.Abs(datum);
 				}
 				// Starting at 1 means the division below is never by zero, and bins that total
 				// less than 1 are not stretched to full height.
