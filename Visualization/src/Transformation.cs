@@ -48,14 +48,14 @@ namespace Visualization
 		/// </summary>
 		public double GetDisplayX(DateTime time)
 		{
-			TimeSpan tttime = time - m_minTime;
+			TimeSpan elapsed = time - m_minTime;
 			TimeSpan interval = m_maxTime - m_minTime;
 			if (interval.TotalMilliseconds == 0)
 				throw new ApplicationException("Zero length time in Transformation!");
-			double tc = tttime.TotalMilliseconds / interval.TotalMilliseconds;
+			double fraction = elapsed.TotalMilliseconds / interval.TotalMilliseconds;
 			if (m_displayRegion.Width == 0)
 				throw new ApplicationException("Zero display width in Transformation!");
-			return (m_displayRegion.Left + m_displayRegion.Width * tc);
+			return (m_displayRegion.Left + m_displayRegion.Width * fraction);
 		}
 
 		/// <summary>
