@@ -849,14 +849,14 @@ namespace Visualization
 			// Pads the range by 10% around its midpoint; low 90 and high 110 give 89..111. A zero
 			// range is widened to 1, so 50..50 gives 49.45..50.55.
 			m_divisions = 10;
-			float data = Math.Abs(high - low);
-			if (data == 0)
-				data = 1.0f;
+			float range = Math.Abs(high - low);
+			if (range == 0)
+				range = 1.0f;
 
 			float midPrice = (high + low) / 2f;
-			float method = 1.1f;
-			m_minimum = midPrice - (data *method) / 2f;
-			m_maximum = midPrice + (data *method) / 2f;
+			float padding = 1.1f;
+			m_minimum = midPrice - (range *padding) / 2f;
+			m_maximum = midPrice + (range *padding) / 2f;
 		}
 
 		public float GetPercentage(float value)
