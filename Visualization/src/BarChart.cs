@@ -920,18 +920,18 @@ namespace Visualization
 		{
 			// Top is the next power of ten at or above high; high 340 gives 1000, split into
 			// tenths.
-			float unrounded = (float)(Math.Pow(10, Math.Ceiling(Math.Log10(high))));
+			float powerOfTen = (float)(Math.Pow(10, Math.Ceiling(Math.Log10(high))));
 
 
 
 			m_divisions = 10;
 			m_minimum = 0;
-			m_maximum = unrounded;
+			m_maximum = powerOfTen;
 
 			int newStart = 0;
 			for (int i = 0; i <= m_divisions; i++)
 			{
-				float iValue = unrounded*i/m_divisions;
+				float iValue = powerOfTen*i/m_divisions;
 				// The minimum becomes the largest tenth below low.
 				if (iValue < low)
 				{
@@ -943,7 +943,7 @@ namespace Visualization
 			int newEnd = m_divisions;
 			for (int i = m_divisions; i >= 0; i--)
 			{
-				float iValue = unrounded*i/m_divisions;
+				float iValue = powerOfTen*i/m_divisions;
 				// Scanning downward leaves the maximum as the smallest tenth above high.
 				if (iValue > high)
 				{
