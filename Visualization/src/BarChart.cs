@@ -239,14 +239,14 @@ namespace Visualization
 			DateTime selectedDateTime = xform.GetDateTime(pos.X);
 			// Bar index under the cursor: with spacing 7, wing 2 and start 100, x = 30 gives 100 +
 			// 28/7 = 104; then clamped to the history.
-			int time = startIndex + (pos.X - WingSize) / Format.BarSpacing;
-			if (time < 0)
+			int barIndex = startIndex + (pos.X - WingSize) / Format.BarSpacing;
+			if (barIndex < 0)
 			{
-				time = 0;
+				barIndex = 0;
 			}
-			if (time > bars.Bars.Count - 1)
+			if (barIndex > bars.Bars.Count - 1)
 			{
-				time = bars.Bars.Count - 1;
+				barIndex = bars.Bars.Count - 1;
 			}
 
 			StringBuilder builder = new StringBuilder();
@@ -257,7 +257,7 @@ namespace Visualization
 			foreach (ISubGraphElement element in m_subgraphElements)
 			{
 				builder.Append("\n");
-				builder.AppendFormat("{0}", element.ChartElement.GetPointDetails(time));
+				builder.AppendFormat("{0}", element.ChartElement.GetPointDetails(barIndex));
 			}
 
 			if (m_dataTip == null)
