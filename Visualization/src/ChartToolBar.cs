@@ -106,39 +106,39 @@ namespace Visualization
         /// </summary>
         private void MakeIntervalMenu()
         {
-            MenuItem time1 = new MenuItem("1 Tick", m_Click1Tick);
-            MenuItem time2 = new MenuItem("10 Ticks", m_Click10Ticks);
-            MenuItem time3 = new MenuItem("25 Ticks", m_Click25Ticks);
-            MenuItem time4 = new MenuItem("-");
-            MenuItem time5 = new MenuItem("10 Seconds", m_Click10Sec);
-            MenuItem time6 = new MenuItem("1 Minute", m_Click1Min);
-            MenuItem time7 = new MenuItem("2 Minutes", m_Click2Min);
-            MenuItem time8 = new MenuItem("3 Minutes", m_Click3Min);
-            MenuItem time9 = new MenuItem("4 Minutes", m_Click4Min);
-            MenuItem time10 = new MenuItem("5 Minutes", m_Click5Min);
-            MenuItem time11 = new MenuItem("10 Minutes", m_Click10Min);
-            MenuItem time12 = new MenuItem("15 Minutes", m_Click15Min);
-            MenuItem time13 = new MenuItem("20 Minutes", m_Click20Min);
-            MenuItem time14 = new MenuItem("30 Minutes", m_Click30Min);
-            MenuItem time15 = new MenuItem("60 Minutes", m_Click60Min);
+            MenuItem oneTick = new MenuItem("1 Tick", m_Click1Tick);
+            MenuItem tenTicks = new MenuItem("10 Ticks", m_Click10Ticks);
+            MenuItem twentyFiveTicks = new MenuItem("25 Ticks", m_Click25Ticks);
+            MenuItem separator = new MenuItem("-");
+            MenuItem tenSeconds = new MenuItem("10 Seconds", m_Click10Sec);
+            MenuItem oneMinute = new MenuItem("1 Minute", m_Click1Min);
+            MenuItem twoMinutes = new MenuItem("2 Minutes", m_Click2Min);
+            MenuItem threeMinutes = new MenuItem("3 Minutes", m_Click3Min);
+            MenuItem fourMinutes = new MenuItem("4 Minutes", m_Click4Min);
+            MenuItem fiveMinutes = new MenuItem("5 Minutes", m_Click5Min);
+            MenuItem tenMinutes = new MenuItem("10 Minutes", m_Click10Min);
+            MenuItem fifteenMinutes = new MenuItem("15 Minutes", m_Click15Min);
+            MenuItem twentyMinutes = new MenuItem("20 Minutes", m_Click20Min);
+            MenuItem thirtyMinutes = new MenuItem("30 Minutes", m_Click30Min);
+            MenuItem sixtyMinutes = new MenuItem("60 Minutes", m_Click60Min);
             ContextMenu contextMenuTime = new ContextMenu(new
                                                               MenuItem[]
                                                               {
-                                                                  time1,
-                                                                  time2,
-                                                                  time3,
-                                                                  time4,
-                                                                  time5,
-                                                                  time6,
-                                                                  time7,
-                                                                  time8,
-                                                                  time9,
-                                                                  time10,
-                                                                  time11,
-                                                                  time12,
-                                                                  time13,
-                                                                  time14,
-                                                                  time15
+                                                                  oneTick,
+                                                                  tenTicks,
+                                                                  twentyFiveTicks,
+                                                                  separator,
+                                                                  tenSeconds,
+                                                                  oneMinute,
+                                                                  twoMinutes,
+                                                                  threeMinutes,
+                                                                  fourMinutes,
+                                                                  fiveMinutes,
+                                                                  tenMinutes,
+                                                                  fifteenMinutes,
+                                                                  twentyMinutes,
+                                                                  thirtyMinutes,
+                                                                  sixtyMinutes
                                                               }
                 );
             // The drop-down menu is attached only after the button exists and is in Buttons, since
