@@ -697,7 +697,7 @@ namespace Visualization
 				m_format.BarSpacing -= 1;
 
 				// Make sure to show latest data if near end
-				int pointsToDisplay = (int)Math.Floor(((float)width/(float)Format.BarSpacing));;
+				int pointsToDisplay = (int)Math.Floor(((float)width/(float)Format.BarSpacing));
 				// If more bars now fit past the fixed start than remain, tracking the newest bar
 				// resumes.
 				if(m_firstBar !=  int.MaxValue && 
