@@ -113,7 +113,7 @@ namespace Visualization
 			SuspendLayout();
 			dailyChart.Location = new Point(0, 0);
 			dailyChart.Name = "dailyChart";
-			dailyChart.Size = new global::System.Drawing.Size(100, 100);
+			dailyChart.Size = new Size(100, 100);
 			dailyChart.TabIndex = 0;
 			Controls.Add(dailyChart);
 			ResumeLayout(false);
