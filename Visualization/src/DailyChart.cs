@@ -200,8 +200,7 @@ namespace Visualization
 				day.Close = (Size.Height - 1) * (1f - bounds.GetPercentage(day.Close));
 
 				float height = Math.Abs(day.Close - day.Open);
-				float xa = x;
-				float xa1 = xa - domainWidth / 2;
+				float left = x - domainWidth / 2;
 				float top = Math.Min(day.Open, day.Close);
 
 				// choose the proper pen and draw the candle
@@ -209,16 +208,16 @@ namespace Visualization
 				{
 					// Day values are now pixel y coordinates, so the branch is chosen by screen
 					// position. Here Open is the smaller y, so the body starts there.
-					m_graphics.DrawLine(negativePen, xa, day.Low, xa, day.High);
-					m_graphics.FillRectangle(negativeBrush, xa1, day.Open, domainWidth, height);
+					m_graphics.DrawLine(negativePen, x, day.Low, x, day.High);
+					m_graphics.FillRectangle(negativeBrush, left, day.Open, domainWidth, height);
 				}
 				else
 				{
-					m_graphics.DrawLine(positivePen, xa, day.Low, xa, day.High); 
+					m_graphics.DrawLine(positivePen, x, day.Low, x, day.High); 
 					// The body is filled with the background colour, then outlined, which gives a
 					// hollow candle.
-					m_graphics.FillRectangle(positiveBrush, xa1, day.Close, domainWidth, height);
-					m_graphics.DrawRectangle(positivePen, xa1, day.Close, domainWidth, height);
+					m_graphics.FillRectangle(positiveBrush, left, day.Close, domainWidth, height);
+					m_graphics.DrawRectangle(positivePen, left, day.Close, domainWidth, height);
 				}
 			}
 			positivePen.Dispose();
