@@ -52,8 +52,8 @@ public class StrategyGrid : DataGrid
 		object[] overviewRow = new object[4];
 		// Left null so the Strategy column's AutoIncrement fills in the key when the row is added.
 		overviewRow[0] = null;
-		overviewRow[1] = Math.Round((double)(strategy.Results.ProfitDollars),2);
-		overviewRow[2] = Math.Round((double)(100*strategy.Results.ProfitPercent),1);
+		overviewRow[1] = Math.Round(strategy.Results.ProfitDollars,2);
+		overviewRow[2] = Math.Round(100*strategy.Results.ProfitPercent,1);
 		overviewRow[3] = strategy.Results.NumberOfTrades;
 		DataRow overviewRowWrapper = resultsTable.NewRow();
 		overviewRowWrapper.ItemArray = overviewRow;
@@ -66,17 +66,17 @@ public class StrategyGrid : DataGrid
 		TradeResults result;
 
 		//get substrategy details
-		int port=0;
+		int resultIndex=0;
 		foreach(object trobj in strategy.Results.TradeResults)
 		{
 			result=(TradeResults)trobj;
 			object[] detailRow = new object[6];
 			// This per-strategy counter goes into resultID and becomes the test index that the
 			// detail selection reports.
-			detailRow[0] = port++;
+			detailRow[0] = resultIndex++;
 			detailRow[1] = result.Symbol;
-			detailRow[2] = Math.Round((double)(result.ProfitDollars),2);
-			detailRow[3] = Math.Round((double)(100*result.ProfitPercent),1);
+			detailRow[2] = Math.Round(result.ProfitDollars,2);
+			detailRow[3] = Math.Round(100*result.ProfitPercent,1);
 			detailRow[4] = result.NumberOfTrades;
 			// Must equal the parent's Strategy key, or the detail row fails the relation's foreign
 			// key constraint.
@@ -95,7 +95,7 @@ public class StrategyGrid : DataGrid
 		MakeParentTable()
 	{
 		// Create a new DataTable titled 'ParentTable'
-		DataTable customerTable = new DataTable("ParentTable");
+		DataTable parentTable = new DataTable("ParentTable");
 		
 		// Add strategy column
 		DataColumn strategyIndexColumn = new DataColumn();
@@ -106,7 +106,7 @@ public class StrategyGrid : DataGrid
 		strategyIndexColumn.AutoIncrement = true;
 		strategyIndexColumn.ReadOnly = true;
 		strategyIndexColumn.Unique = true;
-		customerTable.Columns.Add(strategyIndexColumn);
+		parentTable.Columns.Add(strategyIndexColumn);
 
 		//add profit dollar column
 		DataColumn profitDollarColumn = new DataColumn();
@@ -115,7 +115,7 @@ public class StrategyGrid : DataGrid
 		profitDollarColumn.AutoIncrement = false;
 		profitDollarColumn.ReadOnly = true;
 		profitDollarColumn.Unique = false;
-		customerTable.Columns.Add(profitDollarColumn);
+		parentTable.Columns.Add(profitDollarColumn);
 
 		//add profit percent column
 		DataColumn profitPercentColumn = new DataColumn();
@@ -124,7 +124,7 @@ public class StrategyGrid : DataGrid
 		profitPercentColumn.AutoIncrement = false;
 		profitPercentColumn.ReadOnly = true;
 		profitPercentColumn.Unique = false;
-		customerTable.Columns.Add(profitPercentColumn);
+		parentTable.Columns.Add(profitPercentColumn);
 
 		//add number of trades column
 		DataColumn tradesColumn = new DataColumn();
@@ -133,15 +133,15 @@ public class StrategyGrid : DataGrid
 		tradesColumn.AutoIncrement = false;
 		tradesColumn.ReadOnly = true;
 		tradesColumn.Unique = false;
-		customerTable.Columns.Add(tradesColumn);
+		parentTable.Columns.Add(tradesColumn);
 		
 		// Make the ID column the primary key column.
 		DataColumn[] PrimaryKeyColumns = new DataColumn[1];
-		PrimaryKeyColumns[0] = customerTable.Columns["Strategy"];
-		customerTable.PrimaryKey = PrimaryKeyColumns;
+		PrimaryKeyColumns[0] = parentTable.Columns["Strategy"];
+		parentTable.PrimaryKey = PrimaryKeyColumns;
 
 		// Add the new DataTable to the DataSet.
-		m_set.Tables.Add(customerTable);
+		m_set.Tables.Add(parentTable);
 	}
 	/// <summary>
 	/// Sets up a table representing the details of the strategy results
@@ -269,7 +269,7 @@ public class StrategyGrid : DataGrid
 		{
 			// Column 0 holds the Strategy key, which is the index into m_strategyList.
 			int strategyIndex = (int)this[i,0];
-			result.Add((TestHarness)m_strategyList[strategyIndex]);
+			result.Add(m_strategyList[strategyIndex]);
 		}
 		return result;
 	}

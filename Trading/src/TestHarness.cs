@@ -198,9 +198,8 @@ public class TestHarness : System.ICloneable
 			// Uses final over initial value instead of ProfitPercent; if AverageDays is 0 the
 			// exponent is infinite.
 			double timePeriod = m_results.AverageDays / 365.25;
-			double result = Math.Pow((double)m_results.FinalValue / 
-				(double)m_results.InitialValue, 1.0 / timePeriod) - 1;
-			return result;
+			return Math.Pow(m_results.FinalValue / 
+				m_results.InitialValue, 1.0 / timePeriod) - 1;
 		}
 	}
 
@@ -262,8 +261,8 @@ public class TestHarness : System.ICloneable
 		get
 		{
 			ArrayList returns = new ArrayList();
-			foreach(TradeResults trade in m_results.TradeResults)
-				returns.Add(trade.ProfitPercent);
+			foreach(TradeResults tradeResults in m_results.TradeResults)
+				returns.Add(tradeResults.ProfitPercent);
 			return Statistics.GetVariance(returns);
 		}
 	}
@@ -279,14 +278,14 @@ public class TestHarness : System.ICloneable
 			if (Results.TradeResults.Count == 0)
 				return 0;
 
-			double result = ReturnVariance;
+			double variance = ReturnVariance;
 
-			if (result == Double.PositiveInfinity)
+			if (variance == Double.PositiveInfinity)
 				return 0;
 
 			// Maps a variance of 0 to 1 and 5 to 0, then scales by QualityOfReturn, so high but
 			// erratic returns score lower.
-			double scalar = Interpolation.Interpolate(0, result, 5, 1, 0);
+			double scalar = Interpolation.Interpolate(0, variance, 5, 1, 0);
 
 			return scalar * QualityOfReturn;
 		}
@@ -337,8 +336,7 @@ public class TestHarness : System.ICloneable
 					// Only sells carry a realized profit, so buys are left out of the statistics.
 					if (trade.Type == Trade.TradeType.SellLong)
 					{
-						double profit = trade.Profit;
-						profits.Add(profit);
+						profits.Add(trade.Profit);
 					}
 				}
 			}

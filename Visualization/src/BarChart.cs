@@ -239,14 +239,14 @@ namespace Visualization
 			DateTime selectedDateTime = xform.GetDateTime(pos.X);
 			// Bar index under the cursor: with spacing 7, wing 2 and start 100, x = 30 gives 100 +
 			// 28/7 = 104; then clamped to the history.
-			int time = startIndex + (pos.X - WingSize) / Format.BarSpacing;
-			if (time < 0)
+			int barIndex = startIndex + (pos.X - WingSize) / Format.BarSpacing;
+			if (barIndex < 0)
 			{
-				time = 0;
+				barIndex = 0;
 			}
-			if (time > bars.Bars.Count - 1)
+			if (barIndex > bars.Bars.Count - 1)
 			{
-				time = bars.Bars.Count - 1;
+				barIndex = bars.Bars.Count - 1;
 			}
 
 			StringBuilder builder = new StringBuilder();
@@ -257,7 +257,7 @@ namespace Visualization
 			foreach (ISubGraphElement element in m_subgraphElements)
 			{
 				builder.Append("\n");
-				builder.AppendFormat("{0}", element.ChartElement.GetPointDetails(time));
+				builder.AppendFormat("{0}", element.ChartElement.GetPointDetails(barIndex));
 			}
 
 			if (m_dataTip == null)
@@ -364,7 +364,7 @@ namespace Visualization
 			{
 				if (subgraphElement.SubGraph == subgraph)
 				{
-					IChartElement data = (IChartElement)subgraphElement.ChartElement;
+					IChartElement data = subgraphElement.ChartElement;
 					for (int i = 0; i < data.Count; i++)
 					{
 						if (data.AlwaysVisible(i))
@@ -396,7 +396,7 @@ namespace Visualization
 			{
 				if (subgraphElement.SubGraph == subgraph)
 				{
-					IChartElement data = (IChartElement)subgraphElement.ChartElement;
+					IChartElement data = subgraphElement.ChartElement;
 					// Stops at the element's own count, so shorter series such as indicators stay
 					// in range.
 					for (int i = startIndex; i <= endIndex && i < data.Count; i++)
@@ -451,7 +451,7 @@ namespace Visualization
 							if (ind.AlwaysVisible(i + startIndex))
 							{
 								float x = i * Format.BarSpacing  + wingSize;
-								float y = (Size.Height - 1) * (1 - (float) m_bounds.GetPercentage(value));
+								float y = (Size.Height - 1) * (1 - m_bounds.GetPercentage(value));
 								// A segment joins the last visible point, across any hidden
 								// ones; the first visible point only starts the line.
 								if (lastX > 0)
@@ -530,7 +530,7 @@ namespace Visualization
 		private void GetDomain(int subgraph, out int startIndex, out int endIndex)
 		{
 			// Determine domain of this subgraph
-			IChartElement data = (IChartElement) GetPrimaryElement().ChartElement;
+			IChartElement data = GetPrimaryElement().ChartElement;
 
 			startIndex = m_firstBar;
 			Rectangle bounds = GetDrawingArea(subgraph);
@@ -688,7 +688,7 @@ namespace Visualization
 			if (m_subgraphElements.Count == 0)
 				return;
 			int width = GetDrawingArea(0).Width;
-			IChartElement data = (IChartElement)GetPrimaryElement().ChartElement;
+			IChartElement data = GetPrimaryElement().ChartElement;
 
 			// Zoom time scale in/out
 			if(e.KeyChar == 'a')
@@ -697,7 +697,7 @@ namespace Visualization
 				m_format.BarSpacing -= 1;
 
 				// Make sure to show latest data if near end
-				int pointsToDisplay = (int)Math.Floor(((float)width/(float)Format.BarSpacing));;
+				int pointsToDisplay = (int)Math.Floor(((float)width/(float)Format.BarSpacing));
 				// If more bars now fit past the fixed start than remain, tracking the newest bar
 				// resumes.
 				if(m_firstBar !=  int.MaxValue && 
@@ -849,21 +849,21 @@ namespace Visualization
 			// Pads the range by 10% around its midpoint; low 90 and high 110 give 89..111. A zero
 			// range is widened to 1, so 50..50 gives 49.45..50.55.
 			m_divisions = 10;
-			float data = Math.Abs(high - low);
-			if (data == 0)
-				data = 1.0f;
+			float range = Math.Abs(high - low);
+			if (range == 0)
+				range = 1.0f;
 
 			float midPrice = (high + low) / 2f;
-			float method = 1.1f;
-			m_minimum = midPrice - (data *method) / 2f;
-			m_maximum = midPrice + (data *method) / 2f;
+			float padding = 1.1f;
+			m_minimum = midPrice - (range *padding) / 2f;
+			m_maximum = midPrice + (range *padding) / 2f;
 		}
 
 		public float GetPercentage(float value)
 		{
 			// Returns 0 at the minimum and 1 at the maximum; values outside the bounds fall
 			// outside 0..1.
-			return (float)(value - m_minimum) / (float)(m_maximum - m_minimum);
+			return (value - m_minimum) / (m_maximum - m_minimum);
 		}
 		public static double CalcStepSize(double range, double targetSteps)
 		{
@@ -920,18 +920,18 @@ namespace Visualization
 		{
 			// Top is the next power of ten at or above high; high 340 gives 1000, split into
 			// tenths.
-			float unrounded = (float)(Math.Pow(10, Math.Ceiling(Math.Log10(high))));
+			float powerOfTen = (float)(Math.Pow(10, Math.Ceiling(Math.Log10(high))));
 
 
 
 			m_divisions = 10;
 			m_minimum = 0;
-			m_maximum = unrounded;
+			m_maximum = powerOfTen;
 
 			int newStart = 0;
 			for (int i = 0; i <= m_divisions; i++)
 			{
-				float iValue = unrounded*i/m_divisions;
+				float iValue = powerOfTen*i/m_divisions;
 				// The minimum becomes the largest tenth below low.
 				if (iValue < low)
 				{
@@ -943,7 +943,7 @@ namespace Visualization
 			int newEnd = m_divisions;
 			for (int i = m_divisions; i >= 0; i--)
 			{
-				float iValue = unrounded*i/m_divisions;
+				float iValue = powerOfTen*i/m_divisions;
 				// Scanning downward leaves the maximum as the smallest tenth above high.
 				if (iValue > high)
 				{
@@ -962,7 +962,7 @@ namespace Visualization
 
 		public float GetPercentage(float value)
 		{
-			return (float)(value - m_minimum) / (float)(m_maximum - m_minimum);
+			return (value - m_minimum) / (m_maximum - m_minimum);
 		}
 
 	}
