@@ -98,7 +98,7 @@ namespace Markets
 				return false;
 			}
 
-			bool flag = false;
+			bool added = false;
 			foreach( XmlNode node in nl )
 			{
 				INetMatch match = INetMatch.FromXml( node );
@@ -109,11 +109,11 @@ namespace Markets
 				if( match != null && match.ReferenceNumber < refNumb )
 				{
 					Matches.Add( match );
-					flag = true;
+					added = true;
 				}
 			}
 
-			return flag;
+			return added;
 		}
 
 		public BarHistory GetBarHistory( TimePeriods period )
