@@ -250,11 +250,11 @@ namespace Markets
 						break;
 				}
 			}
-			string info2 = info.ToString();
+			string header = info.ToString();
 			// Drops the trailing comma; a format with no columns throws here because the string is
 			// empty.
-			info2 = info2.Substring(0, info2.Length - 1);
-			return info2;
+			header = header.Substring(0, header.Length - 1);
+			return header;
 		}
 		#endregion protected methods
 	}
