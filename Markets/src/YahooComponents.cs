@@ -135,12 +135,11 @@ namespace Markets
     private static ArrayList ParseYahooStream(Stream inStream, Indices index)
     {
       ArrayList arrSymbols = new ArrayList();
-      string sLine, sCleanLine;
+      string sCleanLine;
       string[] sWords;
       // Each string yielded by Conversion.ConvertToStrings is treated as one CSV row.
-      foreach (string sLine_loopVariable in Conversion.ConvertToStrings(inStream))
+      foreach (string sLine in Conversion.ConvertToStrings(inStream))
       {
-        sLine = sLine_loopVariable;
         // Every double quote on the line is removed, not only those around the symbol. This relies
         // on quotes appearing only around the symbol.
         sCleanLine = sLine.Replace("\"", string.Empty);
