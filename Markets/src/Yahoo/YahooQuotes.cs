@@ -89,7 +89,7 @@ namespace Markets.Yahoo
 						}
 						day.Volume = long.Parse(splitString[8], CultureInfo.InvariantCulture);
 
-						string symbol = (string) splitString[0];
+						string symbol = splitString[0];
 						// Hashtable.Add throws if the same symbol comes back twice in one reply.
 						result.Add(symbol, day);
 					}
