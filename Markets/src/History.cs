@@ -63,7 +63,7 @@ namespace Markets
         {
 			// The history runs up to today; months are zero-based.
 			string commandString = "http://table.finance.yahoo.com/table.csv?a={0}&b={1}&c={2}&d={4}&e={5}&f={6}&s={3}&g=d&ignore=.csv";
-			string request = string.Format(commandString, 
+			return string.Format(commandString, 
 				startDate.Month - 1,
                 startDate.Day,
                 startDate.Year,
@@ -71,8 +71,6 @@ namespace Markets
                 DateTime.Today.Month - 1,
                 DateTime.Today.Day,
                 DateTime.Today.Year);
-
-            return request;
         }
 
         private DateTime GetStartDateUnused(int numDays)
