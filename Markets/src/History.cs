@@ -73,7 +73,7 @@ namespace Markets
                 DateTime.Today.Year);
         }
 
-        private DateTime GetStartDateUnused(int numDays)
+        private DateTime GetStartDate(int numDays)
         {
 			DateTime startDate = DateTime.Now.Subtract(TimeSpan.FromDays(numDays * 7.0f / 5.0f));
 			while (startDate.DayOfWeek == DayOfWeek.Saturday ||
