@@ -13,20 +13,20 @@ namespace Markets
 		/// Every call in this class goes through one SOAP client, which reuses the credentials set
 		/// in the constructor.
 		/// </summary>
-		DatafeedWS2Service m_ticket;
+		DatafeedWS2Service m_datafeed;
 
 		public Forex()
 		{
-			m_ticket = new DatafeedWS2Service();
-			m_ticket.Credentials = new System.Net.NetworkCredential( "YOUR_DATAFEED_USER", "YOUR_DATAFEED_PASSWORD");
+			m_datafeed = new DatafeedWS2Service();
+			m_datafeed.Credentials = new System.Net.NetworkCredential( "YOUR_DATAFEED_USER", "YOUR_DATAFEED_PASSWORD");
 			// PreAuthenticate sends the credentials with the first request instead of waiting for
 			// an authentication challenge.
-			m_ticket.PreAuthenticate = true;
+			m_datafeed.PreAuthenticate = true;
 		}
 
 		public Hashtable GetList()
 		{
-			Stock [] stocks = m_ticket.getStocks();
+			Stock [] stocks = m_datafeed.getStocks();
 
 			Hashtable list = new Hashtable();
 			foreach(Stock st in stocks)
@@ -58,7 +58,7 @@ namespace Markets
 			Candle[] prices;
 			try
 			{
-				prices = m_ticket.getLastAll(0);
+				prices = m_datafeed.getLastAll(0);
 			}
 			catch
 			{
@@ -167,7 +167,7 @@ namespace Markets
 			// On any failure the history comes back with its period set but with no bars.
 			try 
 			{
-				Candle[] candles = m_ticket.getLast(id, periodType, numBars );
+				Candle[] candles = m_datafeed.getLast(id, periodType, numBars );
 				foreach( Candle candle in candles )
 				{
 					hist.Bars.Add( FromCandle( candle ) );
