@@ -6,13 +6,13 @@ namespace Markets
     {
         public HistoryCache GetHistoryCache(string symbol)
         {
-            if (!m_hashtable.ContainsKey(symbol))
+            if (!m_cacheFromSymbol.ContainsKey(symbol))
             {
-                m_hashtable.Add(symbol, new HistoryCache(symbol));
+                m_cacheFromSymbol.Add(symbol, new HistoryCache(symbol));
             }
-            return m_hashtable[symbol] as HistoryCache;
+            return m_cacheFromSymbol[symbol] as HistoryCache;
         }
 
-        private static Hashtable m_hashtable = new Hashtable();
+        private static Hashtable m_cacheFromSymbol = new Hashtable();
     }
 }
