@@ -47,8 +47,7 @@ namespace Markets
 		{
             get
             {
-                DateTime systemCreateDate = DateTime.MinValue;
-                return systemCreateDate.AddMilliseconds(MillisecondsSince1900);
+                return DateTime.MinValue.AddMilliseconds(MillisecondsSince1900);
                 }
 		}
 
