@@ -10,8 +10,7 @@ namespace Markets
 		/// </summary>
 		public static DateTime ConvertFromUnixTime(long secondsSince1970)
 		{
-			DateTime temp = new DateTime(1970,1,1,0,0,0,0);
-			return temp.AddSeconds(secondsSince1970);
+			return new DateTime(1970,1,1,0,0,0,0).AddSeconds(secondsSince1970);
 		}
 
 		#region Converting from TimePeriods
