@@ -31,14 +31,14 @@ namespace Markets
 		}
 
         /// Convert to .NET DateTime system
-        /// Tick.DataTime.Ticks returns actual .Net ticks.
-		public Int64 MillisecondsSince1900
+        /// Tick.DateTime.Ticks returns actual .Net ticks.
+		public Int64 MillisecondsSinceYearOne
 		{
             get
             {
-                DateTime systemCreateDate = new DateTime(1970, 1, 1);
-                DateTime epoch = DateTime.MinValue;
-                TimeSpan timeSpan = systemCreateDate.Subtract(epoch);
+                DateTime unixEpoch = new DateTime(1970, 1, 1);
+                DateTime yearOne = DateTime.MinValue;
+                TimeSpan timeSpan = unixEpoch.Subtract(yearOne);
                 return m_milliseconds + (Int64) timeSpan.TotalMilliseconds;
             }
 		}
@@ -47,7 +47,7 @@ namespace Markets
 		{
             get
             {
-                return DateTime.MinValue.AddMilliseconds(MillisecondsSince1900);
+                return DateTime.MinValue.AddMilliseconds(MillisecondsSinceYearOne);
                 }
 		}
 
@@ -63,7 +63,7 @@ namespace Markets
 			set { m_value = value; }
 		}
 
-		public static Int64 ElapsedTimeSeconds(Tick startTick, Tick endTick)
+		public static Int64 ElapsedTimeMilliseconds(Tick startTick, Tick endTick)
 		{
 			return endTick.m_milliseconds - startTick.m_milliseconds;
 		}
