@@ -1332,19 +1332,19 @@ namespace MarketUpdater.Controls
 				m_optimizationResultsQueue.RemoveAt(0);
 			}
 			// this bit required in order to jump out of some crappy minima
-			bool allAreUnableToProfit = true;
+			bool allScoresEqual = true;
 			for (int j = 0; j < m_optimizationResultsQueue.Count; j++)
 			{
 				double score1 = (double)m_optimizationResultsQueue[0];
 				double score2 = (double)m_optimizationResultsQueue[j];
 				if (score1 != score2)
 				{
-					allAreUnableToProfit = false;
+					allScoresEqual = false;
 				}
 			}
 			// A restart with a random generation needs a full window of 10 equal scores. With
 			// fewer recorded passes the normal next generation is bred.
-			bool startOver = (allAreUnableToProfit
+			bool startOver = (allScoresEqual
 				&& m_optimizationResultsQueue.Count == 10);
 
 			StrategyFolder newFolder;
