@@ -48,9 +48,9 @@ namespace Tests
 		{
 			var values = new ArrayList { 2.0, 4.0, 4.0, 4.0, 5.0, 5.0, 7.0, 9.0 };
 			Assert.Equal(5, Statistics.GetAverage(values));
-			Assert.Equal(2, Statistics.GetVariance(values));  // population standard deviation
+			Assert.Equal(2, Statistics.GetStandardDeviation(values));  // population standard deviation
 			Assert.Equal(0, Statistics.GetAverage(new ArrayList()));
-			Assert.Equal(double.PositiveInfinity, Statistics.GetVariance(new ArrayList()));
+			Assert.Equal(double.PositiveInfinity, Statistics.GetStandardDeviation(new ArrayList()));
 
 			var stats = new MinMaxAvg();
 			foreach (double v in new[] { -3.0, 1.0, 5.0 })
@@ -62,7 +62,7 @@ namespace Tests
 			for (int i = 0; i < 10000; i++)
 				draws.Add(Statistics.GetGaussDistributedRandomNumber());
 			Assert.InRange(Statistics.GetAverage(draws), -0.1, 0.1);  // standard normal: centred
-			Assert.InRange(Statistics.GetVariance(draws), 0.9, 1.1);  // and of deviation 1
+			Assert.InRange(Statistics.GetStandardDeviation(draws), 0.9, 1.1);  // and of deviation 1
 		}
 
 		[Fact]

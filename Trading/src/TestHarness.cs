@@ -263,7 +263,7 @@ public class TestHarness : System.ICloneable
 			ArrayList returns = new ArrayList();
 			foreach(TradeResults tradeResults in m_results.TradeResults)
 				returns.Add(tradeResults.ProfitPercent);
-			return Statistics.GetVariance(returns);
+			return Statistics.GetStandardDeviation(returns);
 		}
 	}
 
@@ -343,7 +343,7 @@ public class TestHarness : System.ICloneable
 
 			//find average and variance of profits
 			m_averageTradeProfit = Statistics.GetAverage(profits);
-			m_averageTradeProfitVariance = Statistics.GetVariance(profits);
+			m_averageTradeProfitVariance = Statistics.GetStandardDeviation(profits);
 		}
 	}
 

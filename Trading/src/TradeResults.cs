@@ -213,7 +213,7 @@ namespace Trading
 				foreach (Trade trade in m_transactions)
 					if (trade.Type == Trade.TradeType.SellLong)
 						profits.Add(trade.Profit);
-				return Utilities.Statistics.GetVariance(profits);
+				return Utilities.Statistics.GetStandardDeviation(profits);
 			}
 		}
 		[System.Xml.Serialization.XmlIgnore]

@@ -10,7 +10,7 @@ namespace Utilities
 	{
 		private static Random m_random = new Random();
 
-		public static double GetVariance(ArrayList values)
+		public static double GetStandardDeviation(ArrayList values)
 		{
 			// need values to decide upon it
 			if (values.Count==0)
