@@ -33,32 +33,41 @@ namespace MarketUpdater
                     System.Threading.Thread.Sleep(2000);
                 }
 
-                // Image indexes: 3 invalid, 4 complete, 1 incomplete or unknown. Set on the tree's
-                // thread, as Execute runs on the queue's worker thread.
-                MethodInvoker showState = delegate
-                {
+                ShowState(m_treeNode);
+            }
+        }
+
+        /// <summary>
+        /// Shows a symbol's state in its node's image, on the tree's thread, as the retrievals
+        /// run on the queue's worker thread. Image indexes: 3 invalid, 4 complete, 1 incomplete
+        /// or unknown.
+        /// </summary>
+        internal static void ShowState(TreeNode treeNode)
+        {
+            DataElement element = treeNode.Tag as DataElement;
+            MethodInvoker showState = delegate
+            {
                 switch (element.State)
                 {
                     case DataElement.States.Invalid:
-                        m_treeNode.ImageIndex = 3;
+                        treeNode.ImageIndex = 3;
                         break;
                     case DataElement.States.Complete:
-                        m_treeNode.ImageIndex = 4;
+                        treeNode.ImageIndex = 4;
                         break;
                     case DataElement.States.Incomplete:
                     case DataElement.States.Unknown:
-                        m_treeNode.ImageIndex = 1;
+                        treeNode.ImageIndex = 1;
                         break;
                 }
-                };
-                if (m_treeNode.TreeView != null && m_treeNode.TreeView.InvokeRequired)
-                {
-                    m_treeNode.TreeView.BeginInvoke(showState);
-                }
-                else
-                {
-                    showState();
-                }
+            };
+            if (treeNode.TreeView != null && treeNode.TreeView.InvokeRequired)
+            {
+                treeNode.TreeView.BeginInvoke(showState);
+            }
+            else
+            {
+                showState();
             }
         }
 

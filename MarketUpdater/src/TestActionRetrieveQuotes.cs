@@ -80,31 +80,7 @@ namespace MarketUpdater
 						}
 					}
 
-					// Image indexes: 3 invalid, 4 complete, 1 incomplete or unknown.
-					MethodInvoker showState = delegate
-					{
-					switch (element.State)
-					{
-						case DataElement.States.Invalid:
-							treeNode.ImageIndex = 3;
-							break;
-						case DataElement.States.Complete:
-							treeNode.ImageIndex = 4;
-							break;
-						case DataElement.States.Incomplete:
-						case DataElement.States.Unknown:
-							treeNode.ImageIndex = 1;
-							break;
-					}
-					};
-					if (treeNode.TreeView != null && treeNode.TreeView.InvokeRequired)
-					{
-						treeNode.TreeView.BeginInvoke(showState);
-					}
-					else
-					{
-						showState();
-					}
+					TestActionRetrieveHistory.ShowState(treeNode);
 				}
 				else
 				{
