@@ -102,7 +102,7 @@ namespace Tests
 			Assert.ThrowsAny<Exception>(() => Day.CreatePriceFromYahoo("5-Jan-04,1,1,1"));
 		}
 
-		static void InCommaCulture(Action action)
+		internal static void InCommaCulture(Action action)
 		{
 			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
 			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");

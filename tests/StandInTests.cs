@@ -162,18 +162,12 @@ namespace Tests
 		[Fact]
 		public void YahooQuotes_ReadsTheDotDecimalPricesUnderACommaCulture()
 		{
-			System.Globalization.CultureInfo culture = Thread.CurrentThread.CurrentCulture;
-			Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
-			try
+			MarketsTests.InCommaCulture(() =>
 			{
 				StoreDay e = Store.LastDay("IBM");
 				Day d = (Day)YahooQuotes.GetQuotes(new ArrayList { "IBM" })["IBM"];
 				Near(e.Open, d.Open); Near(e.High, d.High); Near(e.Low, d.Low); Near(e.Close, d.Close);
-			}
-			finally
-			{
-				Thread.CurrentThread.CurrentCulture = culture;
-			}
+			});
 		}
 
 		[Fact]
